@@ -1,0 +1,36 @@
+using System.Collections;
+using System.Linq;
+using LORVEVEX.ProjectAI;
+using UnityEngine;
+using UnityExtensions;
+
+namespace LORVEVEX.GalaxyView {
+    public class PatrolRouteTester : MonoBehaviour {
+        [SerializeField] private AntaranState antaranCommand;
+        [SerializeField] private LineRenderer lineRenderer;
+
+        void Awake() {
+            if (lineRenderer == null) {
+                lineRenderer = GetComponent<LineRenderer>();
+            }
+        }
+
+        /// <summary>
+        /// Waits one frame end before building the route, then redraws a fresh five-point patrol
+        /// every second for as long as the object lives.
+        /// </summary>
+        IEnumerator Start() {
+            yield return new WaitForEndOfFrame();
+            var creator = new PatrolRouteCreator(antaranCommand);
+
+            while (true) {
+                var path = creator.CreatePatrol(transform.position, 5).ToArray();
+                lineRenderer.SetPositions(path);
+                // The position count is set after SetPositions, so the line shows exactly
+                // path.Length points.
+                lineRenderer.positionCount = path.Length;
+                yield return new WaitForSeconds(1);
+            }
+        }
+    }
+}

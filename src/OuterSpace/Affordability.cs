@@ -1,0 +1,25 @@
+using LORVEVEX.AI;
+using LORVEVEX.AI.Orders;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using LORVEVEX.ShipSystems;
+using LORVEVEX.ShipSystems.Equipment;
+using LORVEVEX.Loot;
+using LORVEVEX.ShipSystems.Power;
+using LORVEVEX.Shops;
+using JetBrains.Annotations;
+using UniRx;
+using LORVEVEX.UnityExtensions;
+
+namespace LORVEVEX.OuterSpace
+{
+    /// <summary>
+    /// Ordered from worst to best outcome for a purchase.
+    /// </summary>
+    public enum Affordability
+    {
+        CannotAfford,
+        CanAffordOnlyWithTradeIn,
+        CanAfford
+    }
+}

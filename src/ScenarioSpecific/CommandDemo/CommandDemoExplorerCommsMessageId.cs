@@ -1,0 +1,63 @@
+namespace LORVEVEX.ScenarioSpecific.CommandDemo
+{
+    /// <summary>
+    /// NO_MESSAGE must stay the first (default) value; messages are grouped by ship.
+    /// </summary>
+    public enum CommandDemoExplorerCommsMessageId
+    {
+        NO_MESSAGE,
+        COPERNICUS_ARRIVED,
+        COPERNICUS_MOVING_TO_PLANET_II,
+        COPERNICUS_SCANNING_PLANET_II,
+        COPERNICUS_FOUND_ETHANOL_OCEAN,
+        COPERNICUS_MOVING_TO_PLANET_I,
+        COPERNICUS_SCANNING_PLANET_I,
+        COPERNICUS_MOVING_TO_ASTEROID_2,
+        COPERNICUS_ASTEROID_EMPTY,
+        COPERNICUS_ASTEROID_AMBUSH,
+        COPERNICUS_MOVING_TO_PLANET_IVA,
+        COPERNICUS_SCANNING_PLANET_IVA,
+        COPERNICUS_PLANETIVA_IS_FALLING_APART,
+        COPERNICUS_MOVING_TO_ASTEROID_1,
+        COPERNICUS_DEPARTING,
+        COPERNICUS_UNDER_ATTACK,
+        COPERNICUS_HEAVY_DAMAGE,
+        COPERNICUS_RETREATING,
+        COPERNICUS_DESTROYED,
+
+        /// <summary>
+        /// Faraday messages, in mission order.
+        /// </summary>
+        FARADAY_ARRIVED,
+        FARADAY_MOVING_TO_STAR_A,
+        FARADAY_BEGIN_STELLAR_ANALYSIS,
+        FARADAY_MOVING_TO_STAR_B,
+        FARADAY_DEPARTING,
+        FARADAY_UNDER_ATTACK,
+        FARADAY_HEAVY_DAMAGE,
+        FARADAY_RETREATING,
+        FARADAY_DESTROYED,
+
+        /// <summary>
+        /// Newton messages; DEPARTING is last here, unlike the other ships' groups.
+        /// </summary>
+        NEWTON_ARRIVED,
+        NEWTON_MOVING_TO_PLANET_V,
+        NEWTON_SCANNING_PLANET_V,
+        NEWTON_DISCOVERED_CRYO_VOLCANOES,
+        NEWTON_MOVING_TO_PLANET_III,
+        NEWTON_SCANNING_PLANET_III,
+        NEWTON_FOUND_ABANDONED_MINE,
+        NEWTON_ABANDONED_MINE_FOLLOWUP,
+        NEWTON_MOVING_TO_RELAY_2,
+        NEWTON_AMBUSHED_AT_RELAY_2,
+        NEWTON_MOVING_TO_ASTEROID_3,
+        NEWTON_ASTEROID_EMPTY,
+        NEWTON_ASTEROID_AMBUSH,
+        NEWTON_UNDER_ATTACK,
+        NEWTON_HEAVY_DAMAGE,
+        NEWTON_RETREATING,
+        NEWTON_DESTROYED,
+        NEWTON_DEPARTING
+    }
+}

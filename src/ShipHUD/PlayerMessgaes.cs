@@ -1,0 +1,17 @@
+using LORVEVEX.Controllers;
+using LORVEVEX.DamageRelated;
+using LORVEVEX.Utility;
+using Tests;
+using UnityEngine;
+using static LORVEVEX.ScriptExecution.ScriptRulesDescription;
+
+namespace LORVEVEX.ShipHUD
+{
+    /// <summary>
+    /// Only ever added next to a PlayerShip component; the class itself holds no logic.
+    /// </summary>
+    [RequireComponent(typeof(PlayerShip))]
+    public class PlayerMessgaes : MonoBehaviour
+    {
+    }
+}
