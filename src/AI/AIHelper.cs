@@ -26,7 +26,7 @@ namespace LORVEVEX.AI
         /// </summary>
         private static readonly TimeSensitiveCache<ShipAI, List<KnownObject>> FindNewTargetsCache = new TimeSensitiveCache<ShipAI, List<KnownObject>>(8f);
 
-        public static Transform FindPotentialWeakPoint(ShipAI ai, KnownObject targetShip)
+        public static Transform FindPotentialWeakPoint(this ShipAI ai, KnownObject targetShip)
         {
             Damage damage = targetShip.RadarTarget.GetComponent<Damage>();
             // Weak points are only worth aiming at once the shield facing us is below one unit of
@@ -53,7 +53,7 @@ namespace LORVEVEX.AI
         /// Returns null when the target is hit first or no ready barrel sees anything; otherwise
         /// returns the first blocking collider.
         /// </summary>
-        public static Transform FindObstacleBetweenUsAndTarget(ShipAI ai, Transform target, bool projectFromGunBarrelsAsTheyAreOrientedNow)
+        public static Transform FindObstacleBetweenUsAndTarget(this ShipAI ai, Transform target, bool projectFromGunBarrelsAsTheyAreOrientedNow = false)
         {
             foreach (Transform gunBarrel in ai.GetComponentInChildren<Guns>().gunsReadyToFire())
             {
@@ -137,7 +137,7 @@ namespace LORVEVEX.AI
             return ApplyAttackerTargetFilters(filteredObjects, additionalFilters);
         }
 
-        public static KnownObject FindAttackerTarget(RadarTarget targetBeingAttacked, params Func<KnownObject, bool>[] additionalFilters)
+        public static KnownObject FindAttackerTarget(this RadarTarget targetBeingAttacked, params Func<KnownObject, bool>[] additionalFilters)
         {
             IEnumerable<KnownObject> filteredObjects =
                 targetBeingAttacked.GetComponent<Damage>().Attackers.Where(at => at.race != targetBeingAttacked.race)
@@ -157,7 +157,7 @@ namespace LORVEVEX.AI
         }
 
         [CanBeNull]
-        public static KnownObject FindTarget(ShipAI ai, Func<KnownObject, bool> behaviorTargetFilter)
+        public static KnownObject FindTarget(this ShipAI ai, Func<KnownObject, bool> behaviorTargetFilter)
         {
             // Priority: first whoever is attacking us, then the target of the current attack
             // order, then the best new target.
@@ -181,14 +181,14 @@ namespace LORVEVEX.AI
             return FindNewTargets(ai, behaviorTargetFilter, ai.TargetFilter()).FirstOrDefault(ko => !ko.RadarTarget.IsDestroyed);
         }
 
-        public static int AttackPriority(ShipAI ai)
+        public static int AttackPriority(this ShipAI ai)
         {
             // Ranges from 200 to 600 with both factors in 0..1; e.g. courage 0.5 and
             // aggressiveness 0.5 give 200+50+150 = 400.
             return Mathf.RoundToInt(200 + ai.Courage01 * 100 + ai.Aggressiveness01 * 300);
         }
 
-        public static void WarpToTargetIfPossibleAndNecessary(ShipAI ai, Vector3 destination)
+        public static void WarpToTargetIfPossibleAndNecessary(this ShipAI ai, Vector3 destination)
         {
             if (!ai.Steering.IsWarpCapable)
             {

@@ -1,4 +1,3 @@
-using LORVEVEX.Radar;
 using UnityEngine;
 
 namespace LORVEVEX.AI {

@@ -30,7 +30,7 @@ namespace LORVEVEX.Common {
             }
 
             // The toggle works only while a player ship exists.
-            if (RootLogic.Player.GetButtonDown(LORVEVEXInputSystem.Action.Mouse_Steering_Toggle) && EntityManagers.Instance.PlayerShipPresent) {
+            if (RootLogic.Player.GetButtonDown(ATWI.Action.ToggleMouseLook) && EntityManagers.Instance.PlayerShipPresent) {
                 if (mouseSteeringEnabled) {
                     DisableMouseSteering();
                     SystemMessageContainer.NewMessage("Mouse steering off");

@@ -19,7 +19,7 @@ namespace LORVEVEX.Common {
         }
 
         void LateUpdate() {
-            if (RootLogic.Player.GetButtonDown(LORVEVEXInputSystem.Action.System_Screenshot_Count_Down)) {
+            if (RootLogic.Player.GetButtonDown(ATWI.Action.RecordFrames)) {
                 // Stopping resets the path and counter, so the next start makes a new folder
                 // numbered from 0.
                 isRecordingFrames = !isRecordingFrames;

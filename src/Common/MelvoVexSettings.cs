@@ -82,6 +82,11 @@ namespace LORVEVEX.Common {
             SeenContextualTips = lst.ToArray();
             
         }
+
+        public static bool TipsHaveBeenSeen(string[] tipNames) {
+            var seen = SeenContextualTips;
+            return tipNames.All(seen.Contains);
+        }
         
         public static void ResetContextualTips() {
             SeenContextualTips = new string[0];

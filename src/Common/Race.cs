@@ -5,7 +5,6 @@ using LORVEVEX.DamageRelated;
 using LORVEVEX.Utility;
 using LORVEVEX.ShipSystems.Weapons;
 using UniRx;
-using UniRx.Triggers;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -20,5 +19,6 @@ namespace LORVEVEX.Common
         CELESTIAL_BODY,
         PLAYER,
         PIRATES,
+        UNKNOWN,
     }
 }

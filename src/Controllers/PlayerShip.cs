@@ -90,18 +90,18 @@ namespace LORVEVEX.Controllers {
             // fighters only, and not while a modal is open.
             if (!GetComponent<Steering>().isStarship) {
                 player.controllers.maps.SetMapsEnabled(false,
-                    ControllerType.Keyboard, MapCategoryIdsInJoystickMappings.StarshipSteering);
+                    ControllerType.Keyboard, ATWI.Category.Starship);
                 player.controllers.maps.SetMapsEnabled(true,
-                    ControllerType.Keyboard, MapCategoryIdsInJoystickMappings.FighterSteering);
+                    ControllerType.Keyboard, ATWI.Category.Fighter);
 
                 if (!RootLogic.IsAnyModalOpen) {
                     EntityManagers.Instance.SceneLogic.EnableMouseSteering();
                 }
             } else {
                 player.controllers.maps.SetMapsEnabled(true,
-                    ControllerType.Keyboard, MapCategoryIdsInJoystickMappings.StarshipSteering);
+                    ControllerType.Keyboard, ATWI.Category.Starship);
                 player.controllers.maps.SetMapsEnabled(false,
-                    ControllerType.Keyboard, MapCategoryIdsInJoystickMappings.FighterSteering);
+                    ControllerType.Keyboard, ATWI.Category.Fighter);
             }
             // These resting axis values serve as the reference for the throttle-change checks.
             initialFighterThrottleSetting = player.GetAxis(6);
@@ -150,7 +150,7 @@ namespace LORVEVEX.Controllers {
                 ret += 0.1f * sensor.KnownObjects.Count(ko =>
                     ko.Race == Race.PIRATES &&
                     !ko.CommsNetworkSaysItsDestroyed &&
-                    ko.CurrentStatus == RadarTarget.Status.ALIVE &&
+                    ko.CurrentStatus == DetectionStatus.Acquired &&
                     transform.DistanceTo(ko.EffectivePosition) < 2000);
             }
             if (ret.isNearZero()) {
@@ -195,33 +195,33 @@ namespace LORVEVEX.Controllers {
             if (EntityManagers.Instance.SceneLogic.MouseSteeringEnabled &&
                     (player.controllers.GetLastActiveController()?.type == ControllerType.Keyboard ||
                         player.controllers.GetLastActiveController()?.type == ControllerType.Custom) &&
-                    (player.GetAxis(PlayerActionId.Fighter.Pitch).isNotNearZero() ||
-                        player.GetAxis(PlayerActionId.Fighter.Turn).isNotNearZero())) {
+                    (player.GetAxis(ATWI.Action.Pitch).isNotNearZero() ||
+                        player.GetAxis(ATWI.Action.Yaw).isNotNearZero())) {
                 EntityManagers.Instance.SceneLogic.DisableMouseSteering();
                 Cursor.visible = false;
             }
 
             if (Components.Targeting != null) {
-                if (player.GetButtonDown(PlayerActionId.General.NextTarget)) {
+                if (player.GetButtonDown(ATWI.Action.NextTarget)) {
                     Components.Targeting.NextTarget();
-                } else if (player.GetButtonDown(PlayerActionId.General.NextTargetAttackingMe)) {
+                } else if (player.GetButtonDown(ATWI.Action.NextAttacker)) {
                     Components.Targeting.NextAttackerTarget();
-                } else if (player.GetButtonDown(PlayerActionId.General.NextTargetInTheCrosshairs)) {
+                } else if (player.GetButtonDown(ATWI.Action.NextTargetInCrosshairs)) {
                     Components.Targeting.NextCrosshairsTarget();
-                } else if (player.GetButtonDown(PlayerActionId.General.NextTargetSubsystem)) {
+                } else if (player.GetButtonDown(ATWI.Action.NextSubsystem)) {
                     Components.Targeting.NextSubsystem();
                 }
             }
 
             if (!steering.isStationary && steering.warpState is WarpStateStandby) {
                 steering.rollRight(
-                    player.GetAxis(PlayerActionId.Fighter.Roll));
-                if (player.GetButtonDown(PlayerActionId.Fighter.Orbit)) {
+                    player.GetAxis(ATWI.Action.Roll));
+                if (player.GetButtonDown(ATWI.Action.ToggleOrbit)) {
                     steering.ToggleOrbit();
                 }
             }
 
-            if (player.GetButtonDown(PlayerActionId.Fighter.FireGuns)) {
+            if (player.GetButtonDown(ATWI.Action.FireGuns)) {
                 // While the equipment dialog is open, pressing fire ends the whole Update for that
                 // frame, so the handlers below also skip this frame.
                 if (shipModDialogOnCanvas() != null) {
@@ -229,16 +229,16 @@ namespace LORVEVEX.Controllers {
                 }
                 steering.MyGuns.IfPresent(g => g.Fire());
             }
-            if (player.GetButtonDown(PlayerActionId.Fighter.LaunchMissile)) {
+            if (player.GetButtonDown(ATWI.Action.LaunchMissile)) {
                 steering.MyGuns.IfPresent(g => g.LaunchMissile());
             }
-            if (player.GetButtonUp(PlayerActionId.Fighter.FireGuns)) {
+            if (player.GetButtonUp(ATWI.Action.FireGuns)) {
                 steering.MyGuns.IfPresent(g => g.CeaseFire());
             }
-            if (player.GetButtonUp(PlayerActionId.Fighter.LaunchMissile)) {
+            if (player.GetButtonUp(ATWI.Action.LaunchMissile)) {
                 steering.MyGuns.IfPresent(g => g.StopLaunchingMissile());
             }
-            if (player.GetButtonDown(PlayerActionId.General.KillMySelf)) {
+            if (player.GetButtonDown(ATWI.Action.SelfDestruct)) {
                 // When a Damage exists in the parents, the damage goes straight to HP. Otherwise
                 // it goes through DealDamage, with this ship given as the source.
                 if (transform.GetYoungestComponentInParents<Damage>() != null) {
@@ -246,11 +246,11 @@ namespace LORVEVEX.Controllers {
                 } else {
                     GetComponent<Damage>().DealDamage(
                         new DamageContext(1000, 0, Vector3.zero,
-                            Vector3.zero, gameObject, GetComponent<RadarTarget>()));
+                            Vector3.zero, gameObject, GetComponent<RadarTarget>(), DamageType.SHIELDS_THEN_HULL, Vector3.zero, false));
                 }
 
             }
-            if (player.GetButtonDown(PlayerActionId.Fighter.ToggleMusic)) {
+            if (player.GetButtonDown(ATWI.Action.ToggleMusic)) {
                 FindObjectsOfType<MusicPlayer>()
                     .ToList()
                     .ForEach(p => {
@@ -261,7 +261,7 @@ namespace LORVEVEX.Controllers {
                     });
             }
 
-            if (player.GetButtonDown(PlayerActionId.Fighter.SelectNextMissile)) {
+            if (player.GetButtonDown(ATWI.Action.NextMissile)) {
                 steering.MyGuns.
                     IfPresent(g => g.SelectNextMissile())
                     .OrElseDo(() => {
@@ -281,45 +281,45 @@ namespace LORVEVEX.Controllers {
                 fillBit.fillOrigin = starshipThrottle >= 0 ? 0 : 1;
             }
 
-            if (player.GetButtonDown(PlayerActionId.Fighter.TimeNormal)) {
+            if (player.GetButtonDown(ATWI.Action.TimeScale1)) {
                 Time.timeScale = 1;
             }
-            if (player.GetButtonDown(PlayerActionId.Fighter.TimePause)) {
+            if (player.GetButtonDown(ATWI.Action.TimeScale0)) {
                 Time.timeScale = 0;
             }
-            if (player.GetButtonDown(PlayerActionId.Fighter.TimeSlowDown)) {
+            if (player.GetButtonDown(ATWI.Action.TimeScaleSlow)) {
                 Time.timeScale = 0.05f;
             }
-            if (player.GetButtonDown(PlayerActionId.General.EquipmentGrids)) {
+            if (player.GetButtonDown(ATWI.Action.ShipDialog)) {
                 OpenShipModDialog();
             }
-            if (player.GetButtonDown(PlayerActionId.General.WarpTowardTargetOrOutOfSystem)) {
+            if (player.GetButtonDown(ATWI.Action.WarpToTarget)) {
                 steering.toggleWarpToTarget();
             }
             // Tactical warp lasts only while the button is held.
-            if (player.GetButtonDown(PlayerActionId.General.Tachyon)) {
+            if (player.GetButtonDown(ATWI.Action.TacticalWarp)) {
                 steering.RequestTacticalWarp();
-            } else if (player.GetButtonUp(PlayerActionId.General.Tachyon)) {
+            } else if (player.GetButtonUp(ATWI.Action.TacticalWarp)) {
                 steering.CancelTacticalWarp();
             }
-            if (player.GetButtonDown(PlayerActionId.General.ToggleAutofire)) {
+            if (player.GetButtonDown(ATWI.Action.GunFiringMode)) {
                 steering.MyGuns.IfPresent(g => g.ToggleSequencer());
             }
             // Held rather than pressed. LaunchDecoyIfPossible runs every frame while the button is
             // down.
-            if (player.GetButton(PlayerActionId.General.LaunchDecoy)) {
+            if (player.GetButton(ATWI.Action.Decoys)) {
                 steering.LaunchDecoyIfPossible();
             }
-            if (player.GetButtonUp(PlayerActionId.General.LaunchDecoy)) {
+            if (player.GetButtonUp(ATWI.Action.Decoys)) {
                 steering.ResetDecoysMessageDebounceTime();
             }
-            if (player.GetButtonDown(PlayerActionId.Fighter.ToggleTurretControl)) {
+            if (player.GetButtonDown(ATWI.Action.AllTurretsAttackMyTarget)) {
                 ToggleModeOverrideOnAllTurrets(TurretMode.AttackMyTarget);
             }
-            if (player.GetButtonDown(PlayerActionId.Fighter.ToggleTurretDefense)) {
+            if (player.GetButtonDown(ATWI.Action.AllTurretsDefendShip)) {
                 ToggleModeOverrideOnAllTurrets(TurretMode.DefendShip);
             }
-            if (player.GetButtonDown(PlayerActionId.Fighter.ToggleTurretManual)) {
+            if (player.GetButtonDown(ATWI.Action.AllTurretsManualFire)) {
                 ToggleModeOverrideOnAllTurrets(TurretMode.ManualTrigger);
             }
             StopAIControlOnPlayerInput();
@@ -332,8 +332,8 @@ namespace LORVEVEX.Controllers {
             }
             if (!steering.isStationary && steering.warpState is WarpStateStandby) {
                 if (ShouldSteerLikeStarship()) {
-                    steering.pitchUp(player.GetAxis(PlayerActionId.Starship.TranslateY), false);
-                    steering.turnRight(player.GetAxis(PlayerActionId.Starship.TranslateX), false);
+                    steering.pitchUp(player.GetAxis(ATWI.Action.StarshipPitch), false);
+                    steering.turnRight(player.GetAxis(ATWI.Action.StarshipYaw), false);
                 } else {
                     if (EntityManagers.Instance.SceneLogic.MouseSteeringEnabled) {
                         UseMouseLook();
@@ -357,7 +357,7 @@ namespace LORVEVEX.Controllers {
                     // A mouse source, such as the wheel, changes the throttle in steps of 0.1 per
                     // unit of axis value and is kept within [-1, 1]. Other sources set the
                     // throttle directly to the axis value.
-                    if (player.IsCurrentInputSource(PlayerActionId.Starship.Throttle,
+                    if (player.IsCurrentInputSource(ATWI.Action.StarshipThrottle,
                             Rewired.ControllerType.Mouse)) {
                         this.starshipThrottle = Mathf.Clamp(this.starshipThrottle + starshipThrottle * 0.1f, -1, 1);
                     } else {
@@ -382,7 +382,7 @@ namespace LORVEVEX.Controllers {
         }
 
         float GetFighterAfterburnValue() {
-            var afterburnAxisValue = player.GetAxis(PlayerActionId.Fighter.Afterburn);
+            var afterburnAxisValue = player.GetAxis(ATWI.Action.Afterburner);
             if (afterburnAxisValue >= 0) {
                 return afterburnAxisValue;
             }
@@ -413,17 +413,16 @@ namespace LORVEVEX.Controllers {
 
         int[] ActionsThatStopAI() {
             return new int[] {
-                PlayerActionId.Fighter.FireGuns,
-                PlayerActionId.Fighter.LaunchMissile,
-                PlayerActionId.General.LaunchDecoy,
-                PlayerActionId.Fighter.Afterburn,
-                PlayerActionId.Fighter.Pitch,
-                PlayerActionId.Fighter.Turn,
-                PlayerActionId.Fighter.Roll,
-                PlayerActionId.General.WarpTowardTargetOrOutOfSystem,
-                PlayerActionId.General.Tachyon,
-                PlayerActionId.Fighter.HyperdriveRiposte,
-                PlayerActionId.Fighter.Orbit
+                ATWI.Action.FireGuns,
+                ATWI.Action.LaunchMissile,
+                ATWI.Action.Decoys,
+                ATWI.Action.Afterburner,
+                ATWI.Action.Pitch,
+                ATWI.Action.Yaw,
+                ATWI.Action.Roll,
+                ATWI.Action.WarpToTarget,
+                ATWI.Action.TacticalWarp,
+                ATWI.Action.ToggleOrbit
             };
         }
 
@@ -471,7 +470,7 @@ namespace LORVEVEX.Controllers {
         }
 
         private float GetFighterThrottleValue() {
-            var fighterThrottleAxis = player.GetAxis(PlayerActionId.Fighter.Throttle);
+            var fighterThrottleAxis = player.GetAxis(ATWI.Action.Throttle);
             // Reports the axis only once it has moved away from the value read in Start, so an
             // analog throttle resting at a nonzero position does not take over throttle by itself.
             // If the lever is moved back to exactly that start position, this returns 0.
@@ -482,7 +481,7 @@ namespace LORVEVEX.Controllers {
         }
 
         float GetStarshipThrottleValue() {
-            var starshipThrottleAxis = player.GetAxis(PlayerActionId.Starship.Throttle);
+            var starshipThrottleAxis = player.GetAxis(ATWI.Action.StarshipThrottle);
             // Same rule as the fighter throttle: the axis counts only after it leaves the position
             // it had at Start.
             if (!(starshipThrottleAxis - initialStarshipThrottleSetting).isNearZero()) {
@@ -492,7 +491,7 @@ namespace LORVEVEX.Controllers {
         }
 
         private float FighterAnalogPitch() {
-            float ret = player.GetAxis(PlayerActionId.Fighter.Pitch);
+            float ret = player.GetAxis(ATWI.Action.Pitch);
             if (MelvoVexSettings.IsInvertJoystickPitch) {
                 ret *= -1;
             }
@@ -503,7 +502,7 @@ namespace LORVEVEX.Controllers {
 
         private float FighterAnalogYaw() {
             return Mathf.Clamp(player.GetAxis(
-                PlayerActionId.Fighter.Turn) *
+                ATWI.Action.Yaw) *
                 MelvoVexSettings.JoystickSensitivity, -1, 1);
         }
 

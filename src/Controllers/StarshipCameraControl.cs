@@ -96,7 +96,7 @@ namespace LORVEVEX.Controllers {
             }
             bool ignore = ShouldIgnoreInput;
             if (!ignore) {
-                if (RootLogic.Player.GetButtonDown(Action.Camera_Mode)) {
+                if (RootLogic.Player.GetButtonDown(ATWI.Action.ChangeCamera)) {
                     // Cycles through every CameraMode value in declaration order and wraps after
                     // the last one.
                     int i = ((int) cameraMode + 1) % System.Enum.GetValues(typeof(CameraMode)).Length;
@@ -106,22 +106,22 @@ namespace LORVEVEX.Controllers {
                     freeCameraOffset = Vector2.zero;
                     SystemMessageContainer.NewMessage(CameraModeName(cameraMode) + " camera");
                 }
-                if (RootLogic.Player.GetButtonDown(Action.Next_Vessel)) {
+                if (RootLogic.Player.GetButtonDown(ATWI.Action.ChangeShip)) {
                     // rotate through all active ships
                     ChangeToNextShip(false, false);
                     // Returns early so the rest of this frame does not run against the ship that
                     // was just left.
                     return;
-                } else if (RootLogic.Player.GetButtonDown(Action.Next_Vessel_All)) {
+                } else if (RootLogic.Player.GetButtonDown(ATWI.Action.ChangeToTurret)) {
                     ChangeToNextShip(true, false);
                     return;
-                } else if (RootLogic.Player.GetButtonDown(Action.Next_Vessel_No_AI_Change)) {
+                } else if (RootLogic.Player.GetButtonDown(ATWI.Action.ChangeShipDontTouchAI)) {
                     ChangeToNextShip(false, true);
                     return;
-                } else if (RootLogic.Player.GetButtonDown(Action.Next_Vessel_All_No_AI_Change)) {
+                } else if (RootLogic.Player.GetButtonDown(ATWI.Action.ChangeToTurretDontTouchAI)) {
                     ChangeToNextShip(true, true);
                     return;
-                } else if (RootLogic.Player.GetButtonDown(Action.Camera_Toggle_Internal_External_View)) {
+                } else if (RootLogic.Player.GetButtonDown(ATWI.Action.TogglePadlock)) {
                     isExternal = !isExternal;
                     SystemMessageContainer.NewMessage(isExternal ? "External view" : "Internal view");
                 }
@@ -311,7 +311,7 @@ namespace LORVEVEX.Controllers {
                     // Mouse and Rewired axes both rotate the orbit. Each is scaled by the frame
                     // time so the speed does not depend on frame rate.
                     Vector2 currentMouseOffset =  MouseLook.GetDelta(0.3f) * (64 * Time.deltaTime);
-                    currentMouseOffset += new Vector2(RootLogic.Player.GetAxis("Mouse Left-Right 3rd"), RootLogic.Player.GetAxis("Mouse Up-Down 3rd")) * (100 * Time.deltaTime);
+                    currentMouseOffset += new Vector2(RootLogic.Player.GetAxis(ATWI.Action.CameraYaw), RootLogic.Player.GetAxis(ATWI.Action.CameraPitch)) * (100 * Time.deltaTime);
 
                     transform.Rotate(-currentMouseOffset.y, currentMouseOffset.x, 0);
                     transform.LookAt(transform.position + transform.forward * 10000, Target.transform.up);

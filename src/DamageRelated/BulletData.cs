@@ -1,5 +1,4 @@
 using LORVEVEX.ShipSystems.Weapons;
-using LORVEVEX.UnityExtensions.BoundingSpheres;
 using UnityEngine;
 using LORVEVEX.Utility;
 using LORVEVEX.DamageRelated;

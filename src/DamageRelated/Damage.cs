@@ -319,7 +319,7 @@ namespace LORVEVEX.DamageRelated
             // Once hp is zero, nothing is absorbed and the whole damage is reported back as
             // residual, so callers keep passing it on.
             if (hp <= 0)
-                return new DamageResult(0, residualKineticEnergyAfterArmor: ctx.Damage);
+                return new DamageResult(0, excessDamage: ctx.Damage);
 
             // This scales the context itself, so any relay below (parent or hit child) sees the
             // already modified damage.
@@ -334,7 +334,7 @@ namespace LORVEVEX.DamageRelated
             float remainingKineticEnergyAfterArmor = ctx.Damage;
 
             // Relay damage.
-            if (ctx.DamageType != DamageType.NORMAL &&
+            if (ctx.DamageType != DamageType.SHIELDS &&
                 !ctx.AlreadyPassedThroughParentDamage && ParentDamage)
             {
                 // Non-NORMAL hits go through the parent first, and only the parent's excess
@@ -345,7 +345,7 @@ namespace LORVEVEX.DamageRelated
 
             // NORMAL damage stops after shields: it never touches armour or hull, and whatever
             // passed the shield is returned as residual.
-            if (ctx.DamageType == DamageType.NORMAL || ctx.DamageType == DamageType.SHIELDS_THEN_HULL)
+            if (ctx.DamageType == DamageType.SHIELDS || ctx.DamageType == DamageType.SHIELDS_THEN_HULL)
             {
                 if (hasShield())
                 {
@@ -359,11 +359,11 @@ namespace LORVEVEX.DamageRelated
                 // A hit fully stopped by the shield (or by the parent relay) returns here, before
                 // any armour FX plays.
                 if (remainingKineticEnergyAfterArmor <= 0)
-                    return new DamageResult(ctx.Damage, 0, wasDeflectedByShield: true);
+                    return new DamageResult(ctx.Damage, 0, wasStoppedByShields: true);
 
-                if (ctx.DamageType == DamageType.NORMAL) // Note conditional flow
-                    return new DamageResult(excessDamage: ctx.Damage - remainingKineticEnergyAfterArmor,
-                        residualKineticEnergyAfterArmor: remainingKineticEnergyAfterArmor);
+                if (ctx.DamageType == DamageType.SHIELDS) // Note conditional flow
+                    return new DamageResult(damageTaken: ctx.Damage - remainingKineticEnergyAfterArmor,
+                        excessDamage: remainingKineticEnergyAfterArmor);
             }
 
             // Hit armor.
@@ -381,7 +381,7 @@ namespace LORVEVEX.DamageRelated
             }
 
             if (remainingKineticEnergyAfterArmor <= 0)
-                return new DamageResult(ctx.Damage, residualKineticEnergyAfterArmor: 0);
+                return new DamageResult(ctx.Damage, excessDamage: 0);
 
             // Note: _this_ target need not necessarily be the topmost object.
             // Note: DealDamage on topmost object will call DealDamage on this one in turn.
@@ -403,7 +403,7 @@ namespace LORVEVEX.DamageRelated
             }
 
             if (remainingKineticEnergyAfterArmor <= 0)
-                return new DamageResult(ctx.Damage, residualKineticEnergyAfterArmor: 0);
+                return new DamageResult(ctx.Damage, excessDamage: 0);
 
             // Without material definitions, the damage goes straight to hull hp.
             if (materials.Length > 0)

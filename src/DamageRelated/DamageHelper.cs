@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LORVEVEX.ShipHUD.ComponentStats;
 using LORVEVEX.ShipSystems;
-using SRF;
 using UnityEngine;
 using UnityExtensions;
 
@@ -37,7 +36,7 @@ namespace LORVEVEX.DamageRelated
             return collider;
         }
 
-        public static Vector2 TargetDimensionsFromGeometry(Transform target)
+        public static Vector2 TargetDimensionsFromGeometry(this Transform target)
         {
             var bounds = TargetBoundsFromGeometry(target.transform);
             
@@ -110,7 +109,7 @@ namespace LORVEVEX.DamageRelated
         /// An absent model falls to the default branch and throws, so only 2, 4 or 6 segment models
         /// can be named.
         /// </summary>
-        public static string DamageModelName(ShieldOrArmorIndexFloatDictionary model)
+        public static string DamageModelName(this ShieldOrArmorIndexFloatDictionary model)
         {
             switch (GetShieldOrArmorDamageModel(model.dictionary))
             {

@@ -9,7 +9,7 @@ namespace LORVEVEX.DamageRelated
         private readonly bool _wasStoppedByShields;
         private readonly float _damageTaken;
 
-        public DamageResult(float damageTaken, float excessDamage, bool wasStoppedByShields, bool skipVisualEffect = false)
+        public DamageResult(float damageTaken, float excessDamage = 0, bool wasStoppedByShields = false, bool skipVisualEffect = false)
         {
             _wasStoppedByShields = wasStoppedByShields;
             _excessDamage = excessDamage;

@@ -1,4 +1,3 @@
-using LORVEVEX.Shaders;
 using LORVEVEX.UnityExtensions;
 using UnityEngine;
 using UnityExtensions;

@@ -1,4 +1,5 @@
 using System;
+using LORVEVEX.Utility;
 
 namespace LORVEVEX.DamageRelated
 {

@@ -41,7 +41,7 @@ namespace LORVEVEX.GalaxyView {
 
             var moveVector = -100f * Time.deltaTime * new Vector2(player.GetAxis(0), player.GetAxis(1));
             var mouseLook = Input.GetMouseButton(1)
-                ? MouseLook.GetDelta(centerPos: mouseLookCenter) * (Time.deltaTime * 512)
+                ? MouseLook.GetDelta(centerOverride: mouseLookCenter) * (Time.deltaTime * 512)
                 : Vector2.zero;
 
             // Y is clamped after the zoom offset, so zooming never leaves the range; X and Z pan

@@ -164,20 +164,20 @@ namespace LORVEVEX.GalaxyView
 
 			// Down, held and up are checked in this order so a click that starts a drag also moves
 			// the new waypoint in the same frame.
-			if (player.GetButtonDown((int)GameControllerActions.Action_0)
-				|| Input.GetMouseButtonDown(GameControllerActions.MOUSE_BUTTON_LEFT)) // Not detected by Rewired?
+			if (player.GetButtonDown(ATWI.Action.Submit)
+				|| Input.GetMouseButtonDown(0)) // Not detected by Rewired?
 			{
 				HandleLeftButtonDown();
 			}
 
-			if (player.GetButton((int)GameControllerActions.Action_0)
-				|| Input.GetMouseButton(GameControllerActions.MOUSE_BUTTON_LEFT)) // Not detected by Rewired?
+			if (player.GetButton(ATWI.Action.Submit)
+				|| Input.GetMouseButton(0)) // Not detected by Rewired?
 			{
 				HandleLeftButtonDrag();
 			}
 
-			if (player.GetButtonUp((int)GameControllerActions.Action_0)
-				|| Input.GetMouseButtonUp(GameControllerActions.MOUSE_BUTTON_LEFT)) // Not detected by Rewired?
+			if (player.GetButtonUp(ATWI.Action.Submit)
+				|| Input.GetMouseButtonUp(0)) // Not detected by Rewired?
 			{
 				HandleLeftButtonUp();
 			}
@@ -229,7 +229,7 @@ namespace LORVEVEX.GalaxyView
 
 			// With the left modifier held a new waypoint is appended; otherwise the last waypoint
 			// is moved, so a plain click keeps a single destination.
-			if (!playerToken.Waypoints.Any() || player.GetButton((int)GameControllerActions.Modifier_L))
+			if (!playerToken.Waypoints.Any() || player.GetButton(ATWI.Action.Modifier1))
 			{
 				playerToken.AddWaypoint(mousePosition);
 			}

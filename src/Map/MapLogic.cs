@@ -302,14 +302,14 @@ namespace LORVEVEX.Map
             // downgraded.
             switch (detectionEvent.CurrentStatus)
             {
-                case DetectionStatus.Identity:
+                case DetectionStatus.Acquired:
                     repr.Image.sprite = target.MapIcon;
                     this.SetIconLabel(repr, target.GetComponent<NamedObject>().displayName);
                     break;
-                case DetectionStatus.Anomaly:
-                case DetectionStatus.Personnel:
-                case DetectionStatus.Composition:
-                    if (repr.KnownObject.BestStatus != DetectionStatus.Identity)
+                case DetectionStatus.Detected:
+                case DetectionStatus.SemiDetected:
+                case DetectionStatus.NotDetected:
+                    if (repr.KnownObject.BestStatus != DetectionStatus.Acquired)
                     {
                         repr.Image.sprite = this.anomalyIconSprite;
                         this.SetIconLabel(repr, string.Empty);
@@ -536,7 +536,7 @@ namespace LORVEVEX.Map
         {
             // The map toggles here, and the ship camera takes the opposite of the canvas state
             // that was just set.
-            if (RootLogic.Player.GetButtonDown((int) Action.Map))
+            if (RootLogic.Player.GetButtonDown(ATWI.Action.ToggleMap))
             {
                 this.SetMapActive(!this.canvas.enabled);
                 EntityManagers.Instance.starshipCameraControl.Camera.enabled = !this.canvas.enabled;
@@ -642,8 +642,8 @@ namespace LORVEVEX.Map
             {
                 // Middle-drag pan speed is divided by zoom, so the screen speed stays the same at
                 // any zoom.
-                this.pan.x += RootLogic.Player.GetAxis((int) Action.ViewPlanar_X) * Time.unscaledDeltaTime * 400 / this.actualZoom;
-                this.pan.y += RootLogic.Player.GetAxis((int) Action.ViewPlanar_Y) * Time.unscaledDeltaTime * 400 / this.actualZoom;
+                this.pan.x += RootLogic.Player.GetAxis(ATWI.Action.Horizontal) * Time.unscaledDeltaTime * 400 / this.actualZoom;
+                this.pan.y += RootLogic.Player.GetAxis(ATWI.Action.Vertical) * Time.unscaledDeltaTime * 400 / this.actualZoom;
             }
 
             var mouseScrollDelta = Input.mouseScrollDelta;
@@ -675,7 +675,7 @@ namespace LORVEVEX.Map
             // hotkeys
             //
 
-            if (RootLogic.Player.GetButton((int) Action.MapRecenter))
+            if (RootLogic.Player.GetButton(ATWI.Action.CenterViewOnShip))
             {
                 this.CenterViewOnPlayer();
             }
@@ -741,7 +741,7 @@ namespace LORVEVEX.Map
                 return new EscortOrder(target);
             }
 
-            if (target.race == Race.NEUTRAL)
+            if (target.race == Race.CELESTIAL_BODY)
             {
                 var sof = target.GetComponent<SphereOfInfluence>();
 

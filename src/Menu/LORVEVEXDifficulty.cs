@@ -1,4 +1,3 @@
-using LORVEVEX.AchievementRelated;
 using LORVEVEX.DamageRelated;
 using UnityEngine;
 

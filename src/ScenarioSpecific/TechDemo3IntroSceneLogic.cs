@@ -18,7 +18,7 @@ namespace LORVEVEX.ScenarioSpecific
 
         void Start()
         {
-            ToastMessage.Show("Tech Demo 3", subtitle: "Starship battle");
+            ToastMessage.Show("Tech Demo 3", smallMessage: "Starship battle");
             StartCoroutine(cutscene());
         }
 

@@ -31,7 +31,7 @@ namespace LORVEVEX.ScenarioSpecific
         /// High-priority evade behaviour that makes the demo ship flee the pirate destroyer while
         /// it is within 400 units.
         /// </summary>
-        public class RunAwayFromDestroyerBehavior : Behaviors.EvadeBehavior
+        public class RunAwayFromDestroyerBehavior : LORVEVEX.AI.Behaviors.EvadeBehavior
         {
             /// <summary>
             /// Adds the behaviour as a component when the conditions hold, but always returns null.

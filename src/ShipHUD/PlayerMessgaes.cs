@@ -1,9 +1,7 @@
 using LORVEVEX.Controllers;
 using LORVEVEX.DamageRelated;
 using LORVEVEX.Utility;
-using Tests;
 using UnityEngine;
-using static LORVEVEX.ScriptExecution.ScriptRulesDescription;
 
 namespace LORVEVEX.ShipHUD
 {

@@ -11,7 +11,6 @@ using LORVEVEX.Utility;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using UnityExtensions;
 
 namespace LORVEVEX.ShipHUD
@@ -163,7 +162,7 @@ namespace LORVEVEX.ShipHUD
 
             public virtual void Destroy()
             {
-                Destroy(this.barTransform.gameObject);
+                UnityEngine.Object.Destroy(this.barTransform.gameObject);
             }
 
             public abstract void Update();

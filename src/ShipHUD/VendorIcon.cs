@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using LORVEVEX.ShipHUD.Utility;
 using System.Collections;
-using LORVEVEX.ChaseCameraRelated;
 
 namespace LORVEVEX.ShipHUD
 {

@@ -179,7 +179,7 @@ namespace LORVEVEX.ShipHUD
     {
       if (
         alert.id ==
-        AlertID.InboundMissile
+        AlertID.MISSILE
       )
       {
         return "Missile";

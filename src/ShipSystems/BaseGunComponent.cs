@@ -62,7 +62,7 @@ namespace LORVEVEX.ShipSystems
             {
                 ComponentToPrint.FloatValue(
                     "Base damage",
-                    c => c.As<BaseGunComponent>().bulletData.baseDamage, unit: TextFormatter.HitPoints),
+                    c => c.As<BaseGunComponent>().bulletData.baseDamage, formatter: TextFormatter.HitPoints),
                 ComponentToPrint.FloatValue("Range",
                                             c => c.As<BaseGunComponent>()
                                                   .bulletData.timeToLive
@@ -71,25 +71,25 @@ namespace LORVEVEX.ShipSystems
                 ComponentToPrint.FloatValue("Firing rate",
                                             c => 1f
                                                  / c.As<BaseGunComponent>()
-                                                    .cooldownTime, unit: TextFormatter.PerSecond),
+                                                    .cooldownTime, formatter: TextFormatter.PerSecond),
                 ComponentToPrint.FloatValue("Energy for 1 shot",
                                             c => c.As<BaseGunComponent>()
                                                   .PowerDrainedPerShot,
-                                            isAutoBetter: false, unit: TextFormatter.KiloJoules),
+                                            moreIsBetter: false, formatter: TextFormatter.KiloJoules),
                 ComponentToPrint.FloatValue("Accuracy",
                                             c => c.As<BaseGunComponent>()
                                                   .AverageAccuracy,
-                                            unit: v => $"{v:P1}"),
+                                            formatter: v => $"{v:P1}"),
                 ComponentToPrint.FloatValue("Velocity",
                                             c => c.As<BaseGunComponent>()
                                                   .bulletData.speed),
                 ComponentToPrint.FloatValue("Damage per second",
                                             c => c.As<BaseGunComponent>()
-                                                  .DamagePerSecond, unit: TextFormatter.HitPointsPerSecond),
+                                                  .DamagePerSecond, formatter: TextFormatter.HitPointsPerSecond),
                 ComponentToPrint.FloatValue("Avg power drain",
                                             c => c.As<BaseGunComponent>()
                                                   .PowerDrainPerSecond,
-                                            isAutoBetter: false, unit: TextFormatter.KiloWatts),
+                                            moreIsBetter: false, formatter: TextFormatter.KiloWatts),
             }.Merge(base.ComponentStats);
 
         /// <summary>

@@ -30,11 +30,11 @@ namespace LORVEVEX.ShipSystems
                 ComponentToPrint.FloatValue(
                     "Generation rate",
                     c => c.As<BaseReactorComponent>().powerGenerator
-                          .GenerationRate, unit: TextFormatter.KiloWatts),
+                          .GenerationRate, formatter: TextFormatter.KiloWatts),
                 ComponentToPrint.FloatValue(
                     "Fuel use",
                     c => c.As<BaseReactorComponent>().powerGenerator
-                          .FuelUse, isAutoBetter: false, unit: TextFormatter.LitersPerHour),
+                          .FuelUse, moreIsBetter: false, formatter: TextFormatter.LitersPerHour),
             }.Merge(BaseCapacitorComponent.CapacitorStats)
              .Merge(base.ComponentStats);
 

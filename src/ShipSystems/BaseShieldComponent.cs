@@ -72,15 +72,15 @@ namespace LORVEVEX.ShipSystems
                                               ShieldOrArmorIndex.BOTTOM),
                 FloatValue("Recharge rate",
                            c => c.As<BaseShieldComponent>()
-                                 .maxShieldRechargeRate, unit: TextFormatter.HitPointsPerSecond),
+                                 .maxShieldRechargeRate, formatter: TextFormatter.HitPointsPerSecond),
                 FloatValue("Power drain",
                            c => c.As<BaseShieldComponent>()
                                  .powerDrainAtMaxRechargeRate,
-                           isAutoBetter: false, unit: TextFormatter.KiloWatts),
+                           moreIsBetter: false, formatter: TextFormatter.KiloWatts),
                 FloatValue("Cooldown",
                            c => c.As<BaseShieldComponent>()
                                  .shieldCooldown,
-                           isAutoBetter: false, unit: TextFormatter.Seconds),
+                           moreIsBetter: false, formatter: TextFormatter.Seconds),
             }.Merge(base.ComponentStats);
 
         /// <summary>

@@ -45,6 +45,12 @@ namespace LORVEVEX.ShipSystems
         }
 
         /// <summary>
+        /// The turret's definition: the component itself carries the Guid and, as every grid
+        /// component does, the Icon.
+        /// </summary>
+        public BaseTurretComponent TurretDef => this;
+
+        /// <summary>
         /// The base call must run first, since it creates _connectedObject, which the following
         /// lines use.
         /// </summary>
@@ -55,7 +61,7 @@ namespace LORVEVEX.ShipSystems
             
             // Turrets on a player ship target outlaws, and turrets on any other ship target the
             // player. The hostile list is cleared so only this one race remains.
-            var race = transform.GetYoungestComponentInParents<RadarTarget>().race == Race.PLAYER ? Race.OUTLAW : Race.PLAYER;
+            var race = transform.GetYoungestComponentInParents<RadarTarget>().race == Race.PLAYER ? Race.PIRATES : Race.PLAYER;
             _connectedObject.GetComponent<TurretAI>().HostileRaces.Clear();
             _connectedObject.GetComponent<TurretAI>().HostileRaces.Add(race);
         }

@@ -158,7 +158,7 @@ namespace LORVEVEX.ShipSystems {
         public float SystemMessageDebounceTime => 3;
         public float CurrentSystemMessageDebounceTime { get; set; }
         public ShipClass ShipClass => shipClass;
-        public bool isStarship => shipClass != ShipClass.Fighter;
+        public bool isStarship => shipClass != ShipClass.FIGHTER;
 
         GameObject SystemMessageWithDebouncePoster.gameObject => base.gameObject;
 

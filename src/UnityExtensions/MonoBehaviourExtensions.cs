@@ -19,6 +19,14 @@ namespace UnityExtensions
             return InstantOptional<T>.FromNullable(func(go));
         }
         
+        /// <summary>
+        /// The same null-safe Select for any component, such as a Transform.
+        /// </summary>
+        public static InstantOptional<U> Select<T, U>(this T component, Func<T, U> func) where T : Component
+        {
+            return component == null ? InstantOptional<U>.Empty : InstantOptional<U>.FromNullable(func(component));
+        }
+
         public static IEnumerable<T> SelectMany<T>(this MonoBehaviour go, Func<MonoBehaviour, IEnumerable<T>> func)
         {
             if (go == null)

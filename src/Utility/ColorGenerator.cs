@@ -9,7 +9,7 @@ namespace LORVEVEX.Utility
         /// Evenly spaced hues from a random start. Example: 4 colours starting at 0.9 give 0.9,
         /// 0.15, 0.4, 0.65.
         /// </summary>
-        public static List<Color> GetColors(int colorCount, float saturation, float value)
+        public static List<Color> GetColors(int colorCount, float saturation = 1f, float value = 1f)
         {
             // A colorCount of 0 gives an infinite step but an empty list, because the loop never
             // runs.

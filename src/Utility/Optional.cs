@@ -441,6 +441,16 @@ namespace LORVEVEX.Utility
 
    public static class OptionalExtensions
    {
+      public static Optional<T> ToOptional<T>(this T value)
+      {
+         return Optional<T>.FromNullable(value);
+      }
+
+      public static InstantOptional<T> ToInstantOptional<T>(this T value)
+      {
+         return InstantOptional<T>.FromNullable(value);
+      }
+
       /// <summary>
       /// Shortcut for InstantOptional{T}.FromNullable(one.GetComponent{T})
       /// </summary>

@@ -1,4 +1,3 @@
-using LORVEVEX.LORVEVEXObject;
 using LORVEVEX.OuterSpace;
 using UnityEngine;
 

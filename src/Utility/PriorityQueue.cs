@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LORVEVEX.Common;
 using LORVEVEX.DamageRelated;
-using LORVEVEX.PlayerControl;
 using UnityEngine;
 
 namespace LORVEVEX.Utility

@@ -26,6 +26,41 @@ namespace LORVEVEX.Utility
       public V Value => value;
    }
 
+   /// <summary>
+   /// A Dictionary that Unity can serialize: it is stored as two parallel lists of keys and values.
+   /// </summary>
+   [Serializable]
+   public abstract class SerializableDictionary<TKey, TValue> : ISerializationCallbackReceiver
+   {
+      public Dictionary<TKey, TValue> dictionary = new Dictionary<TKey, TValue>();
+
+      [SerializeField]
+      private List<TKey> keys = new List<TKey>();
+      [SerializeField]
+      private List<TValue> values = new List<TValue>();
+
+      public static T New<T>() where T : SerializableDictionary<TKey, TValue>, new()
+      {
+         return new T();
+      }
+
+      public void OnBeforeSerialize()
+      {
+         keys = dictionary.Keys.ToList();
+         values = dictionary.Values.ToList();
+      }
+
+      public void OnAfterDeserialize()
+      {
+         // A key without a value (lists of unequal length) is dropped.
+         dictionary = new Dictionary<TKey, TValue>();
+         for (var i = 0; i < Math.Min(keys.Count, values.Count); i++)
+         {
+            dictionary[keys[i]] = values[i];
+         }
+      }
+   }
+
    public static class MapHelper
    {
       /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Linq;
-using LORVEVEX.LORVEVEXObject;
 using LORVEVEX.AI;
 using LORVEVEX.Common;
 using LORVEVEX.ShipSystems;

@@ -3,7 +3,6 @@ using LORVEVEX.DamageRelated;
 using LORVEVEX.ShipSystems;
 using LORVEVEX.ShipSystems.Weapons;
 using LORVEVEX.UnityExtensions;
-using LORVEVEX.UnityExtensions.FluentBehavior;
 using UnityEngine;
 
 namespace LORVEVEX.AI.Behaviors
@@ -108,7 +107,7 @@ namespace LORVEVEX.AI.Behaviors
         {
             // A fresh aim error is rolled so the next run has to zero in again.
             this.baseAimError = InitAimError();
-            this.ai.Guns.CeaseFire(force: true);
+            this.ai.Guns.CeaseFire(recursive: true);
             this.ai.Guns.StopLaunchingMissile();
             this.ai.Steering.autopilotCourse = null;
             this.ai.Steering.stopGoingForward();
@@ -127,10 +126,10 @@ namespace LORVEVEX.AI.Behaviors
         private void Attack()
         {
             ai.Guns.StopLaunchingMissile();
-            if (targetShip == null || targetShip.CurrentStatus != KnownObject.Status.Ok)
+            if (targetShip == null || targetShip.CurrentStatus != DetectionStatus.Acquired)
             {
                 ai.trace(this, "no target, giving up.");
-                this.ai.Guns.CeaseFire(force: true);
+                this.ai.Guns.CeaseFire(recursive: true);
                 return;
             }
 
@@ -145,7 +144,7 @@ namespace LORVEVEX.AI.Behaviors
             {
                 ai.trace(this, $"Not facing target, using autopilot ");
                 ai.Steering.autopilotCourse = ai.transform.Towards(targetShip.EffectivePosition);
-                this.ai.Guns.CeaseFire(force: true);
+                this.ai.Guns.CeaseFire(recursive: true);
                 return;
             }
 
@@ -214,7 +213,7 @@ namespace LORVEVEX.AI.Behaviors
             else
             {
                 ai.trace(this, "not firing");
-                ai.Guns.CeaseFire(force: true);
+                ai.Guns.CeaseFire(recursive: true);
                 if (ai.Guns.MissileToFire != null)
                 {
                     if (ai.Guns.MissileToFire.MissileData.IsDumbFire)
@@ -227,7 +226,7 @@ namespace LORVEVEX.AI.Behaviors
             var missile = ai.Guns.MissileToFire;
             if (missile == null)
             {
-                ai.Guns.SelectNextMissile(skipAnyWithOneShot: false);
+                ai.Guns.SelectNextMissile();
                 missile = ai.Guns.MissileToFire;
             }
 

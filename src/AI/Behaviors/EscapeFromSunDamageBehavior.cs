@@ -1,5 +1,4 @@
 using LORVEVEX.DamageRelated;
-using LORVEVEX.UnityExtensions.FluentBehavior;
 using UnityEngine;
 
 namespace LORVEVEX.AI.Behaviors

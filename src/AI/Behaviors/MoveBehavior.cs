@@ -81,7 +81,7 @@ namespace LORVEVEX.AI.Behaviors
         private bool InsertMoveOrderToAvoidWarpObstacleIfNecessary(Vector3 destination)
         {
             var obstacle = ai.Steering.FindObstacleForWarp(destination);
-            if(obstacle.result != WarpObstacleResult.Result.NO_OBSTACLE)
+            if(obstacle.result != ObstacleResult.NO_OBSTACLE)
             {
                 ai.trace(this, "Inserting waypoint to avoid " + obstacle.DebugName);
                 const float RADIUS_INCREMENT = 5000.0f;

@@ -6,7 +6,6 @@ using LORVEVEX.AI;
 using LORVEVEX.AI.Behaviors;
 using LORVEVEX.AI.Behaviors.Common;
 using LORVEVEX.AI.Orders;
-using LORVEVEX.AI.StarshipAIs;
 using LORVEVEX.Common;
 using LORVEVEX.DamageRelated;
 using LORVEVEX.OuterSpace;
@@ -310,7 +309,7 @@ public class CommandDemoExplorerShipAI : StarshipAI
     /// </summary>
     void SendMessage(CommandDemoExplorerCommsMessageId messageId)
     {
-        if (messageId == CommandDemoExplorerCommsMessageId.NONE)
+        if (messageId == CommandDemoExplorerCommsMessageId.NO_MESSAGE)
             return;
         var missionMessage = GetComponent<CommandDemoExplorerCommsMessageHolder>().messages.FirstOrDefault(m => m.id == messageId);
         if (missionMessage == null)

@@ -4,13 +4,11 @@ using LORVEVEX.Common;
 using LORVEVEX.Menu;
 using LORVEVEX.UnityExtensions;
 using LORVEVEX.Utility;
-using LORVEVEX.Variables;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Utility;
 
 namespace LORVEVEX.ScenarioSpecific.WaveSpawning
 {
@@ -43,7 +41,7 @@ namespace LORVEVEX.ScenarioSpecific.WaveSpawning
         Coroutine coroutine;
 
         public bool IsInvoked => isInvoked;
-        public int ShipCount => type == AttackWaveInstructionType.SPAWN_SHIP ? spawnCount : 0;
+        public int ShipCount => type == AttackWaveInstructionType.SPAWN_OBJECT ? spawnCount : 0;
         /// <summary>
         /// For example, 5 ships become 3 on easy (ceil of 2.5) and 6 on hard (ceil of 6.0).
         /// </summary>
@@ -66,7 +64,7 @@ namespace LORVEVEX.ScenarioSpecific.WaveSpawning
         public void Invoke(AttackWaveSpawner spawner, List<Transform> spawnedShips)
         {
             isInvoked = true;
-            if (type == AttackWaveInstructionType.SPAWN_SHIP)
+            if (type == AttackWaveInstructionType.SPAWN_OBJECT)
             {
                 // A non-null coroutine marks a spawn in progress. The callback clears it so
                 // IsComplete can pass.

@@ -2,7 +2,6 @@ using LORVEVEX.AI;
 using LORVEVEX.Common;
 using LORVEVEX.DamageRelated;
 using LORVEVEX.UnityExtensions;
-using LORVEVEX.Variables;
 using System;
 using System.Collections.Generic;
 using System.Linq;

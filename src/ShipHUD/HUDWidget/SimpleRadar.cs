@@ -91,7 +91,7 @@ namespace LORVEVEX.ShipHUD.HUDWidget
         {
             // Only alerts with this identifier that target the player's steering transform become
             // missile blips; the alert owner is tracked as the missile.
-            if (alert.id != Alert.Identifier.ALERT_ORIGIN_MOVED)
+            if (alert.id != AlertID.MISSILE)
             {
                 return;
             }
@@ -307,7 +307,7 @@ namespace LORVEVEX.ShipHUD.HUDWidget
             var baseColor = RaceColor.ForKnownObject(ko);
             // Order matters: an Unknown status keeps the race colour even with a ghost position,
             // and Detected overrides it with magenta before the ghost fade is checked.
-            if (ko.CurrentStatus == DetectionStatus.Unknown)
+            if (ko.CurrentStatus == DetectionStatus.NotDetected)
             {
                 return baseColor;
             }

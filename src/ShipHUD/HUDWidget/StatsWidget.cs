@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using LORVEVEX.Common;
 using LORVEVEX.Controllers;
-using LORVEVEX.DamageRelated.Damage;
+using static LORVEVEX.DamageRelated.Damage;
 using LORVEVEX.OuterSpace;
 using LORVEVEX.ShipSystems;
 using LORVEVEX.Utility;

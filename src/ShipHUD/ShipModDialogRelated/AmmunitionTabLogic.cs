@@ -33,7 +33,7 @@ public class AmmunitionTabLogic : ShipModDialogTab
     /// Re-evaluated on every access, so it always reflects the current steering component's guns;
     /// empty when the ship has no steering or no guns.
     /// </summary>
-    private Utility.Optional<ShipSystems.Inventory.SimpleCargoBay> MissileBay =>
+    private LORVEVEX.Utility.Optional<ShipSystems.Inventory.SimpleCargoBay> MissileBay =>
         EquipmentGrids.FindComponent<ShipSystems.Steering>()
             .FlatSelect(s => s.MyGuns)
             .Select(g => g.MissileBay);

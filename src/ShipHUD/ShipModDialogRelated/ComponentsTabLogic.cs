@@ -63,7 +63,7 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
             var piece = this.componentImages[componentImage];
             var flags = this.Vendor == null ? null : this.CreateTradeInValueStatForComponent(piece);
 
-            this.shipModDialog.ShowDescription(piece.Description(tradeInFor: flags));
+            this.shipModDialog.ShowDescription(piece.Description(additionalStats: flags));
             this.shipModDialog.RefreshPowerAnalysis();
         }
 
@@ -125,7 +125,7 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
             {
                 // A vendor item dragged back over the vendor list shows a non-accepting highlight
                 // and clears the text. Dropping it there fails silently.
-                this.vendorComponentContainerHighlight.ShowHighlight(show: false);
+                this.vendorComponentContainerHighlight.ShowHighlight(isPositive: false);
                 this.shipModDialog.ComponentDescriptionText.text = "";
             }
             else
@@ -135,7 +135,7 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
                 if (!price.HasValue)
                 {
                     this.shipModDialog.ComponentDescriptionText.text = "Cannot sell this component here.";
-                    this.vendorComponentContainerHighlight.ShowHighlight(show: false);
+                    this.vendorComponentContainerHighlight.ShowHighlight(isPositive: false);
                 }
                 else
                 {
@@ -464,7 +464,7 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
 
                 this.shipModDialog.ComponentDescriptionText.text = dropInfo.ReplacesComponent != null
                                                        ? dropInfo.ReplacesComponent.Description(draggedGridComponent,
-                                                           tradeInFor: this.CreateTradeInValueStatForComponent(dropInfo.ReplacesComponent))
+                                                           additionalStats: this.CreateTradeInValueStatForComponent(dropInfo.ReplacesComponent))
                                                        : "";
 
                 this.shipModDialog.RefreshPowerAnalysis(draggedGridComponent, dropInfo.ReplacesComponent);
@@ -647,11 +647,7 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
                    .Select(price => new ComponentToPrint(
                                "Trade-in value",
                                eq => price,
-                               initializeOnlyIf: null,
-                               displayedAsIs: true,
-                               displayedAsInteger: false,
-                               convertToString: ignored => TextFormatter.FormatPriceValue(price),
-                               valueDisplayOverride: null
+                               formatter: ignored => TextFormatter.FormatPriceValue(price)
                            ))
                    .ToSingleArray();
 

@@ -76,7 +76,7 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated {
             }
         }
 
-        public void ShowHighlight(bool isPositive) {
+        public void ShowHighlight(bool isPositive = true) {
             targetAlpha = maxAlpha;
             // The colour changes at once; only alpha is animated.
             currentColor = isPositive ? positiveColor : negativeColor;

@@ -244,7 +244,7 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
 				      .Where(c => c.UpdateCallback != null)
 				      .ForEach(c =>
 				               {
-					               c.UpdateCallback(c);
+					               c.UpdateCallback.Invoke(c);
 					               UpdateCustomAction(c);
 				               });
 			}
@@ -414,13 +414,13 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
 
 					                             // InitCallback runs every time the list is rebuilt,
 					                             // that is on every redraw, not once per action.
-					                             c.InitCallback(c);
+					                             c.InitCallback.Invoke(c);
 
 					                             customActionButton.onClick.AddListener(() =>
 					                                                                    {
 						                                                                    RootLogic
 							                                                                    .PlayButtonClickSound();
-						                                                                    c.Callback(c);
+						                                                                    c.Callback.Invoke(c);
 						                                                                    // A full redraw follows each action, because actions
 						                                                                    // may change credits, cargo or equipment.
 						                                                                    RedrawDialog();
@@ -481,7 +481,7 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
 			componentDescriptionText.text = reason;
 		}
 
-		public void FailDrop(string reason)
+		public void FailDrop(string reason = "")
 		{
 			PlaySound(dropFailedSound);
 			componentDescriptionText.text = reason;
@@ -786,54 +786,54 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
 				        {
 					        new ComponentToPrint("Power generation",
 					                             a => a.As<PowerAnalysisStats>().MaxGenerationRate,
-					                             format: TextFormatter.KiloWatts,
+					                             formatter: TextFormatter.KiloWatts,
 					                             comparer: ComponentToPrint.FloatComparer,
-					                             nonNegative: true, fieldShowsPowerShip: false),
+					                             moreIsBetter: true),
 					        new ComponentToPrint("Maximum charge",
 					                             a => a.As<PowerAnalysisStats>().storages.Sum(ps => ps.MaxSource),
-					                             format: TextFormatter.KiloWatts,
+					                             formatter: TextFormatter.KiloWatts,
 					                             comparer: ComponentToPrint.FloatComparer,
-					                             nonNegative: true, fieldShowsPowerShip: false),
+					                             moreIsBetter: true),
 					        new ComponentToPrint("Maximum discharge",
 					                             a => a.As<PowerAnalysisStats>().storages.Sum(ps => ps.MaxDrain),
-					                             format: TextFormatter.KiloWatts,
+					                             formatter: TextFormatter.KiloWatts,
 					                             comparer: ComponentToPrint.FloatComparer,
-					                             nonNegative: true, fieldShowsPowerShip: false),
+					                             moreIsBetter: true),
 					        new ComponentToPrint("Maximum load",
 					                             a => a.As<PowerAnalysisStats>().consumers.SumOrZero(c => c.ComponentPowerDrain),
-					                             format: TextFormatter.KiloWatts,
+					                             formatter: TextFormatter.KiloWatts,
 					                             comparer: ComponentToPrint.FloatComparer,
-					                             nonNegative: false, fieldShowsPowerShip: false),
+					                             moreIsBetter: false),
 					        new ComponentToPrint("Max speed",
 					                             a => a.As<PowerAnalysisStats>().maxSpeed,
-					                             format: TextFormatter.Rounding,
+					                             formatter: TextFormatter.Rounding,
 					                             comparer: ComponentToPrint.FloatComparer,
-					                             nonNegative: true, fieldShowsPowerShip: false),
+					                             moreIsBetter: true),
 					        new ComponentToPrint("Max warp speed",
 					                             a => a.As<PowerAnalysisStats>().maxWarpSpeed,
-					                             format: null,
+					                             formatter: null,
 					                             comparer: ComponentToPrint.IntComparer,
-					                             nonNegative: true, fieldShowsPowerShip: false),
+					                             moreIsBetter: true),
 					        new ComponentToPrint("Limited by",
 					                             a => a.As<PowerAnalysisStats>().warpSpeedLimitReason,
-					                             format: null,
+					                             formatter: null,
 					                             comparer: null,
-					                             nonNegative: true, fieldShowsPowerShip: false),
+					                             moreIsBetter: true),
 					        new ComponentToPrint("Guns DPS",
 					                             a => a.As<PowerAnalysisStats>().guns.SumOrZero(c => c.DamagePerSecond),
-					                             format: TextFormatter.HitPointsPerSecond,
+					                             formatter: TextFormatter.HitPointsPerSecond,
 					                             comparer: ComponentToPrint.FloatComparer,
-					                             nonNegative: true, fieldShowsPowerShip: false),
+					                             moreIsBetter: true),
 					        new ComponentToPrint("Shield strength",
 					                             a => a.As<PowerAnalysisStats>().shields.SumOrZero(s => s.HitPointsTotal),
-					                             format: TextFormatter.HitPoints,
+					                             formatter: TextFormatter.HitPoints,
 					                             comparer: ComponentToPrint.FloatComparer,
-					                             nonNegative: true, fieldShowsPowerShip: false),
+					                             moreIsBetter: true),
 					        new ComponentToPrint("Mass",
 					                             a => a.As<PowerAnalysisStats>().mass,
-					                             format: TextFormatter.Tons,
+					                             formatter: TextFormatter.Tons,
 					                             comparer: ComponentToPrint.FloatComparer,
-					                             nonNegative: false, fieldShowsPowerShip: false)
+					                             moreIsBetter: false)
 				        };
 			}
 
@@ -876,7 +876,7 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
 			}
 		}
 
-		public void RefreshPowerAnalysis(EquipmentGrids grids, [CanBeNull] EquipmentGridComponent altComponent, [CanBeNull] EquipmentGridComponent componentToReplace)
+		public void RefreshPowerAnalysis(EquipmentGrids grids, [CanBeNull] EquipmentGridComponent altComponent = null, [CanBeNull] EquipmentGridComponent componentToReplace = null)
 		{
 			// This requires a NamedObject on grids; otherwise it throws.
 			var shipName = grids.GetComponent<NamedObject>().displayName;
@@ -897,7 +897,7 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
 			powerAnalysisText.text += StatPrinter.PrintStatsFor(currentStats, altStats, null, true);
 		}
 
-		public void RefreshPowerAnalysis([CanBeNull] EquipmentGridComponent altComponent, [CanBeNull] EquipmentGridComponent componentToReplace)
+		public void RefreshPowerAnalysis([CanBeNull] EquipmentGridComponent altComponent = null, [CanBeNull] EquipmentGridComponent componentToReplace = null)
 		{
 			RefreshPowerAnalysis(EquipmentGrids, altComponent, componentToReplace);
 		}

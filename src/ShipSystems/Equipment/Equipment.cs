@@ -3,7 +3,6 @@ using UnityEngine;
 using LORVEVEX.Utility;
 using System;
 using LORVEVEX.DamageRelated;
-using LORVEVEX.Loot;
 using LORVEVEX.ShipSystems.Power;
 using LORVEVEX.UnityExtensions;
 
@@ -37,9 +36,23 @@ namespace LORVEVEX.ShipSystems.Equipment
         Vector3 worldPosition();
     }
 
+    /// <summary>
+    /// Marks the functions a grid component can have; every equipment interface extends it.
+    /// </summary>
+    public interface EquipmentGridFunctionalComponent
+    {
+    }
+
     public interface PowerGeneratorComponent : EquipmentGridFunctionalComponent, IHasGuiName
     {
         LORVEVEX.ShipSystems.Power.PowerGenerator PowerGenerator();
+    }
+
+    /// <summary>
+    /// A reactor both generates and stores power.
+    /// </summary>
+    public interface ReactorComponent : PowerGeneratorComponent, PowerStorageComponent
+    {
     }
 
     public interface IHasGuiName

@@ -28,7 +28,7 @@ namespace LORVEVEX.ShipSystems.Equipment
         public virtual List<ComponentToPrint> ComponentStats => new List<ComponentToPrint>()
         {
             new ComponentToPrint("Mass", c => c.As<EquipmentGridComponent>().mass,
-                    format: TextFormatter.Tons, comparer: ComponentToPrint.FloatComparer)
+                    formatter: TextFormatter.Tons, comparer: ComponentToPrint.FloatComparer)
         };
 
         public string GuiName => guiName;

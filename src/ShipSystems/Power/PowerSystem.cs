@@ -195,7 +195,7 @@ namespace LORVEVEX.ShipSystems.Power
                         var allCellsEmpty = storages.All(s => !s.IsActive || s.RelativeCurrentPowerLevel() < 0.1f);
                         if (allCellsEmpty)
                         {
-                            this.PostSystemMessage("Low power", false);
+                            ((SystemMessageWithDebouncePoster) this).PostSystemMessage("Low power", false);
                         }
                     }
 

@@ -41,13 +41,13 @@ namespace LORVEVEX.ShipSystems.Weapons
                 ComponentToPrint.FloatValue("Explosion radius",
                         m => m.As<BaseMissile>().MissileData.bullet.explosionRadius),
                 ComponentToPrint.FloatValue("Range", m => m.As<BaseMissile>().CalcMaxRange(),
-                        tmplt: v => $"{v:N0}"),
+                        formatter: v => $"{v:N0}"),
                 ComponentToPrint.FloatValue("Reload time", m => m.As<BaseMissile>().missileData.loadingTime, null, false,
-                        tmplt: v => $"{v:N1}s"),
+                        formatter: v => $"{v:N1}s"),
                 ComponentToPrint.FloatValue("Lock-on time", m => m.As<BaseMissile>().CalcMinLockOnTime(), null, false,
-                        tmplt: v => $"{v:N1}s"),
+                        formatter: v => $"{v:N1}s"),
                 ComponentToPrint.FloatValue("Agility score", m => m.As<BaseMissile>().CalcManeuverabilityScore(),
-                        tmplt: v => $"{v:N0}")
+                        formatter: v => $"{v:N0}")
             };
 
         public T As<T>() where T : class, IHasComponentStats

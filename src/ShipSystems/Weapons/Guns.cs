@@ -11,6 +11,7 @@ using LORVEVEX.ShipHUD.SystemMessages;
 using UnityExtensions;
 using LORVEVEX.ShipSystems.Equipment;
 using LORVEVEX.DamageRelated;
+using LORVEVEX.Utility;
 
 
 namespace LORVEVEX.ShipSystems.Weapons

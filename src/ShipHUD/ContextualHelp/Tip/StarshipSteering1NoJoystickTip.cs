@@ -12,7 +12,7 @@ namespace LORVEVEX.ShipHUD.ContextualHelp.Tip
         /// </summary>
         protected override bool AppearCondition()
         {
-            return Utility.EntityManagers.Instance.PlayerIsUsingStarshipControls &&
+            return LORVEVEX.Utility.EntityManagers.Instance.PlayerIsUsingStarshipControls &&
                    !RootLogic.Player.controllers.Joysticks.Any();
         }
 

@@ -13,7 +13,7 @@ namespace LORVEVEX.ShipHUD.ContextualHelp.Tip
 
             // With no player ship the value falls back to 0, which fails the 0.1 threshold, so the
             // tip stays hidden.
-            return Utility.EntityManagers.Instance.PlayerShipInstant
+            return LORVEVEX.Utility.EntityManagers.Instance.PlayerShipInstant
                 .Select(ps => ps.GetComponent<ShipSystems.Steering>())
                 .Select(s => s.gForce())
                 .OrElse(0f) > 0.1f;

@@ -11,7 +11,7 @@ namespace LORVEVEX.ShipHUD.ContextualHelp.Tip
         /// </summary>
         protected override bool AppearCondition()
         {
-            return Utility.EntityManagers.Instance.PlayerShipInstant
+            return LORVEVEX.Utility.EntityManagers.Instance.PlayerShipInstant
                 .Select(s => s.GetComponent<DamageRelated.Damage>())
                 .Select(d => d.Attackers.Any())
                 .OrElse(false);

@@ -10,7 +10,7 @@ namespace LORVEVEX.ShipHUD.ContextualHelp.Tip
         /// </summary>
         protected override bool AppearCondition()
         {
-            return Utility.EntityManagers.Instance.PlayerShipInstant
+            return LORVEVEX.Utility.EntityManagers.Instance.PlayerShipInstant
                 .Select(ps => ps.GetComponent<ShipSystems.Targeting>())
                 .Select(t => t.Target != null)
                 .OrElse(false);

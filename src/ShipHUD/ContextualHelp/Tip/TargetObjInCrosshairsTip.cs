@@ -12,7 +12,7 @@ namespace LORVEVEX.ShipHUD.ContextualHelp.Tip
         /// </summary>
         protected override bool AppearCondition()
         {
-            var em = Utility.EntityManagers.Instance;
+            var em = LORVEVEX.Utility.EntityManagers.Instance;
             if (!em.PlayerShipPresent)
                 return false;
 

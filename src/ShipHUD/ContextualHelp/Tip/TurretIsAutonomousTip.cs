@@ -12,7 +12,7 @@ namespace LORVEVEX.ShipHUD.ContextualHelp.Tip
         /// </summary>
         protected override bool AppearCondition()
         {
-            var attackerInRange = Utility.EntityManagers.Instance.PlayerShipInstant
+            var attackerInRange = LORVEVEX.Utility.EntityManagers.Instance.PlayerShipInstant
                 .Select(s => s.GetComponent<DamageRelated.Damage>())
                 .Select(d => d.Attackers.Any())
                 .OrElse(false);
@@ -20,7 +20,7 @@ namespace LORVEVEX.ShipHUD.ContextualHelp.Tip
             if (!attackerInRange)
                 return false;
 
-            var isStarship = Utility.EntityManagers.Instance.PlayerShipInstant
+            var isStarship = LORVEVEX.Utility.EntityManagers.Instance.PlayerShipInstant
                 .Select(ps => ps.GetComponent<ShipSystems.Steering>())
                 .Select(st => st.isStarship)
                 .OrElse(false);
@@ -28,7 +28,7 @@ namespace LORVEVEX.ShipHUD.ContextualHelp.Tip
             if (!isStarship)
                 return false;
 
-            var turret = Utility.EntityManagers.Instance.PlayerShipInstant
+            var turret = LORVEVEX.Utility.EntityManagers.Instance.PlayerShipInstant
                 .SelectMany(ps => ps.GetComponentsInChildren<TurretAI>());
 
             // This guard is needed because All() on an empty sequence returns true, which would
@@ -36,7 +36,7 @@ namespace LORVEVEX.ShipHUD.ContextualHelp.Tip
             if (!turret.Any())
                 return false;
 
-            return Utility.EntityManagers.Instance.PlayerShipInstant
+            return LORVEVEX.Utility.EntityManagers.Instance.PlayerShipInstant
                 .SelectMany(ps => ps.GetComponentsInChildren<TurretAI>())
                 .All(ai => ai.TurretMode == TurretMode.DefendShip);
         }

@@ -13,7 +13,7 @@ namespace LORVEVEX.ShipHUD.ContextualHelp.Tip
             if (!base.AppearCondition())
                 return false;
             
-            return Utility.EntityManagers.Instance.PlayerShipInstant
+            return LORVEVEX.Utility.EntityManagers.Instance.PlayerShipInstant
                 .Select(ps => ps.GetComponent<ShipSystems.Steering>())
                 .Select(st => st.VendorInRange != null)
                 .OrElse(false);

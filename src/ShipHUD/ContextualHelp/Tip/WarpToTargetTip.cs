@@ -11,14 +11,14 @@ namespace LORVEVEX.ShipHUD.ContextualHelp.Tip
         /// </summary>
         protected override bool AppearCondition()
         {
-            if (!Utility.EntityManagers.Instance.PlayerShipPresent)
+            if (!LORVEVEX.Utility.EntityManagers.Instance.PlayerShipPresent)
                 return false;
 
-            var playerShip = Utility.EntityManagers.Instance.PlayerShip;
+            var playerShip = LORVEVEX.Utility.EntityManagers.Instance.PlayerShip;
             
             // With no target selected, Target is null and the following Select would dereference
             // it, so this assumes OrElse-style chaining short-circuits on a null target.
-            var minDistance = Utility.EntityManagers.Instance.PlayerShipInstant
+            var minDistance = LORVEVEX.Utility.EntityManagers.Instance.PlayerShipInstant
                 .Select(ps => ps.GetComponent<ShipSystems.Targeting>())
                 .Select(targeting => targeting.Target)
                 .Select(tgt => Vector3.Distance(tgt.EffectivePosition, playerShip.transform.position) > 10000f)
@@ -27,7 +27,7 @@ namespace LORVEVEX.ShipHUD.ContextualHelp.Tip
             if (!minDistance)
                 return false;
             
-            return Utility.EntityManagers.Instance.PlayerShipInstant
+            return LORVEVEX.Utility.EntityManagers.Instance.PlayerShipInstant
                 .Select(ps => ps.GetComponent<ShipSystems.Steering>())
                 .Select(st => !st.isWarping && st.isStarship && st.warpMaxSpeed > 0f)
                 .OrElse(false);
@@ -43,7 +43,7 @@ namespace LORVEVEX.ShipHUD.ContextualHelp.Tip
         /// </summary>
         protected override bool TipIsNoLongerNeededCondition()
         {
-            return Utility.EntityManagers.Instance.PlayerShipInstant
+            return LORVEVEX.Utility.EntityManagers.Instance.PlayerShipInstant
                 .Select(ps => ps.GetComponent<ShipSystems.Steering>())
                 .Select(st => st.isWarping)
                 .OrElse(false);
