@@ -1,4 +1,9 @@
 // The scene builders: one for each scene that the game loads by name, standing for the editor's scene files.
+// A builder is a static method marked [Scene("name")] anywhere in the host; each creates just the objects,
+// components and serialized values that the scene's scripts use.
+using System;
+using System.Linq;
+using System.Reflection;
 using LORVEVEX.Common;
 using LORVEVEX.ShipHUD;
 using Rewired.UI.ControlMapper;
@@ -6,12 +11,24 @@ using UnityEngine;
 using static Host.Build;
 
 namespace Host {
+	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+	public sealed class SceneAttribute : Attribute {
+		public readonly string Name;
+		public SceneAttribute(string name) { Name = name; }
+	}
+
 	public static partial class Scenes {
 		public static void RegisterAll() {
-			EngineHost.RegisterScene("root", Root);
+			Prefabs.Clear();
+			foreach (var method in typeof(Scenes).Assembly.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))
+				foreach (var scene in method.GetCustomAttributes<SceneAttribute>()) {
+					var build = (Action)Delegate.CreateDelegate(typeof(Action), method);
+					EngineHost.RegisterScene(scene.Name, build);
+				}
 		}
 
 		/// <summary>"root": RootLogic and ControlsGlyphMapper on "Root", the control mapper, the UI sounds.</summary>
+		[Scene("root")]
 		private static void Root() {
 			var root = Go("Root");
 			var mapper = Go("ControlMapper", root.transform).AddComponent<ControlMapper>();
