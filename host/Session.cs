@@ -114,11 +114,19 @@ namespace Host {
 		/// <summary>What the renderer would show: every active Text with its path, every active Image with its fill.</summary>
 		public static string Screen() {
 			var sb = new StringBuilder();
-			foreach (var text in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.isActiveAndEnabled))
+			foreach (var text in UnityEngine.Object.FindObjectsOfType<Text>().Where(Shown))
 				sb.AppendLine($"text {Path(text.transform)}: {text.text}");
-			foreach (var image in UnityEngine.Object.FindObjectsOfType<Image>().Where(i => i.isActiveAndEnabled))
+			foreach (var image in UnityEngine.Object.FindObjectsOfType<Image>().Where(Shown))
 				sb.AppendLine($"image {Path(image.transform)} fill {image.fillAmount.ToString("0.##", CultureInfo.InvariantCulture)}");
 			return sb.ToString();
+		}
+
+		/// <summary>A graphic is drawn when it is active and enabled and no canvas above it is switched off.</summary>
+		private static bool Shown(Graphic g) {
+			if (!g.isActiveAndEnabled) return false;
+			for (var t = g.transform; t != null; t = t.parent)
+				if (t.GetComponent<Canvas>() is Canvas c && !c.enabled) return false;
+			return true;
 		}
 
 		public static string Path(Transform t) => t.parent == null ? t.name : Path(t.parent) + "/" + t.name;

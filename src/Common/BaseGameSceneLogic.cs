@@ -69,7 +69,7 @@ namespace LORVEVEX.Common {
 
         public virtual void RestartScenario() {
             RootLogic.PlayButtonClickSound();
-            SceneManager.UnloadSceneAsync("Options");
+            SceneManager.UnloadSceneAsync(RootLogic.OptionsSceneName);
             // The loading scene is requested only after the mission scene has finished unloading,
             // so both never exist at once.
             SceneManager.UnloadSceneAsync(RootLogic.Instance.CurrentMissionName, UnloadSceneOptions.UnloadAllEmbeddedSceneObjects).completed += _op => {

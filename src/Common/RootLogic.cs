@@ -64,7 +64,7 @@ namespace LORVEVEX.Common {
                     CloseTopmostModal();
                 } 
                 else if (!SceneManager.GetSceneByName(WelcomeSceneName).isLoaded) {
-                    var sceneLogic = EntityManagers.Instance.SceneLogic;
+                    var sceneLogic = EntityManagers.Instance != null ? EntityManagers.Instance.SceneLogic : null;
                     if (sceneLogic != null) {
                         sceneLogic.DisableMouseSteering();
                     }
@@ -105,7 +105,7 @@ namespace LORVEVEX.Common {
                 RemoveModalFromStack(modal);
                 modal.DismissModal();
                 if (!ModalStack.Any()) {
-                    var sceneLogic = EntityManagers.Instance.SceneLogic;
+                    var sceneLogic = EntityManagers.Instance != null ? EntityManagers.Instance.SceneLogic : null;
                     if (sceneLogic != null) {
                         sceneLogic.EnableMouseSteering();
                     }
@@ -140,9 +140,9 @@ namespace LORVEVEX.Common {
             PlayButtonClickSound();
 
             SceneManager.LoadSceneAsync("welcome", LoadSceneMode.Additive);
-            var optionsScene = SceneManager.GetSceneByName("Options");
+            var optionsScene = SceneManager.GetSceneByName(OptionsSceneName);
             if (optionsScene.isLoaded) {
-                SceneManager.UnloadSceneAsync("Options");
+                SceneManager.UnloadSceneAsync(OptionsSceneName);
             }
             SceneManager.UnloadSceneAsync(CurrentMissionName);
             if (SceneManager.GetSceneByName("td1 tutorial").isLoaded) {

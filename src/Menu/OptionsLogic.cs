@@ -107,7 +107,7 @@ namespace LORVEVEX.Menu
 		public void BackButtonHandler()
 		{
 			RootLogic.PlayButtonClickSound();
-			SceneManager.UnloadSceneAsync("Options");
+			SceneManager.UnloadSceneAsync(RootLogic.OptionsSceneName);
 		}
 
 		public void QuitButtonHandler()

@@ -108,7 +108,7 @@ namespace LORVEVEX.Menu
 		public void CheckNewVersionButtonHandler()
 		{
 			RootLogic.PlayButtonClickSound();
-			Process.Start(versionCheckUrl);
+			Process.Start(new ProcessStartInfo(versionCheckUrl) { UseShellExecute = true });
 		}
 
 		public void OptionsHandler()

@@ -61,7 +61,7 @@ namespace UnityEngine {
 			go.transform.localScl = src.transform.localScl;
 			map[src.transform] = go.transform;
 			foreach (var c in src.components.Where(c => !(c is Transform) && !c.destroyed)) {
-				var copy = (Component)Activator.CreateInstance(c.GetType(), true);
+				var copy = (Component)Construct(c.GetType());
 				go.Attach(copy);
 				if (c is Behaviour b) ((Behaviour)copy).SetEnabledSilently(b.enabled);
 				map[c] = copy;
@@ -99,6 +99,17 @@ namespace UnityEngine {
 				}
 				if (t.IsClass && t.IsSerializable && !(value is string) && !(value is Object) && !(value is System.Collections.IEnumerable)) FillDefaults(value, depth + 1);
 			}
+		}
+
+		/// <summary>A new object of the type, as Unity makes one: a class with no parameterless constructor is made
+		/// without running its own constructors (only those of its base classes that have one).</summary>
+		internal static object Construct(Type type) {
+			const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+			if (type.GetConstructor(any, null, Type.EmptyTypes, null) != null) return Activator.CreateInstance(type, true);
+			var o = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+			for (var t = type.BaseType; t != null; t = t.BaseType)
+				if (t.GetConstructor(any, null, Type.EmptyTypes, null) is ConstructorInfo ctor) { ctor.Invoke(o, null); break; }
+			return o;
 		}
 
 		private static bool IsStub(Type t) => t.Assembly == typeof(Object).Assembly || t.Assembly.GetName().Name == "Assets";
@@ -145,7 +156,7 @@ namespace UnityEngine {
 				return list;
 			}
 			if (type.IsSerializable && !(value is IDictionary)) {
-				var copy = type.IsValueType ? value : Activator.CreateInstance(type, true);
+				var copy = type.IsValueType ? value : Construct(type);
 				if (copy == null) return value;
 				foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 					if (!f.IsNotSerialized) f.SetValue(copy, CopyValue(f.GetValue(value), remap, depth + 1));

@@ -70,7 +70,7 @@ namespace UnityEngine {
 				ReplaceTransform(new RectTransform());
 				return transform;
 			}
-			var c = (Component)Activator.CreateInstance(type, true);
+			var c = (Component)Cloner.Construct(type);
 			Attach(c);
 			Engine.ComponentAdded(c);
 			return c;
@@ -101,22 +101,14 @@ namespace UnityEngine {
 		}
 
 		public static GameObject Find(string name) {
-			foreach (var scene in Engine.scenes.Where(s => s.isLoaded).ToList())
-				foreach (var root in scene.roots.ToList()) {
-					if (!root.activeSelf) continue;
-					if (name.StartsWith("/")) {
-						var path = name.Substring(1).Split(new[] { '/' }, 2);
-						if (root.name != path[0]) continue;
-						var found = path.Length == 1 ? root.transform : root.transform.Find(path[1]);
-						if (found != null && found.gameObject.activeInHierarchy) return found.gameObject;
-						continue;
-					}
-					foreach (var go in root.SelfAndDescendants(false)) {
-						if (!name.Contains("/")) { if (go.name == name) return go; continue; }
-						var f = go.transform.Find(name);
-						if (f != null && f.gameObject.activeInHierarchy) return f.gameObject;
-					}
-				}
+			bool rooted = name.StartsWith("/");
+			var path = name.Trim('/').Split('/');
+			foreach (var go in Engine.LiveObjects()) {
+				var t = go.transform;
+				int i = path.Length - 1;
+				while (i >= 0 && t != null && t.gameObject.name == path[i]) { t = t.parent; i--; }
+				if (i < 0 && (!rooted || t == null)) return go;
+			}
 			return null;
 		}
 	}
