@@ -462,11 +462,10 @@ namespace LORVEVEX.Controllers {
 
 
         /// <summary>
-        /// Whether the ship is actually a starship plays no part here. Without mouse steering,
-        /// flight uses the starship axes.
+        /// Starships fly on the starship axes; fighters on mouse look or the fighter axes.
         /// </summary>
         private bool ShouldSteerLikeStarship() {
-            return !EntityManagers.Instance.SceneLogic.MouseSteeringEnabled;
+            return steering.isStarship;
         }
 
         private float GetFighterThrottleValue() {

@@ -406,7 +406,7 @@ namespace LORVEVEX.ShipHUD.HUDWidget {
 
         private void UpdateSubsystemIcons(Damage dmg) {
             // Get the currently targeted subsystem, if any
-            var targetedSubsystem = Optional<Targeting>.Of(this.playerShipTargeting)
+            var targetedSubsystem = Optional<Targeting>.FromNullable(this.playerShipTargeting)
                 .Where(d => (this.displayObject == DisplayObject.TARGET) && !this.usedFromShipModDialog)
                 .Where(t => t.Target != null)
                 .Where(t => t.Target.RadarTarget == dmg.Components.RadarTarget)
@@ -414,7 +414,7 @@ namespace LORVEVEX.ShipHUD.HUDWidget {
                 .OrElse(null);
             // Only turret subsystems show crosshairs. Material subsystems get the targeted flag
             // only as always-show.
-            var targetedSubsystemKey = Optional<Damage.Subsystem>.Of(targetedSubsystem).Select(s => s.Key).OrElse(null);
+            var targetedSubsystemKey = Optional<Damage.Subsystem>.FromNullable(targetedSubsystem).Select(s => s.Key).OrElse(null);
 
             dmg.Subsystems.ForEach(subsystem => {
                 var isCurrentlyTargeted = targetedSubsystemKey == subsystem.Key;

@@ -39,7 +39,7 @@ namespace LORVEVEX.ShipSystems.Weapons
 		private float lastRangeCalculationTime;
 		private float missileLockStrength;
 		private bool firedSinceTriggerPressed;
-		private ChildGuns[] childGuns;
+		private ChildGuns[] childGuns = new ChildGuns[0];
 		
 
 		public event EventHandler<BaseMissile> RaiseMissileSelectedEvent;

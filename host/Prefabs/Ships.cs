@@ -1,0 +1,265 @@
+// The ships and what their guns and bays fire. A ship is built from a Hull (its figures) by BuildShip: the
+// components its scripts read on the root, a "Geometry" child with a unit-cube collider, the cockpit and nav
+// cameras, "Guns" with its barrels and missile emitters, and under "Components" one equipment part of each kind
+// (reactor, capacitor, thrusters, warp coil, shield, sensor, comms, guns). New ships: a new Hull and a Get line.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using LORVEVEX.AI;
+using LORVEVEX.Common;
+using LORVEVEX.DamageRelated;
+using LORVEVEX.ShipHUD;
+using LORVEVEX.ShipSystems;
+using LORVEVEX.ShipSystems.Equipment;
+using LORVEVEX.ShipSystems.Inventory;
+using LORVEVEX.ShipSystems.Power;
+using LORVEVEX.ShipSystems.Weapons;
+using LORVEVEX.Utility;
+using UnityEngine;
+using static Host.Build;
+
+namespace Host {
+	public static partial class Prefabs {
+		/// <summary>A ship's figures; rates are per second, as the inspector shows them.</summary>
+		public sealed class Hull {
+			public string Name;
+			public ShipClass Class;
+			public Vector3 Size;
+			public float Mass, Fuel, Hp;
+			public Dictionary<ShieldOrArmorIndex, float> Armor, Shield;
+			public float Generation, ReactorFuel, Storage, StorageRate, Capacitor;
+			public float MaxSpeed, Thrust, TurnRate, EngineDrain, EngineFuel;
+			public float AfterburnerSpeed, AfterburnerThrust, AfterburnerDrain, AfterburnerFuel, InertiaComp;
+			public float ShieldRecharge, ShieldDrain, WarpSpeed, WarpDistance, WarpDrain;
+			public float GunDamage, GunSpeed, GunCooldown, ShotEnergy;
+			public int Decoys;
+		}
+
+		private static Dictionary<ShieldOrArmorIndex, float> Facings(float value, int count) =>
+			Enum.GetValues(typeof(ShieldOrArmorIndex)).Cast<ShieldOrArmorIndex>().Take(count).ToDictionary(i => i, i => value);
+
+		public static readonly Hull FighterHull = new Hull {
+			Name = "Fighter", Class = ShipClass.FIGHTER, Size = new Vector3(8, 2, 10), Mass = 10, Fuel = 100, Hp = 100,
+			Armor = Facings(20, 2), Shield = Facings(40, 2),
+			Generation = 30, ReactorFuel = 0.2f, Storage = 100, StorageRate = 60, Capacitor = 50,
+			MaxSpeed = 100, Thrust = 50, TurnRate = 90, EngineDrain = 15, EngineFuel = 1,
+			AfterburnerSpeed = 200, AfterburnerThrust = 80, AfterburnerDrain = 45, AfterburnerFuel = 5, InertiaComp = 2,
+			ShieldRecharge = 5, ShieldDrain = 10, WarpSpeed = 2000, WarpDistance = 2000, WarpDrain = 60,
+			GunDamage = 5, GunSpeed = 400, GunCooldown = 0.2f, ShotEnergy = 1, Decoys = 10,
+		};
+
+		public static readonly Hull StarshipHull = new Hull {
+			Name = "Starship", Class = ShipClass.DESTROYER, Size = new Vector3(30, 10, 80), Mass = 500, Fuel = 1000, Hp = 1000,
+			Armor = Facings(200, 4), Shield = Facings(300, 4),
+			Generation = 200, ReactorFuel = 1, Storage = 1000, StorageRate = 400, Capacitor = 500,
+			MaxSpeed = 40, Thrust = 20, TurnRate = 15, EngineDrain = 80, EngineFuel = 4,
+			AfterburnerSpeed = 60, AfterburnerThrust = 10, AfterburnerDrain = 150, AfterburnerFuel = 10, InertiaComp = 1,
+			ShieldRecharge = 20, ShieldDrain = 60, WarpSpeed = 3000, WarpDistance = 3000, WarpDrain = 300,
+			GunDamage = 20, GunSpeed = 300, GunCooldown = 0.5f, ShotEnergy = 5, Decoys = 20,
+		};
+
+		public static GameObject Fighter => Get("Fighter", root => BuildShip(root, FighterHull));
+		public static GameObject Starship => Get("Starship", root => BuildShip(root, StarshipHull));
+		public static GameObject Bullet => Get("Bullet", BuildBullet);
+		public static GameObject MissileProjectile => Get("Missile", BuildMissileProjectile);
+		/// <summary>The missile as cargo: what a bay holds and a vendor sells; it fires MissileProjectile.</summary>
+		public static GameObject ViperMissile => Get("Viper VT", BuildViperMissile);
+		public static GameObject GunBarrel => Get("Gun barrel", root => BuildBarrel(root));
+
+		/// <summary>An equipment part of a hull on a prefab of its own, as a vendor sells it ("reactor", "gun", ...).</summary>
+		public static GameObject Part(Hull hull, string kind) =>
+			Get(hull.Name + " " + kind, root => AddPart(root, hull, kind));
+
+		private static EquipmentGridComponent AddPart(GameObject go, Hull hull, string kind) => Parts.Single(p => p.kind == kind).add(go, hull);
+
+		/// <summary>Places a copy of a ship prefab in the scene being built, as the editor places a prefab instance.</summary>
+		public static GameObject PlaceShip(GameObject prefab, string name, Race race, Vector3 position) {
+			var ship = UnityEngine.Object.Instantiate(prefab, position, Quaternion.identity);
+			ship.name = name;
+			ship.GetComponent<RadarTarget>().race = race;
+			ship.GetComponent<NamedObject>().displayName = name;
+			ship.GetComponent<SpaceShip>().Set("prefab", prefab.transform);
+			return ship;
+		}
+
+		private static readonly Mesh cube = CubeMesh();
+		/// <summary>The placeholder art: a unit cube, wound clockwise seen from outside so raycasts hit it.</summary>
+		public static Mesh UnitCube => cube;
+
+		private static Mesh CubeMesh() {
+			var vertices = new List<Vector3>();
+			var triangles = new List<int>();
+			foreach (var (n, u, v) in new[] {
+				(Vector3.right, Vector3.up, Vector3.forward), (-Vector3.right, Vector3.forward, Vector3.up),
+				(Vector3.up, Vector3.forward, Vector3.right), (-Vector3.up, Vector3.right, Vector3.forward),
+				(Vector3.forward, Vector3.right, Vector3.up), (-Vector3.forward, Vector3.up, Vector3.right) }) {
+				int a = vertices.Count;
+				vertices.AddRange(new[] { n - u - v, n + u - v, n + u + v, n - u + v }.Select(p => p * 0.5f));
+				triangles.AddRange(new[] { a, a + 1, a + 2, a, a + 2, a + 3 });
+			}
+			return new Mesh { name = "Cube", vertices = vertices.ToArray(), triangles = triangles.ToArray() };
+		}
+
+		/// <summary>A child "Geometry" holding the ship's or object's collider and renderer, scaled to size.</summary>
+		public static GameObject Geometry(Transform parent, Vector3 size) {
+			var geometry = Go("Geometry", parent);
+			geometry.transform.localScale = size;
+			geometry.Add<MeshCollider>(new { sharedMesh = cube });
+			geometry.Add<MeshRenderer>();
+			return geometry;
+		}
+
+		public static AnimationCurve Curve(params float[] timeValuePairs) {
+			var curve = new AnimationCurve();
+			for (int i = 0; i + 1 < timeValuePairs.Length; i += 2) curve.AddKey(timeValuePairs[i], timeValuePairs[i + 1]);
+			return curve;
+		}
+
+		private static void BuildShip(GameObject root, Hull h) {
+			root.Add<Rigidbody>(new { mass = h.Mass, useGravity = false });
+			root.Add<NamedObject>(new { displayName = h.Name });
+			root.Add<RadarTarget>(new {
+				race = Race.PIRATES, mapIcon = Sprite(h.Name), noise = h.Mass * 10, detectionDifficulty = 10,
+				acquireDifficulty = 20, semiDetectionDifficulty = 2,
+			});
+			root.Add<Damage>(new { initialHp = h.Hp, initialArmor = Dictionary(h.Armor) });
+			root.Add<DamageOverlayData>();
+			root.Add<PowerSystem>();
+			root.Add<PIDController>(new { pTerm = 2f, dTerm = 1f, iTerm = 0.01f });
+
+			Geometry(root.transform, h.Size);
+			var cockpit = Go("Cockpit", root.transform, new Vector3(0, h.Size.y, h.Size.z / 4));
+			var nav = Go("Nav Camera", root.transform).Add<NavCamera>();
+			var decoys = Go("Decoy Launcher", root.transform, new Vector3(0, 0, -h.Size.z / 2)).Add<ParticleSystem>();
+			decoys.gameObject.Add<AudioSource>();
+			root.Add<Steering>(new {
+				mainCamera = cockpit, fuelCapacity = h.Fuel, shipClass = h.Class, navCamera = nav, steeringPowerPriority = 1,
+				externalCameraOffset = new Vector3(0, h.Size.y * 2, -h.Size.z * 2), decoyEmitter = decoys,
+				decoyPower = 0.5f, decoyCooldown = 1f, initialDecoyCount = h.Decoys,
+			});
+			root.Add<Sensor>();
+
+			var guns = Go("Guns", root.transform, new Vector3(0, 0, h.Size.z / 2));
+			var bay = guns.Add<SimpleCargoBay>(new {
+				maxVolume = 20f, initialItems = new List<SimpleCargoBay.InitiallyStoredItem> {
+					new SimpleCargoBay.InitiallyStoredItem { item = ViperMissile.GetComponent<BaseMissile>(), count = 6 } },
+			});
+			foreach (var x in new[] { -1f, 1f })
+				Go("Missile Emitter", guns.transform, new Vector3(x * h.Size.x / 4, -h.Size.y / 2, 0)).tag = "Missile Emitter";
+			root.Add<Targeting>();
+			guns.Add<Guns>(new { targeting = root, gunsPowerPriority = 2, missileBay = bay });
+			root.GetComponent<Targeting>().Set("guns", guns);
+
+			var container = Go("Components", root.transform);
+			var hardpoints = new[] { -1f, 1f }.Select(x => Go("Hardpoint", root.transform, new Vector3(x * h.Size.x / 2, 0, h.Size.z / 2))
+				.Add<Hardpoint>(new { type = HardpointType.Gun, size = HardpointSize.S, children = new Hardpoint[0], guiName = x < 0 ? "Left gun" : "Right gun" }))
+				.ToArray();
+			foreach (var (kind, _) in Parts.Where(p => p.kind != "gun")) AddPart(Go(h.Name + " " + kind, container.transform), h, kind);
+			for (int i = 0; i < hardpoints.Length; i++) {
+				var gun = (BaseGunComponent)AddPart(Go(h.Name + " gun", container.transform), h, "gun");
+				var barrel = BuildBarrel(Go("Gun barrel", root.transform, hardpoints[i].transform.localPosition));
+				gun.Set(new { gridPosition = new Vector2Int(i, 0), hardpoint = hardpoints[i], _connectedObject = barrel.transform });
+			}
+			root.Add<EquipmentGrids>(new {
+				componentBehaviorContainer = container,
+				grids = new[] {
+					Grid("Core", 6, 2, new[] { GridComponentType.REACTOR, GridComponentType.ELECTRICAL, GridComponentType.ENGINE, GridComponentType.WARP_DRIVE, GridComponentType.MECHANICAL }),
+					Grid("Weapons", 2, 1, new[] { GridComponentType.GUN }, hardpoints),
+				},
+			});
+			root.Add<SpaceShip>();
+			if (h.Class == ShipClass.FIGHTER) root.Add<ShipAI>(); else root.Add<StarshipAI>();
+		}
+
+		private static EquipmentGrid Grid(string name, int width, int height, GridComponentType[] types, params Hardpoint[] hardpoints) {
+			object grid = new EquipmentGrid();
+			grid.Set(new { guiName = name, dimensions = new Vector2Int(width, height), compatibleComponents = types, hardpoints });
+			return (EquipmentGrid)grid;
+		}
+
+		private static ShieldOrArmorIndexFloatDictionary Dictionary(Dictionary<ShieldOrArmorIndex, float> values) {
+			var result = new ShieldOrArmorIndexFloatDictionary();
+			foreach (var pair in values) result.dictionary[pair.Key] = pair.Value;
+			result.OnBeforeSerialize();
+			return result;
+		}
+
+		private static PowerStorage Storage(string name, float capacity, float rate, bool isWarp = false) =>
+			new PowerStorage(capacity, rate, rate, isWarp).Set("name", name);
+
+		/// <summary>Each kind of equipment part: adds the part's component to go with its figures from the hull.</summary>
+		private static readonly (string kind, Func<GameObject, Hull, EquipmentGridComponent> add)[] Parts = {
+			("reactor", (go, h) => Equip<BaseReactorComponent>(go, h, "Core", GridComponentType.REACTOR, 0, new {
+				powerGenerator = new PowerGenerator().Set(new { generationRate = h.Generation, fuelUse = h.ReactorFuel }),
+				powerStorages = new[] { Storage("Main", h.Storage, h.StorageRate) } })),
+			("capacitor", (go, h) => Equip<BaseCapacitorComponent>(go, h, "Core", GridComponentType.ELECTRICAL, 1, new {
+				powerStorages = new[] { Storage("Capacitor", h.Capacitor, h.StorageRate) } })),
+			("thrusters", (go, h) => Equip<BaseThrusterComponent>(go, h, "Core", GridComponentType.ENGINE, 2, new {
+				maxSpeed = h.MaxSpeed, maxSpeedReverse = h.MaxSpeed / 4, acceleration = new Vector3(h.Thrust / 2, h.Thrust / 2, h.Thrust) * h.Mass,
+				turnRates = Vector3.one * h.TurnRate, powerDrainAtFullThrottle = h.EngineDrain, afterburnerAcceleration = h.AfterburnerThrust * h.Mass,
+				afterburnerMaxSpeed = h.AfterburnerSpeed, afterburnerPowerDrain = h.AfterburnerDrain, intertiaCompensatorPower = h.InertiaComp,
+				afterburnerIntertiaCompPower = h.InertiaComp / 2, fuelConsumptionAtFullPower = h.EngineFuel, afterburnerFuelConsumption = h.AfterburnerFuel })),
+			("warp coil", (go, h) => Equip<BaseWarpcoilComponent>(go, h, "Core", GridComponentType.WARP_DRIVE, 3, new {
+				_warpMaxSpeed = h.WarpSpeed, _warpAccelerationDistance = h.WarpDistance, _powerDrainAtFullWarp = h.WarpDrain,
+				_warpPowerStorages = new[] { Storage("Warp", h.WarpDrain * 2, h.WarpDrain, true) }, _powerDrainAtSpeed = Curve(0, 0, 1, 1) })),
+			("shield", (go, h) => Equip<BaseShieldComponent>(go, h, "Core", GridComponentType.ELECTRICAL, 4, new {
+				shieldCooldown = 2f, maxShieldRechargeRate = h.ShieldRecharge, powerDrainAtMaxRechargeRate = h.ShieldDrain,
+				shieldRechargePowerPriority = 3, maxHitPoints = Dictionary(h.Shield) })),
+			("sensor", (go, h) => Equip<BaseSensorComponent>(go, h, "Core", GridComponentType.ELECTRICAL, 5, new {
+				_activePower = 100f, _maxRange = 10000f, _dropOffRange = 8000f, _powerModifierForAcquiredTarget = 1.2f,
+				_noisePenetrationMod01 = 0.5f, _passiveSemiDetectionLevel = 1e-6f, _passiveDetectionLevel = 1e-5f,
+				_passiveAcquireLevel = 1e-4f, _beamShape = Curve(-1, 1, 1, 1), _noiseBlipChance = Curve(0, 0, 1, 0) })),
+			("comms", (go, h) => Equip<BaseCommsComponent>(go, h, "Core", GridComponentType.MECHANICAL, 6, new { _transmitPower = 10000f })),
+			("gun", (go, h) => Equip<BaseGunComponent>(go, h, "Weapons", GridComponentType.GUN, 0, new {
+				bulletPrefab = Bullet, cooldownTime = h.GunCooldown, powerDrainedPerShot = h.ShotEnergy, _connectedObjectPrefab = GunBarrel,
+				hardpointType = HardpointType.Gun, hardpointSize = HardpointSize.S,
+				bulletData = new BulletData { baseDamage = h.GunDamage, speed = h.GunSpeed, timeToLive = 3, isFighterWeapon = h.Class == ShipClass.FIGHTER } })),
+		};
+
+		private static T Equip<T>(GameObject go, Hull h, string grid, GridComponentType type, int slot, object stats) where T : EquipmentGridComponent {
+			var part = go.Add<T>(stats);
+			part.Set(new {
+				guiName = go.name, gridName = grid, componentType = type, mass = h.Mass / 10, icon = Sprite(go.name),
+				gridPosition = new Vector2Int(slot % 6, slot / 6), gridSpan = Vector2Int.one, compatibleShipClasses = new[] { h.Class },
+			});
+			return part;
+		}
+
+		/// <summary>A gun's barrel: the connected object a gun part fires from, with its "Projectile Emitter".</summary>
+		private static GameObject BuildBarrel(GameObject barrel) {
+			Go("Emitter", barrel.transform, new Vector3(0, 0, 1)).tag = "Projectile Emitter";
+			return barrel;
+		}
+
+		private static void BuildBullet(GameObject root) {
+			root.Add<Rigidbody>(new { useGravity = false });
+			root.Add<LORVEVEX.DamageRelated.Bullet>();
+		}
+
+		private static void BuildMissileProjectile(GameObject root) {
+			root.Add<Rigidbody>(new { useGravity = false });
+			root.Add<SphereCollider>(new { isTrigger = true });
+			var blast = Go("Blast Radius", root.transform);
+			blast.Add<SphereCollider>(new { isTrigger = true, radius = 40f });
+			root.Add<LORVEVEX.DamageRelated.MissileProjectile>(new { colliderCollector = blast.Add<ColliderCollector>() });
+			root.Add<MissileAI>();
+		}
+
+		private static void BuildViperMissile(GameObject root) {
+			root.Add<BaseMissile>(new {
+				label = "Viper VT", description = "Homing missile", icon = Sprite("Viper VT"), volume = 1f, projectilePrefab = MissileProjectile,
+				missileData = new MissileData {
+					bullet = new BulletData { speed = 60, timeToLive = 10, explosionRadius = 30, explosionDamage = 60,
+						proximityFuseRadius = 10, proximityUnconditionalFuseRadius = 3, proximityFuseDelaySeconds = 0.5f },
+					loadingTime = 2, acceleration = 120, accelerationTime = 3, slidingFactor = 0.5f,
+					turnRateAtVelocity = Curve(0, 180, 400, 60), velocityBleedAtTurnAngle = Curve(0, 0, 180, 0.5f),
+					maxLockOnStrength = 1, lockOnStrengthBonusAtLaunch = 0.2f, lockOnMaxRange = 1500, lockOnFoV = 30,
+					lockOnStrengthNeededToLaunch = 0.5f, lockStrengthChangeAtTargetAoA = Curve(0, 0.5f, 0.2f, 0, 1, -0.5f),
+					chanceToLoseTrackingCurve = Curve(0, 0.2f, 1, 0), chanceToRegainTrackingCurve = Curve(0, 0, 1, 0.5f),
+					chanceToSwerveCurve = Curve(0, 0.1f, 1, 0), chanceToChangeTargetCurve = Curve(0, 0.05f, 1, 0),
+					chanceToSelfDestructCurve = Curve(0, 0.02f, 1, 0),
+				},
+			});
+		}
+	}
+}

@@ -1,0 +1,68 @@
+// The scene "sandbox": SandboxGameLogic with its two vendors and the sandbox's fitting dialog, the flagships
+// "PlayerShip" (a fighter the player flies) and "OpponentShip" (a starship), the scene's EntityManagers with the
+// camera rig and starfield, the mission HUD and the music player.
+using System.Linq;
+using LORVEVEX.Common;
+using LORVEVEX.Controllers;
+using LORVEVEX.OuterSpace;
+using LORVEVEX.ScenarioSpecific;
+using LORVEVEX.Utility;
+using SpaceGraphicsToolkit;
+using UnityEngine;
+using static Host.Build;
+
+namespace Host {
+	public static partial class Scenes {
+		[Scene("sandbox")]
+		private static void Sandbox() {
+			var managers = Go("Entity Managers").Add<EntityManagers>();
+			var rig = CameraRig();
+			managers.Set(new { starshipCameraControl = rig, starfield = Go("Starfield").Add<SgtStarfield>() });
+			Prefabs.MissionHud();
+			MusicPlayer();
+
+			var player = Prefabs.PlaceShip(Prefabs.Fighter, "PlayerShip", Race.PLAYER, Vector3.zero);
+			player.Add<PlayerShip>();
+			var opponent = Prefabs.PlaceShip(Prefabs.Starship, "OpponentShip", Race.PLAYER, new Vector3(0, 0, -5000));
+
+			var opponentVendor = Vendor("Opponent vendor");
+			opponentVendor.gameObject.SetActive(false);
+			var logic = Go("Sandbox Logic").Add<SandboxGameLogic>();
+			var templates = Go("Templates");
+			templates.SetActive(false);
+			logic.Set(new {
+				playerVendor = Vendor("Player vendor"), opponentVendor, opponentFlagShip = opponent,
+				shipModDialogPrefab = Prefabs.SandboxShipModDialog(templates.transform, logic),
+			});
+		}
+
+		/// <summary>The rig StarshipCameraControl moves, with the camera the HUD projects through.</summary>
+		internal static StarshipCameraControl CameraRig() {
+			var rig = Go("Starship camera").Add<StarshipCameraControl>(new { defaultCameraTargetOffset = new Vector3(0, 5, -25) });
+			Go("Camera", rig.transform).Add<Camera>().gameObject.Add<AudioListener>();
+			return rig;
+		}
+
+		internal static MusicPlayer MusicPlayer() {
+			var tracks = new[] { MusicType.CALM, MusicType.BUILDUP, MusicType.BATTLE, MusicType.EPIC_BUILDUP, MusicType.EPIC_BATTLE }
+				.SelectMany(mood => new[] { 1, 2 }.Select(n => new MusicClip {
+					audioClip = Asset<AudioClip>($"{mood} {n}").Set("clipLength", 120f), types = new[] { mood } }))
+				.ToList();
+			var music = Go("Music");
+			music.Add<AudioSource>();
+			return music.Add<MusicPlayer>(new { music = tracks });
+		}
+
+		/// <summary>A station at the player's start selling both ships, their parts and the missile.</summary>
+		private static EquipmentVendor Vendor(string name) {
+			SoldGood Good(GameObject prefab, int price, int count) => new SoldGood().Set(new { prefab, price, count });
+			var hulls = new[] { Prefabs.FighterHull, Prefabs.StarshipHull };
+			return Go(name).Add<EquipmentVendor>(new {
+				radius = 5000f, canRepair = true,
+				soldShips = new[] { Good(Prefabs.Fighter, 1000, 20), Good(Prefabs.Starship, 10000, 5) },
+				soldComponents = hulls.SelectMany(h => new[] { "reactor", "thrusters", "shield", "gun" }.Select(kind => Good(Prefabs.Part(h, kind), 100, 10))).ToArray(),
+				soldMissiles = new[] { Good(Prefabs.ViperMissile, 50, 100) },
+			});
+		}
+	}
+}
