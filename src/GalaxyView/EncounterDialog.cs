@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using LORVEVEX.UnityExtensions;
 using LORVEVEX.Utility;
 using UnityEngine;
 using UnityEngine.UI;
@@ -29,8 +31,7 @@ namespace LORVEVEX.GalaxyView {
         }
 
         /// <summary>
-        /// Templates are hidden so only their clones show; clones inherit the inactive state if
-        /// Render runs before this.
+        /// Templates are hidden so only their clones show.
         /// </summary>
         private void Start() {
             listHeaderTemplate.gameObject.SetActive(false);
@@ -39,18 +40,22 @@ namespace LORVEVEX.GalaxyView {
 
         private void Render() {
             var byRace = GroupEncounteredShipsByRace();
-            // Each call appends clones without removing earlier ones, so assigning the ships twice
-            // duplicates the list.
+            // The rows of an earlier encounter go first.
+            listRowTemplate.parent.Children()
+                .Where(c => c != listHeaderTemplate && c != listRowTemplate)
+                .ForEach(c => Destroy(c.gameObject));
             foreach (var kvp in byRace) {
                 // Header row
-                Instantiate(listHeaderTemplate, listHeaderTemplate.transform.parent)
-                    .GetComponent<EncounterListRow>()
+                var header = Instantiate(listHeaderTemplate, listHeaderTemplate.transform.parent);
+                header.gameObject.SetActive(true);
+                header.GetComponent<EncounterListRow>()
                     .DescriptionText.text = $"<b>{kvp.Key.ToString()}:</b>";
                 // Rows
                 foreach (var shipData in kvp.Value) {
                     var row = Instantiate(listRowTemplate, listRowTemplate.transform.parent)
                         .GetComponent<EncounterListRow>();
 
+                    row.gameObject.SetActive(true);
                     row.DescriptionText.text = shipData.Name;
                     row.Image.sprite = shipData.MapIcon;
                 }

@@ -41,7 +41,7 @@ namespace LORVEVEX.GalaxyView {
             var speed = value01 * warpCoil.galaxyMaxSpeed();
             
             speedText.Text = $"{speed:F1}";
-            fuelUseText.Text = $"{warpCoil.powerDrainAtSpeedMod().Evaluate(speed):F1}";
+            fuelUseText.Text = $"{warpCoil.powerDrainAtSpeedMod().Evaluate(value01):F1}";
             galaxyLogic.PlayerMaxSpeed = warpCoil.galaxyMaxSpeed();
             galaxyLogic.PlayerSpeed    = speed;
         }
@@ -62,7 +62,7 @@ namespace LORVEVEX.GalaxyView {
             speedChart.DataSource.ClearCategory(fuelUseCategoryName);
             // Float steps build up rounding error, so the final point may fall short of maxSpeed.
             for (var f = 0f; f <= maxSpeed; f += 0.2f)
-                speedChart.DataSource.AddPointToCategory(fuelUseCategoryName, f, powerCurve.Evaluate(f));
+                speedChart.DataSource.AddPointToCategory(fuelUseCategoryName, f, powerCurve.Evaluate(f / maxSpeed));
             speedChart.DataSource.VerticalViewSize   = maxFuel;
             speedChart.DataSource.HorizontalViewSize = maxSpeed;
             speedChart.DataSource.EndBatch();

@@ -96,7 +96,7 @@ namespace LORVEVEX.GalaxyView
 		/// Null when the player ship has no warp coil component on its grids.
 		/// </summary>
 		public WarpcoilComponent? PlayerShipWarpCoil =>
-			playerShip.Grids.Components.FirstOrDefault(c => c is WarpcoilComponent) as WarpcoilComponent;
+			playerShip.GetComponentInChildren<WarpcoilComponent>(true);
 		#endregion Properties
 
 		#region Event Handlers
@@ -111,6 +111,9 @@ namespace LORVEVEX.GalaxyView
 			player = RootLogic.Player;
 
 			stars = FindObjectsOfType<GalaxyStar>().ToList();
+			// Other fleets may appear or vanish, so the token list is rebuilt every 3 seconds
+			// rather than tracked per frame.
+			StartCoroutine(this.UpdateShipTokenList());
 			// Run once before the first Update so a star already under the player token is
 			// preloaded or reached immediately.
 			HandleReachingDestinations();
@@ -127,9 +130,6 @@ namespace LORVEVEX.GalaxyView
 
 			this.playerToken.RaiseWaypointReachedEvent += this.OnPlayerWaypointReached;
 			this.playerToken.RaiseAfterWaypointReachedEvent += this.OnAfterPlayerWaypointReached;
-			// Other fleets may appear or vanish, so the token list is rebuilt every 3 seconds
-			// rather than tracked per frame.
-			StartCoroutine(this.UpdateShipTokenList());
 		}
 
 		private void Update()
@@ -521,6 +521,8 @@ namespace LORVEVEX.GalaxyView
 
 		private IEnumerator DoEnterEncounterScene(ShipToken[] encounteredShips)
 		{
+			// From the next frame on, so that sceneTransitionRoutine is already set when it is cleared below.
+			yield return null;
 			encounterScene = SceneManager.GetSceneByName(encounterSceneName);
 
 			var playerObj = encounterScene.GetRootGameObjects().First(go => go.GetComponent<PlayerShip>() != null);

@@ -110,6 +110,7 @@ namespace LORVEVEX.GalaxyView
                 // myScene stays set until the unload finishes, so IsLoaded stays true in the
                 // meantime.
                 this.myScene = Optional<Scene>.Empty;
+                this.sceneUnloadOperation = null;
             };
 
             isCurrentScene = false;

@@ -35,7 +35,8 @@ namespace LORVEVEX.GalaxyView {
             name = ship.FindComponent<NamedObject>().Select(no => no.displayName).OrElse(ship.gameObject.name);
             mapIcon = ship.RadarTarget.MapIcon;
             race = ship.RadarTarget.race;
-            prefab = ship.Prefab;
+            // A ship spawned from this snapshot may not know its prefab; the snapshot keeps its own.
+            prefab = ship.Prefab != null ? ship.Prefab : prefab;
             isDestroyed = ship.Damage.IsDestroyed;
             // Each grid component is stored by name, position, grid and type, not as an object
             // reference.

@@ -111,7 +111,7 @@ namespace LORVEVEX.GalaxyView {
                 transform.LookAt(transform.TransformPoint(deltaPosition));
                 rotationTarget = Optional<Vector3>.Empty;
             }
-            else if (Mathf.Abs(deltaPosition.x) < 0.05f) {
+            else if (Vector3.Angle(Vector3.forward, deltaPosition) <= Time.deltaTime * 150f) {
                 transform.LookAt(transform.TransformPoint(deltaPosition));
                 rotationTarget = Optional<Vector3>.Empty;
             }

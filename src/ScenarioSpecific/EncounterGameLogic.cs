@@ -48,7 +48,9 @@ namespace LORVEVEX.ScenarioSpecific
                 foreignObject.Update();
                 Destroy(foreignObject.Obj.gameObject);
             }
+            foreignObjects.Clear();
 
+            SceneHelper.DisableScene(gameObject.scene);
             var galaxy = SceneManager.GetSceneByName("galaxy");
             SceneHelper.EnableScene(galaxy);
             SceneManager.SetActiveScene(galaxy);
