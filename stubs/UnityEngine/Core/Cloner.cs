@@ -93,7 +93,7 @@ namespace UnityEngine {
 					if (t == typeof(string)) value = "";
 					else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
 					else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(t);
-					else if (t.IsClass && t.IsSerializable && !typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null) value = Activator.CreateInstance(t);
+					else if (t.IsClass && t.IsSerializable && !typeof(Object).IsAssignableFrom(t) && !t.IsAbstract) value = Construct(t);
 					else continue;
 					f.SetValue(target, value);
 				}
