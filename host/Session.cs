@@ -45,10 +45,13 @@ namespace Host {
 				case "axis": EngineHost.SetAction(ActionId(words[1]), Number(words[2])); break;
 				case "key":
 					var key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
+					if (words.Length > 2) { EngineHost.SetKey(key, words[2] == "down"); EngineHost.Frame(); break; }
 					EngineHost.SetKey(key, true); EngineHost.Frame();
 					EngineHost.SetKey(key, false); EngineHost.Frame();
 					break;
-				case "mouse": EngineHost.SetMousePosition(new Vector3(Number(words[1]), Number(words[2]))); break;
+				case "mouse": Point(null); EngineHost.SetMousePosition(new Vector3(Number(words[1]), Number(words[2]))); break;
+				case "button": EngineHost.SetMouseButton(int.Parse(words[1]), words[2] == "down"); EngineHost.Frame(); break;
+				case "scroll": EngineHost.Scroll(new Vector2(0, Number(words[1]))); EngineHost.Frame(); break;
 				case "click": Click(rest); break;
 				case "drag": Drag(rest); break;
 				case "console":
@@ -67,14 +70,38 @@ namespace Host {
 			EngineHost.SetAction(actionId, 0); EngineHost.Frame();
 		}
 
-		public static GameObject Find(string path) =>
-			GameObject.Find(path.Trim().Trim('"')) ?? throw new ArgumentException("no active object at " + path);
+		private GameObject hovered;
+
+		/// <summary>The pointer moves onto a UI object: the object it leaves gets its "exit" handlers, this one its "enter"
+		/// handlers. A drag also moves the mouse onto the object (the centre of its rect: UI space is screen pixels), as
+		/// the drop handlers read where it is; a click leaves the mouse where it was, as flying reads it.</summary>
+		private void Point(GameObject go, bool moveMouse = true) {
+			if (moveMouse && go != null && go.transform is RectTransform rt) EngineHost.SetMousePosition(rt.TransformPoint(rt.rect.center));
+			if (go == hovered) return;
+			var data = new PointerEventData(UnityEngine.Object.FindObjectOfType<EventSystem>());
+			if (hovered != null) Wiring.Raise(hovered, "exit", data);
+			hovered = go;
+			if (go != null) Wiring.Raise(go, "enter", data);
+		}
+
+		/// <summary>The active object at that path; "NAME#N" in it stands for the Nth of several objects at the same path,
+		/// in the order that `screen` lists them (e.g. "Turret list/Row(Clone)#2/Command").</summary>
+		public static GameObject Find(string path) {
+			path = path.Trim().Trim('"');
+			var m = System.Text.RegularExpressions.Regex.Match(path, @"^(.+?)#(\d+)(?:/(.+))?$");
+			if (!m.Success) return GameObject.Find(path) ?? throw new ArgumentException("no active object at " + path);
+			var nth = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => ("/" + Path(t)).EndsWith("/" + m.Groups[1].Value))
+				.ElementAtOrDefault(int.Parse(m.Groups[2].Value) - 1);
+			var found = nth == null || !m.Groups[3].Success ? nth : nth.Find(m.Groups[3].Value);
+			return found != null && found.gameObject.activeInHierarchy ? found.gameObject : throw new ArgumentException("no active object at " + path);
+		}
 
 		/// <summary>What a pointer click does on the UI object at that path: a button's onClick, a toggle's flip, the
 		/// handlers that the editor wired, or a slider's or dropdown's new value when one follows the path.</summary>
 		public void Click(string args) {
 			var (path, value) = SplitValue(args);
 			var go = Find(path);
+			Point(go, false);
 			var selectable = go.GetComponent<Selectable>();
 			if (selectable != null && !selectable.interactable) return;
 			if (go.GetComponent<Button>() is Button button) button.onClick.Invoke();
@@ -100,9 +127,11 @@ namespace Host {
 			var source = Find(from);
 			var target = Find(to.Trim('"'));
 			var data = new PointerEventData(UnityEngine.Object.FindObjectOfType<EventSystem>());
+			Point(source);
 			foreach (var h in source.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(data);
 			Wiring.Raise(source, "beginDrag", data);
 			EngineHost.Frame();
+			Point(target);
 			Wiring.Raise(source, "drag", data);
 			foreach (var h in target.GetComponents<IPointerEnterHandler>()) h.OnPointerEnter(data);
 			Wiring.Raise(target, "drop", data);
@@ -124,9 +153,10 @@ namespace Host {
 		/// <summary>A graphic is drawn when it is active and enabled and no canvas above it is switched off.</summary>
 		private static bool Shown(Graphic g) {
 			if (!g.isActiveAndEnabled) return false;
+			bool underCanvas = false;
 			for (var t = g.transform; t != null; t = t.parent)
-				if (t.GetComponent<Canvas>() is Canvas c && !c.enabled) return false;
-			return true;
+				if (t.GetComponent<Canvas>() is Canvas c) { if (!c.enabled) return false; underCanvas = true; }
+			return underCanvas;
 		}
 
 		public static string Path(Transform t) => t.parent == null ? t.name : Path(t.parent) + "/" + t.name;

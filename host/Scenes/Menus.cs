@@ -118,27 +118,6 @@ namespace Host {
 		// The scenarios' own scenes. Each scenario's own issue fills its scene (and moves its builder out of this
 		// file); until then a scene holds just its logic, or only an EntityManagers where the logic needs ships.
 
-		// The "tech demo 1" issue fills this scene (TechDemo1GameLogic needs its player ships and station).
-		[Scene("tech demo 1")]
-		private static void TechDemo1() => Go("Entity Managers").AddComponent<EntityManagers>();
-
-		// The "tech demo 2" issue fills this scene (TechDemo2GameLogic ends the game without its player ship).
-		[Scene("tech demo 2")]
-		private static void TechDemo2() => Go("Entity Managers").AddComponent<EntityManagers>();
-
-		// The "tech demo 3" issue fills this scene (TechDemo3GameLogic needs its player ships and the destroyer).
-		[Scene("tech demo 3")]
-		private static void TechDemo3() => Go("Entity Managers").AddComponent<EntityManagers>();
-
-		// The "tech demo 3" issue fills this scene.
-		[Scene("tech demo 3 intro")]
-		private static void TechDemo3Intro() {
-			var rig = Go("Camera Rig");
-			rig.AddComponent<StarshipCameraControl>().enabled = false;
-			Go("Main Camera", rig.transform).AddComponent<Camera>();
-			Go("Intro Logic").Add<TechDemo3IntroSceneLogic>(new { starshipCameraControl = rig });
-		}
-
 		// The "command demo" issue fills this scene (its explorer's logic sits on a ship).
 		[Scene("command demo")]
 		private static void CommandDemo() {

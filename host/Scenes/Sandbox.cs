@@ -1,6 +1,6 @@
 // The scene "sandbox": SandboxGameLogic with its two vendors and the sandbox's fitting dialog, the flagships
-// "PlayerShip" (a fighter the player flies) and "OpponentShip" (a starship), the scene's EntityManagers with the
-// camera rig and starfield, the mission HUD and the music player.
+// "PlayerShip" (a fighter the player flies, with 1000 credits) and "OpponentShip" (a starship), the scene's
+// EntityManagers with the camera rig and starfield, the mission HUD and the music player.
 using System.Linq;
 using LORVEVEX.Common;
 using LORVEVEX.Controllers;
@@ -23,6 +23,7 @@ namespace Host {
 
 			var player = Prefabs.PlaceShip(Prefabs.Fighter, "PlayerShip", Race.PLAYER, Vector3.zero);
 			player.Add<PlayerShip>();
+			player.Add<CreditsHolder>(new { credits = 1000 });
 			var opponent = Prefabs.PlaceShip(Prefabs.Starship, "OpponentShip", Race.PLAYER, new Vector3(0, 0, -5000));
 
 			var opponentVendor = Vendor("Opponent vendor");
@@ -53,14 +54,16 @@ namespace Host {
 			return music.Add<MusicPlayer>(new { music = tracks });
 		}
 
-		/// <summary>A station at the player's start selling both ships, their parts and the missile.</summary>
+		/// <summary>A station at the player's start selling both ships, their parts, a better reactor and shield for the
+		/// fighter, and the missile.</summary>
 		private static EquipmentVendor Vendor(string name) {
 			SoldGood Good(GameObject prefab, int price, int count) => new SoldGood().Set(new { prefab, price, count });
 			var hulls = new[] { Prefabs.FighterHull, Prefabs.StarshipHull };
 			return Go(name).Add<EquipmentVendor>(new {
 				radius = 5000f, canRepair = true,
 				soldShips = new[] { Good(Prefabs.Fighter, 1000, 20), Good(Prefabs.Starship, 10000, 5) },
-				soldComponents = hulls.SelectMany(h => new[] { "reactor", "thrusters", "shield", "gun" }.Select(kind => Good(Prefabs.Part(h, kind), 100, 10))).ToArray(),
+				soldComponents = hulls.SelectMany(h => new[] { "reactor", "thrusters", "shield", "gun" }.Select(kind => Good(Prefabs.Part(h, kind), 100, 10)))
+					.Append(Good(Prefabs.FighterReactorMk2, 600, 5)).Append(Good(Prefabs.FighterShieldMk2, 2500, 5)).ToArray(),
 				soldMissiles = new[] { Good(Prefabs.ViperMissile, 50, 100) },
 			});
 		}

@@ -182,7 +182,7 @@ namespace LORVEVEX.DamageRelated
                     if (Vector3.Angle(direction, originalVelocity) < BulletData.homingMaxDeviation)
                     {
                         transform.rotation = Quaternion.LookRotation(direction);
-                        GetComponent<Rigidbody>().velocity = Vector3.Project(GetComponent<Rigidbody>().velocity, direction);
+                        velocity = Vector3.Project(velocity, direction);
                     }
 
                     adjustedCourse = true;

@@ -805,12 +805,9 @@ namespace LORVEVEX.DamageRelated
             return global::UnityExtensions.FloatExtensions.isNearZero(powerWastedOnShields - powerReq) ? powerReq : powerWastedOnShields;
         }
 
-        /// <summary>
-        /// SimplifiedShieldLevel reads armour, while SimplifiedArmorLevel reads shields.
-        /// </summary>
         public float SimplifiedShieldLevel()
         {
-            return CalcSimplifiedShieldOrArmorLevel(armor, initialArmor.dictionary);
+            return CalcSimplifiedShieldOrArmorLevel(shield, initialShield);
         }
 
         public float SimplifiedShieldLevelWorstCase()
@@ -820,7 +817,7 @@ namespace LORVEVEX.DamageRelated
 
         public float SimplifiedArmorLevel()
         {
-            return CalcSimplifiedShieldOrArmorLevel(shield, initialShield);
+            return CalcSimplifiedShieldOrArmorLevel(armor, initialArmor.dictionary);
         }
 
         /// <summary>
@@ -880,8 +877,11 @@ namespace LORVEVEX.DamageRelated
                 shield = new Dictionary<ShieldOrArmorIndex, float>(initialShield);
             else
                 shield = null;
+            // Only a destroyed ship gets its components switched back on; a live one keeps their
+            // states, so the AI of a ship the player flies stays off.
+            if (isDestroyed)
+                ChangeComponentStatesOnDestruction(false);
             isDestroyed = false;
-            ChangeComponentStatesOnDestruction(false);
             WreckOrRestoreAllMaterials(false);
             transform.FindComponent<RadarTarget>().IfPresent(rt => rt.IsDestroyed = false);
             gameObject.SetActive(true);
@@ -967,7 +967,8 @@ namespace LORVEVEX.DamageRelated
             
             shieldCooldown = shieldComponents.MaxOrZero(s => s.ShieldCooldown);
             maxShieldRechargeRate = shieldComponents.SumOrZero(s => s.MaxShieldRechargeRate);
-            shieldPowerDrainAtMaxRechargeRate = shieldComponents.SumOrZero(s => s.PowerDrainAtMaxRechargeRate);
+            // The components state their drain per second; the power loop deals in 1/30 s cycles.
+            shieldPowerDrainAtMaxRechargeRate = shieldComponents.SumOrZero(s => s.PowerDrainAtMaxRechargeRate) * POWER_SYSTEM_CYCLE;
             shieldRechargePowerPriority = shieldComponents.MaxOrZero(s => s.ShieldRechargePowerPriority);
             initialShield = shieldComponents.SelectMany(c => c.MaxHitPoints.dictionary)
                 .GroupBy(pair => pair.Key, pair => pair.Value)

@@ -159,9 +159,9 @@ namespace LORVEVEX.Map
         }
 
         /// <summary>
-        /// Only the current mission's scene counts. Every canvas child except dontDeleteThese is
-        /// destroyed and Start runs again, so it waits for the next mission and rebuilds its
-        /// subscriptions and icons.
+        /// Only the current mission's scene counts. The map closes, every canvas child except
+        /// dontDeleteThese is destroyed and Start runs again, so it waits for the next mission and
+        /// rebuilds its subscriptions and icons.
         /// </summary>
         private void OnSceneUnloaded(Scene sceneUnloaded)
         {
@@ -170,6 +170,7 @@ namespace LORVEVEX.Map
                 return;
             }
 
+            this.canvas.enabled = false;
             this.StopAllCoroutines();
             this.canvas.transform.Children().Where(c => !this.dontDeleteThese.Contains(c)).ForEach(c => Destroy(c.gameObject));
             this.StartCoroutine(this.Start());
@@ -324,7 +325,7 @@ namespace LORVEVEX.Map
             // through PreserveAlpha and keep it.
             var originalColor = repr.Image.color;
 
-            repr.Image.color = SetAlpha(originalColor, detectionEvent.KnownObject.GhostPosition != null ? 0.5f : 1f);
+            repr.Image.color = SetAlpha(originalColor, detectionEvent.KnownObject.GhostPosition.HasValue ? 0.5f : 1f);
         }
 
         /// <summary>

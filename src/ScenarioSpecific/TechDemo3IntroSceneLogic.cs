@@ -14,11 +14,12 @@ namespace LORVEVEX.ScenarioSpecific
     public class TechDemo3IntroSceneLogic : BaseSceneLogic
     {
         public Controllers.StarshipCameraControl starshipCameraControl;
+        public Canvas canvas;
         bool endingRequestedSooner = false;
 
         void Start()
         {
-            ToastMessage.Show("Tech Demo 3", smallMessage: "Starship battle");
+            ToastMessage.Show("Tech Demo 3", smallMessage: "Starship battle", targetCanvas: canvas);
             StartCoroutine(cutscene());
         }
 
@@ -31,6 +32,7 @@ namespace LORVEVEX.ScenarioSpecific
                 endingRequestedSooner = true;
                 StartCoroutine(ending());
             }
+            ToastMessage.ProcessQueue();
         }
 
         IEnumerator cutscene()

@@ -34,7 +34,7 @@ namespace LORVEVEX.ScenarioSpecific
         public class RunAwayFromDestroyerBehavior : LORVEVEX.AI.Behaviors.EvadeBehavior
         {
             /// <summary>
-            /// Adds the behaviour as a component when the conditions hold, but always returns null.
+            /// Adds the behaviour as a component and returns it when the conditions hold, otherwise null.
             /// </summary>
             public static RunAwayFromDestroyerBehavior TrySpawn(BehaviorDrivenAI bdai)
             {
@@ -53,6 +53,7 @@ namespace LORVEVEX.ScenarioSpecific
                     var rafdb = ai.gameObject.AddComponent<RunAwayFromDestroyerBehavior>();
                     rafdb.target = ai.pirateDestroyer;
                     rafdb.ai = ai;
+                    return rafdb;
                 }
 
                 return null;

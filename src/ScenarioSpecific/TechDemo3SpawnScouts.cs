@@ -18,7 +18,7 @@ namespace LORVEVEX.ScenarioSpecific
             base.OnShipSpawnedFromInstruction(ship);
 
             // This overrides the random position assigned by the instruction.
-            ship.transform.position = transform.InverseTransformPoint(new Vector3(0,-0.3f,-5f));
+            ship.transform.position = transform.TransformPoint(new Vector3(0,-0.3f,-5f));
             ship.transform.localRotation = Quaternion.Euler(0, 180, 0);
             ship.gameObject.AddComponent<TechDemo3ScoutTakeOffAI>();
         }

@@ -94,6 +94,7 @@ namespace LORVEVEX.ShipHUD
             else
             {
                 creditsHolder = nextPlayerShip.GetComponent<CreditsHolder>();
+                if (creditsHolder != null) previousCreditsValue = creditsHolder.Credits;
             }
         }
     }

@@ -493,7 +493,7 @@ namespace LORVEVEX.ShipHUD
             var radiusX = defaultRadius / TargetingCamera.aspect;
             // Ghost targets, and targets without a collider, use a fixed-size box around the
             // effective position instead of the collider's bounds.
-            if (target.GhostPosition != null)
+            if (target.GhostPosition.HasValue)
             {
                 return DefaultProjectedPoints(radiusPointCenter, radiusX, defaultRadius);
             }

@@ -69,7 +69,7 @@ namespace LORVEVEX.ShipSystems
         {
             // Only the player's ship draws markers, even though every ship with a sensor collects
             // them.
-            if (EntityManagers.Instance.PlayerShip != gameObject)
+            if (!EntityManagers.Instance.PlayerShipPresent || EntityManagers.Instance.PlayerShip != gameObject)
             {
                 return;
             }

@@ -104,7 +104,7 @@ namespace LORVEVEX.ShipSystems {
         public float warpMaxSpeed {
             get {
                 return CalculatePracticalMaxWarpSpeed(
-                    warpcoilComponent, powerSystem.TotalCurrentGenerationRatePerTick
+                    warpcoilComponent, powerSystem.Generators.SumOrZero(g => g.OwnerComponent.PowerGenerator().GenerationRate)
                 );
             }
         }

@@ -153,9 +153,9 @@ namespace LORVEVEX.ShipSystems
 
         public void NextSubsystem()
         {
-            // Subsystems can be cycled only on a target that is currently detected and still
-            // alive.
-            if (target == null || target.CurrentStatus != DetectionStatus.Detected ||
+            // Subsystems can be cycled only on a target that is currently detected or acquired and
+            // still alive.
+            if (target == null || target.CurrentStatus != DetectionStatus.Detected && target.CurrentStatus != DetectionStatus.Acquired ||
                 target.RadarTarget.IsDestroyed)
             {
                 return;
@@ -213,14 +213,16 @@ namespace LORVEVEX.ShipSystems
             // acquired or carrying a ghost position.
             targetList.RefreshTargets(sensor.KnownObjects.Where(ko => !ko.RadarTarget.IsDestroyed && ko.RadarTarget.gameObject != gameObject).Where(ko => ko.GhostPosition.HasValue || ko.CurrentStatus == DetectionStatus.Detected || ko.CurrentStatus == DetectionStatus.Acquired));
             var currentTarget = target;
-            target = targetList.NextTarget(currentTarget);
+            var nextTarget = targetList.NextTarget(currentTarget);
             // A different target invalidates the chosen subsystem, because that subsystem belonged
             // to the previous target.
-            if (target != currentTarget)
+            if (nextTarget != currentTarget)
             {
                 targetSubsystem = null;
-                OnTargetChanged();
             }
+            // Through the setter, so the damage handler moves to the new target and listeners hear
+            // of the change.
+            Target = nextTarget;
         }
 
         private void OnDestroy()

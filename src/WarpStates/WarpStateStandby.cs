@@ -65,6 +65,8 @@ namespace LORVEVEX.WarpStates
         public override void RequestTacticalWarp()
         {
             switchToInWarp();
+            // The new InWarp state is a tactical one, extended for as long as the request lasts.
+            steering.warpState.RequestTacticalWarp();
         }
     }
 }

@@ -43,9 +43,9 @@ namespace LORVEVEX.AI.Behaviors
 
         private static Transform NearestEnemy(ShipAI ai)
         {
-            // Every radar target is considered regardless of race or distance, ordered by distance
-            // to this ship.
-            return EntityManagers.Instance.radarTargets.All()
+            // Every radar target of a hostile race is considered regardless of distance, ordered by
+            // distance to this ship.
+            return EntityManagers.Instance.radarTargets.All().Where(t => ai.HostileRaces.Contains(t.race))
                         .Select(t => t.transform).OrderBy(t => t.DistanceTo(ai))
                         .FirstOrDefault();
         }

@@ -77,10 +77,9 @@ namespace LORVEVEX.ScenarioSpecific.WaveSpawning
 
         IEnumerator SpawnEnemy(AttackWaveSpawner spawner, List<Transform> spawnedShips, Action callback)
         {
-            if (spawnDelay > 0)
-            {
-                yield return new WaitForSeconds(spawnDelay);
-            }
+            // Waits at least one frame: the first step runs inside StartCoroutine, before Invoke
+            // keeps the handle, so a spawn with nothing to wait for would clear it too early.
+            yield return spawnDelay > 0 ? new WaitForSeconds(spawnDelay) : null;
 
             // ShipCountScaled is re-read on every pass, so a difficulty change during spawning
             // changes the total.

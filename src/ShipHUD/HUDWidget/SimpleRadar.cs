@@ -236,7 +236,7 @@ namespace LORVEVEX.ShipHUD.HUDWidget
             }
             // ghost positions mean that detection has ended
             return !ko.IsOrientationLost
-                && (ko.GhostPosition != null ||
+                && (ko.GhostPosition.HasValue ||
                     ko.CurrentStatus == DetectionStatus.Detected ||
                     ko.CurrentStatus == DetectionStatus.Acquired);
         }
@@ -316,7 +316,7 @@ namespace LORVEVEX.ShipHUD.HUDWidget
                 return Color.magenta;
             }
             // other status and ghost position means it's the last known, faded color
-            if (ko.GhostPosition != null)
+            if (ko.GhostPosition.HasValue)
             {
                 // Half alpha marks a last-known position, e.g. red (1,0,0,1) becomes (1,0,0,0.5).
                 return new Color(baseColor.r, baseColor.g, baseColor.b, 0.5f);

@@ -142,7 +142,8 @@ public class AmmunitionTabLogic : ShipModDialogTab
         shipAmmunitionHighlight.HideHighlight();
         vendorAmmunitionHighlight.HideHighlight();
         shipModDialog.DraggedData = null;
-        Redraw();
+        // The whole dialog is redrawn, so its credits and the vendors' prices follow the trade.
+        shipModDialog.RedrawDialog();
     }
 
     public override void Redraw()
@@ -253,7 +254,7 @@ public class AmmunitionTabLogic : ShipModDialogTab
         }
 
         PlaySound(dropAmmoSound);
-        Redraw();
+        shipModDialog.RedrawDialog();
     }
 
     private void SetDraggedItemCount(int desiredCount)

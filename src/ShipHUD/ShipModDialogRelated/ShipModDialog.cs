@@ -203,6 +203,9 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
 				.Select(_ => EffectiveVendor)
 				.Subscribe(RefreshVendorStatus));
 
+			// Drawn once here, as the poll below redraws only on a change: with no vendor in range it
+			// would leave the credits and the repair button as the prefab has them.
+			RedrawDialog();
 			RefreshVendorStatus(EffectiveVendor);
 
 			// Waiting until the end of the frame lets the tabs and grids finish their own Start
@@ -393,6 +396,7 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
 			if (vendor != null)
 			{
 				var repairCost = CalcRepairCost();
+				repairAllButton.gameObject.SetActive(true);
 				// Selectable repair button
 				repairAllButton.interactable = !isVendorDisabledDueToHostiles
 				                            && vendor.CanRepair
@@ -781,7 +785,7 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
 				shields = FindComponentsWithReplacement<BaseShieldComponent>(components, altComponent, componentToReplace);
 				// Mass is the dry hull plus every counted component, including the hypothetical
 				// one.
-				mass =  FindComponentsWithReplacement<EquipmentGridComponent>(components, altComponent, componentToReplace).SumOrZero(c => c.Mass) + grids.GetComponent<Steering>().GetDryMass();
+				mass =  FindComponentsWithReplacement<EquipmentGridComponent>(components, altComponent, componentToReplace).SumOrZero(c => c.Mass) + DryMass(grids.GetComponent<Steering>());
 				stats = new List<ComponentToPrint>
 				        {
 					        new ComponentToPrint("Power generation",
@@ -844,11 +848,19 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
 				// Components belonging to a nested ship, such as a docked or fleet vessel, have a
 				// nearer Steering. Those components are excluded, so only this ship's own
 				// equipment is counted.
-				return grids.GetComponentsInChildren<EquipmentGridComponent>()
+				// grids.Components leaves out a piece that was just removed and is destroyed only at the
+				// end of the frame.
+				return grids.Components
 				            .Where(c => c.enabled 
 				                     && c.transform.GetYoungestComponentInParents<Steering>() == prefabSteering)
 							.ToList();
 			}
+
+			/// <summary>
+			/// A live ship's dry mass was read in Steering.Awake; its rigidbody's mass has counted the
+			/// components since the first change. A prefab's rigidbody still holds the dry mass.
+			/// </summary>
+			private static float DryMass(Steering steering) => steering.ShipDryMass > 0 ? steering.ShipDryMass : steering.GetDryMass();
 
 			private static string CalcWarpSpeedLimitReason(WarpcoilComponent warpcoil, int calculatedMaxWarpSpeed)
 			{

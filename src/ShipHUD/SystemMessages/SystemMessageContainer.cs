@@ -28,8 +28,8 @@ namespace LORVEVEX.ShipHUD.SystemMessages
     public void AddMessage(string messageText)
     {
       // Child 0 is the inactive template and is counted in childCount, so the oldest message is
-      // child 1. With maxItems 9, this fires when 8 children already exist.
-      if (transform.childCount + 1 == maxItems)
+      // child 1. With maxItems 9, this fires when 8 or more children already exist.
+      if (transform.childCount + 1 >= maxItems)
       {
         Destroy(transform.GetChild(1).gameObject);
       }

@@ -28,7 +28,7 @@ namespace LORVEVEX.ShipSystems.Equipment
         public virtual List<ComponentToPrint> ComponentStats => new List<ComponentToPrint>()
         {
             new ComponentToPrint("Mass", c => c.As<EquipmentGridComponent>().mass,
-                    formatter: TextFormatter.Tons, comparer: ComponentToPrint.FloatComparer)
+                    moreIsBetter: false, formatter: TextFormatter.Tons, comparer: ComponentToPrint.FloatComparer)
         };
 
         public string GuiName => guiName;

@@ -121,13 +121,14 @@ namespace LORVEVEX.AI.Behaviors.Starship
                 // Only the exposed side and its two neighbours are candidates; the side opposite
                 // the enemy is never chosen here.
                 var index = SideWithMostHpLeft(currentSide, leftSide, rightSide);
+                // Turning right swings the target round to the side left of the exposed one.
                 if (index == leftSide)
                 {
-                    ai.Steering.turnLeft();
+                    ai.Steering.turnRight();
                 }
                 else if (index == rightSide)
                 {
-                    ai.Steering.turnRight();
+                    ai.Steering.turnLeft();
                 }
                 else
                 {
@@ -164,8 +165,8 @@ namespace LORVEVEX.AI.Behaviors.Starship
             sideHp.Clear();
             var localTowards = ai.transform.LocalTowards(target.EffectivePosition);
             sideHp.Add(front, ai.Damage.HpLeftInDirection(localTowards));
-            sideHp.Add(left, ai.Damage.HpLeftInDirection(Quaternion.Euler(-90, 0, 0) * localTowards));
-            sideHp.Add(right, ai.Damage.HpLeftInDirection(Quaternion.Euler(+90, 0, 0) * localTowards));
+            sideHp.Add(left, ai.Damage.HpLeftInDirection(Quaternion.Euler(0, -90, 0) * localTowards));
+            sideHp.Add(right, ai.Damage.HpLeftInDirection(Quaternion.Euler(0, +90, 0) * localTowards));
             return sideHp
                 .OrderByDescending(e => e.Value)
                 .Select(e => e.Key)

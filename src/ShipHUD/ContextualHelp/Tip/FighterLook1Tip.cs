@@ -46,7 +46,7 @@ namespace LORVEVEX.ShipHUD.ContextualHelp.Tip
 
         private void trySavePlayerRotation()
         {
-            EntityManagers.Instance.PlayerShipInstant
+            EntityManagers.Instance?.PlayerShipInstant
                 .Select(s => s.transform.rotation)
                 .IfPresent(r => playerRotation = r);
         }
