@@ -21,6 +21,7 @@ namespace Tests {
 		}
 
 		protected Session Start(string scene = "root") {
+			EngineHost.SeedRandom(1);
 			Session = new Session(scene);
 			return Session;
 		}

@@ -154,7 +154,7 @@ namespace Tests {
 				Assert.True(Shown($"{missile.Key}/count: {missile.Value}") && Shown($"{missile.Key}/name: {missile.Key.Label}"));
 			Assert.True(Shown("Decoys/count: 10"));
 			foreach (var bar in new[] { "Main", "Capacitor", "Warp" }) Assert.True(Shown("Power Meter/Power Bar(Clone)/Label: " + bar));
-			Assert.True(Shown("Power Meter/Fuel Bar(Clone) fill 1"));
+			Assert.True(Shown("Power Meter/Power Meter Fuel Bar Template(Clone) fill 1"));
 			Assert.Equal(1, Count("Situation Monitor/Foes/Grid/Situation Image(Clone) "));
 			Assert.Equal("Shown", State("Canvas/Vendor Icon"));
 			Assert.True(Shown("text Canvas/Credits: Credits: 1,000cr."));
@@ -170,16 +170,7 @@ namespace Tests {
 			Hit(Opponent, 300);
 			Run("wait 0.1");
 			Assert.InRange(Count(target + "Shield Bar Front"), 0, 3);
-			Assert.False(Shown("Power Meter/Fuel Bar(Clone) fill 1"));
-
-			// Steering.RequestTacticalWarp shows the checklist when a starship the player flies is not ready to jump.
-			TacticalWarpStatusDialog.Instance.Show();
-			Run("wait 0.1");
-			Assert.Equal("Shown", State("Canvas/Tactical Warp"));
-			Assert.True(Shown("Obstacles Value: <color=green>none</color>") && Shown("Power Value: <color=green>charged</color>"));
-			Assert.True(Until(() => Shown("Speed Value: <color=green>sufficient</color>"), 5));
-			TacticalWarpStatusDialog.Instance.Hide();
-			Assert.Equal("Hidden", State("Canvas/Tactical Warp"));
+			Assert.False(Shown("Power Meter/Power Meter Fuel Bar Template(Clone) fill 1"));
 
 			Player.GetComponent<CreditsHolder>().Credits += 250;
 			Run("wait 0.1");
@@ -215,14 +206,44 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void MessagesToastsAndRadioMessagesQueueAndTheControlsOverlayTiltsIn() {
-			StartCombat();
-			Run("press GunFiringMode");
-			var mode = Player.GetComponentInChildren<LORVEVEX.ShipSystems.Weapons.Guns>().CurrentSequencerLabel;
-			Assert.True(Shown($"System Messages/Message(Clone)/Text: {mode} firing mode"));
-			Run("wait 5.5");
-			Assert.False(Shown("System Messages/Message(Clone)"));
+		public void TechDemo2ShowsItsToastSystemMessagesAndTheCrewsRadioMessagesInTurn() {
+			Start();
+			EngineHost.SeedRandom(1);
+			Run("wait 1", "click \"Tech Demo 2\"", "wait 0.5", "press Submit", "wait 1.5");
+			var toast = UnityEngine.Object.FindObjectOfType<ToastMessage>().transform.Find("Big text").GetComponent<Text>();
+			Assert.Equal(("Find the pirate base", 1f), (toast.text, Alpha(toast)));
+			Run("press ToggleMusic");
+			Assert.True(Shown("System Messages/Message(Clone)/Text: Music off"));
+			var targeting = Player.GetComponent<Targeting>();
+			for (int i = 0; i < 10 && targeting.Target?.RadarTarget.name != "Asteroid field"; i++) Run("press NextTarget");
+			Run("press WarpToTarget");
 
+			Assert.True(Until(() => State("Canvas/Comms") == "Shown", 40));
+			Assert.False(Shown("Text: Music off"));
+			var message = GameObject.Find("Comms/Scroll/Message").GetComponent<Text>();
+			var first = message.text;
+			Assert.True(Shown("Comms/Source: Science officer"));
+			Assert.True(Until(() => message.text != first, 8));
+			Assert.True(Until(() => State("Canvas/Comms") == "Hidden", 8));
+			Assert.True(Until(() => Shown("Toast(Clone)/Big text: Asteroid field visited") && Shown("Toast(Clone)/Small text: +100 credits"), 2));
+		}
+
+		[Fact]
+		public void TheTacticalWarpChecklistShowsWhileAStarshipNotYetReadyHoldsTheKey() {
+			Start();
+			Run("wait 1", "click \"Tech Demo 2\"", "wait 0.5", "press Submit", "wait 1.5", "axis TacticalWarp 1", "wait 0.2");
+			Assert.Equal("Shown", State("Canvas/Tactical Warp"));
+			Assert.True(Shown("Obstacles Value: <color=green>none</color>") && Shown("Power Value: <color=green>charged</color>"));
+			Assert.True(Shown("Speed Value: <color=maroon>too slow</color>"));
+			Run("axis StarshipThrottle 1");
+			Assert.True(Until(() => Shown("Speed Value: <color=green>sufficient</color>"), 10));
+			Run("axis TacticalWarp 0", "wait 0.1");
+			Assert.Equal("Hidden", State("Canvas/Tactical Warp"));
+		}
+
+		[Fact]
+		public void ToastsShowOneAtATimeRadioMessagesInTurnAndTheControlsOverlayTiltsInAndOut() {
+			StartCombat();
 			var first = ToastMessage.Show("Cannot Warp", "Select a target");
 			var second = ToastMessage.Show("Cannot Warp", "Target too close.");
 			Run("wait 1");
@@ -243,11 +264,14 @@ namespace Tests {
 			Run("wait 5.2");
 			Assert.Equal("Hidden", State("Canvas/Comms"));
 
-			var overlay = UnityEngine.Object.FindObjectOfType<ControlsOverlay>();
+			// What the tutorial does: the bindings of the actions, device by device, tilting in and out.
+			var overlay = Prefabs.BindingsOverlay(Hud);
+			Run("wait 0.1");
+			Assert.Equal(90f, overlay.transform.localRotation.eulerAngles.x, 1);
 			overlay.Show(ATWI.Action.FireGuns, ATWI.Action.LaunchMissile);
 			Run("wait 0.5");
-			Assert.True(Shown("Controls Overlay/Device(Clone)/Binding(Clone)/Text: FireGuns"));
-			Assert.True(Shown("Binding(Clone)/Text: LaunchMissile"));
+			Assert.True(Shown("Canvas/Controls Overlay/Device(Clone)/Binding(Clone)/Text: FireGuns"));
+			Assert.True(Shown("Canvas/Controls Overlay/Device(Clone)/Binding(Clone)/Text: LaunchMissile"));
 			Assert.Equal(0f, overlay.transform.localRotation.eulerAngles.x, 1);
 			overlay.Hide();
 			Run("wait 0.5");
@@ -274,12 +298,12 @@ namespace Tests {
 			StartCombat();
 			Run("wait 6");
 			Assert.Equal("Shown", State("Contextual Tips/Fighter Look 1"));
-			Assert.True(Shown("Binding(Clone)/Text: Pitch") && Shown("Binding(Clone)/Text: Yaw"));
+			Assert.True(Shown("Fighter Look 1/Controls Overlay/Device(Clone)/Binding(Clone)/Text: Pitch") && Shown("Fighter Look 1/Controls Overlay/Device(Clone)/Binding(Clone)/Text: Yaw"));
 			Run("axis Yaw 1", "wait 1", "axis Yaw 0", "wait 6");
 			Assert.Equal(new[] { "Fighter Look 1" }, SeenTips);
 			Assert.Null(GameObject.Find("Contextual Tips/Fighter Look 1"));
 			Assert.True(Until(() => State("Contextual Tips/Fighter Look 2") == "Shown", 5));
-			Assert.True(Shown("Binding(Clone)/Text: Throttle"));
+			Assert.True(Shown("Fighter Look 2/Controls Overlay/Device(Clone)/Binding(Clone)/Text: Throttle"));
 
 			StartCombat();
 			Run("wait 6");
@@ -308,6 +332,18 @@ namespace Tests {
 			Assert.Equal("Hidden", State("Contextual Tips/Fighter Look 1"));
 			Assert.Null(EntityManagers.Instance.DisplayedContextualTip);
 			Assert.Empty(SeenTips);
+		}
+
+		[Fact]
+		public void TheCrosshairsTipWaitsForATargetOnTheShipsAxisNotJustLowAndLeft() {
+			Start();
+			foreach (var tip in new[] { "Fighter Look 1", "Fighter Look 2", "Fighter Targeting 1", "Radar 1", "Vendor Icon", "Target Attacker", "Damage Overlay 1" })
+				MelvoVexSettings.MarkContextualTipAsSeen(tip);
+			StartCombat();
+			Run("axis Pitch -1", "wait 0.45", "axis Pitch 0", "axis Yaw 1", "wait 0.1", "axis Yaw 0", "wait 8");
+			var p = Player.transform.InverseTransformPoint(Opponent.transform.position);
+			Assert.True(p.z > 0 && p.x < -100 && p.y < -100);
+			Assert.Null(State("Contextual Tips/Target In Crosshairs"));
 		}
 	}
 }

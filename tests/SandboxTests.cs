@@ -147,6 +147,7 @@ namespace Tests {
 			Assert.True(Player.GetComponent<ShipAI>().enabled && !Player.GetComponent<PlayerShip>().enabled);
 			Assert.True(opponent.GetComponent<PlayerShip>().enabled && !opponent.GetComponent<StarshipAI>().enabled);
 			Assert.False(Player.Targeting.enabled);
+			Assert.True((bool)opponent.Steering.Get("isSteeredByPlayer"));
 
 			Run("press ChangeShipDontTouchAI");
 			Assert.True(Shown("Switch to PlayerShip (no touch AI)"));

@@ -1,7 +1,7 @@
 // The mission HUD: the root "Canvas" that EntityManagers.Canvas finds beside a scene's BaseGameSceneLogic, with the
-// layouts that widgets join by name (Widget.layoutName), the scene-placed widgets, dialogs and contextual tips; and
-// "GUI Configuration", the scene object holding the HUD prefabs that the game's scripts instantiate. The radar joins
-// the scene's StarshipCameraControl, so a scene builds its camera rig before calling MissionHud.
+// layouts that widgets join by name (Widget.layoutName), the scene-placed widgets, dialogs and contextual tips (each
+// with its own controls overlay); and "GUI Configuration", the scene object holding the HUD prefabs that the game's
+// scripts instantiate. The radar joins the scene's StarshipCameraControl, so a scene builds its camera rig first.
 using System;
 using System.Linq;
 using LORVEVEX.Controllers;
@@ -88,7 +88,7 @@ namespace Host {
 
 		private static GameObject StatsText => Get("Stats Text", root => root.Add<Text>());
 
-		private static GameObject FuelBar => Get("Fuel Bar", root => {
+		private static GameObject FuelBar => Get("Power Meter Fuel Bar Template", root => {
 			root.Add<Image>();
 			Text("Label", root.transform);
 		});
@@ -103,6 +103,18 @@ namespace Host {
 		});
 
 		private static AudioClip Clip(string name, float length) => Asset<AudioClip>(name).Set("clipLength", length);
+
+		/// <summary>A ControlsOverlay under parent (a tip's or a tutorial's): an inactive device graphic whose inactive
+		/// binding image (with its inactive text) is copied per bound element.</summary>
+		public static ControlsOverlay BindingsOverlay(Transform parent) {
+			var overlay = Ui("Controls Overlay", parent);
+			var device = Ui("Device", overlay.transform, false);
+			var binding = Image("Binding", device.transform);
+			binding.gameObject.SetActive(false);
+			Ui("Text", binding.transform, false).AddComponent<Text>();
+			device.Add<ControlsOverlayGraphic>(new { controllerImage = Image("Device Image", device.transform), bindingTemplate = binding });
+			return overlay.Add<ControlsOverlay>(new { graphicTemplate = device });
+		}
 
 		/// <summary>The tips of a mission: name (what PlayerPrefs remembers), kind, text, the actions the controls
 		/// overlay shows, and the tips that must have been seen first.</summary>
@@ -195,20 +207,12 @@ namespace Host {
 			body.gameObject.Add<ContentSizeFitter>();
 			comms.Add<CommsDialog>(new { messageText = body, sourceText = source, image = portrait, audioSource = comms.Add<AudioSource>(), scrollRect = scroll });
 
-			var overlay = Ui("Controls Overlay", c);
-			var device = Ui("Device", overlay.transform, false);
-			var binding = Image("Binding", device.transform);
-			binding.gameObject.SetActive(false);
-			Ui("Text", binding.transform, false).AddComponent<Text>();
-			device.Add<ControlsOverlayGraphic>(new { controllerImage = Image("Device Image", device.transform), bindingTemplate = binding });
-			var controls = overlay.Add<ControlsOverlay>(new { graphicTemplate = device });
-
 			var tips = Ui("Contextual Tips", c);
 			foreach (var (name, kind, tipText, inputs, after) in Tips) {
 				var tip = Image(name, tips.transform).gameObject;
 				Text("Text", tip.transform, tipText);
 				tip.Add<Animator>();
-				((ContextualTip)tip.AddComponent(kind)).Set(new { secondsBeforeHide = 6f, inputsToShowInOverlay = inputs, dependsOnTips = after, controlsOverlay = controls });
+				((ContextualTip)tip.AddComponent(kind)).Set(new { secondsBeforeHide = 6f, inputsToShowInOverlay = inputs, dependsOnTips = after, controlsOverlay = BindingsOverlay(tip.transform) });
 			}
 
 			var gui = Go("GUI Configuration");

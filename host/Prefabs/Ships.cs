@@ -37,6 +37,8 @@ namespace Host {
 			public float ShieldRecharge, ShieldDrain, WarpSpeed, WarpDistance, WarpDrain;
 			public float GunDamage, GunSpeed, GunCooldown, ShotEnergy, GunHoming;
 			public int Decoys, Turrets;
+			/// <summary>Internal sections (the Damage materials, 100 hp each): subsystems the console's dmg and lsdmg reach.</summary>
+			public string[] Sections = new string[0];
 		}
 
 		private static Dictionary<ShieldOrArmorIndex, float> Facings(float value, int count) =>
@@ -50,6 +52,7 @@ namespace Host {
 			AfterburnerSpeed = 200, AfterburnerThrust = 80, AfterburnerDrain = 45, AfterburnerFuel = 5, InertiaComp = 2,
 			ShieldRecharge = 5, ShieldDrain = 10, WarpSpeed = 2000, WarpDistance = 2000, WarpDrain = 60,
 			GunDamage = 5, GunSpeed = 400, GunCooldown = 0.2f, ShotEnergy = 1, Decoys = 10,
+			Sections = new[] { "Cockpit", "Engines" },
 		};
 
 		public static readonly Hull StarshipHull = new Hull {
@@ -139,13 +142,14 @@ namespace Host {
 				race = Race.PIRATES, mapIcon = Sprite(h.Name), noise = h.Mass * 10, detectionDifficulty = 10,
 				acquireDifficulty = 20, semiDetectionDifficulty = 2,
 			});
-			root.Add<Damage>(new { initialHp = h.Hp, initialArmor = Dictionary(h.Armor), explosionPrefab = Explosion });
+			root.Add<Damage>(new { initialHp = h.Hp, initialArmor = Dictionary(h.Armor), explosionPrefab = Explosion,
+				materials = h.Sections.Select(key => new Damage.MaterialDef { subsysKey = key }).ToArray() });
 			root.Add<DamageOverlayData>();
 			root.Add<PowerSystem>();
 			root.Add<PIDController>(new { pTerm = 2f, dTerm = 1f, iTerm = 0.01f });
 
 			Geometry(root.transform, h.Size);
-			root.GetComponent<Damage>().Set("fxvShield", Shield(root.transform, h.Size * 1.25f));
+			root.GetComponent<Damage>().Set("fxvShield", Shield(root.transform, h.Size * 1.25f + Vector3.one * 4));
 			var cockpit = Go("Cockpit", root.transform, new Vector3(0, h.Size.y, h.Size.z / 4));
 			var nav = Go("Nav Camera", root.transform).Add<NavCamera>();
 			nav.GetComponent<Camera>().enabled = false; // NavCamera's Start switches it on; a ship spawned mid-frame renders before its Start
@@ -194,6 +198,7 @@ namespace Host {
 			};
 			if (h.Turrets > 0) grids.Add(Grid("Turrets", h.Turrets, 1, new[] { GridComponentType.TURRET }, turretHardpoints));
 			root.Add<EquipmentGrids>(new { componentBehaviorContainer = container, grids = Stacked(grids) });
+			ShipEffects(root, h);
 			root.Add<SpaceShip>();
 			if (h.Class == ShipClass.FIGHTER) root.Add<ShipAI>(); else root.Add<StarshipAI>();
 		}

@@ -25,14 +25,18 @@ namespace Host {
 		});
 		public static GameObject Explorer => Get("Explorer", root => BuildShip(root, ExplorerHull));
 
-		/// <summary>What a ship's Steering instantiates on entering orbit.</summary>
+		/// <summary>What a ship's Steering instantiates on entering orbit. Steering adds its NamedObject (the orbited body's
+		/// name), so the prefab has none.</summary>
 		public static GameObject OrbitHelper => Get("Orbit helper", root => {
 			root.Add<Rigidbody>(new { mass = 1f, useGravity = false });
 			root.Add<OrbitHelper>();
+			Object.DestroyImmediate(root.GetComponent<NamedObject>());
 		});
 
-		/// <summary>A rock of the asteroid field: the field scales it and gives it a Rigidbody near the player.</summary>
+		/// <summary>A rock of the asteroid field, solid: the field scales it, makes it fake (no Rigidbody, collider and
+		/// damage off) and real again near the player.</summary>
 		public static GameObject Asteroid => Get("Asteroid", root => {
+			root.Add<Rigidbody>(new { useGravity = false });
 			root.Add<MeshCollider>(new { sharedMesh = Scaled(UnitCube, 20) });
 			root.Add<MeshRenderer>();
 			root.Add<Damage>(new { initialHp = 2000f, initialArmor = Dictionary(Facings(100, 2)) });

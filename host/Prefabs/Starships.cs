@@ -16,7 +16,7 @@ namespace Host {
 		public static Hull ScoutHull => scout ??= Variant(FighterHull, "Pirate scout", h => { h.Hp = 60; h.MaxSpeed = 120; });
 		public static Hull EscortHull => escort ??= Variant(FighterHull, "Escort fighter");
 
-		public static GameObject LightDestroyer => Get("Light destroyer", root => BuildStarshipPlayerShip(root, LightDestroyerHull));
+		public static GameObject LightDestroyer => Get("Light destroyer", root => { BuildStarshipPlayerShip(root, LightDestroyerHull); RayGuns(root); });
 		public static GameObject Frigate => Get("Frigate", root => BuildStarshipPlayerShip(root, FrigateHull));
 		/// <summary>Its ShipAI is off: it only carries the wave's pilot skill to TechDemo3ScoutTakeOffAI, which replaces it.</summary>
 		public static GameObject Scout => Get("Pirate scout", root => {

@@ -11,6 +11,7 @@ using LORVEVEX.DamageRelated;
 using LORVEVEX.OuterSpace;
 using LORVEVEX.ScenarioSpecific.AI.Behaviors;
 using LORVEVEX.ScenarioSpecific.Tutorial;
+using LORVEVEX.ShipSystems;
 using UnityEngine;
 using static Host.Build;
 
@@ -23,7 +24,7 @@ namespace Host {
 			return copy;
 		}
 
-		private static Hull herc, interceptor, corvette, drone, pirate, raider, ally;
+		private static Hull herc, interceptor, corvette, drone, pirate, raider, ally, station;
 		public static Hull HercHull => herc ??= Variant(FighterHull, "Herc", h => { h.Hp = 150; h.Armor = Facings(30, 2); h.MaxSpeed = 90; });
 		public static Hull InterceptorHull => interceptor ??= Variant(FighterHull, "Interceptor", h => { h.Hp = 70; h.MaxSpeed = 130; h.TurnRate = 120; });
 		/// <summary>Only its reactor is sold: twice the Herc's generation and storage.</summary>
@@ -32,6 +33,10 @@ namespace Host {
 		public static Hull PirateHull => pirate ??= Variant(FighterHull, "Pirate fighter");
 		public static Hull RaiderHull => raider ??= Variant(HercHull, "Pirate raider");
 		public static Hull AllyHull => ally ??= Variant(FighterHull, "Allied fighter");
+		public static Hull StationHull => station ??= Variant(StarshipHull, "Space station", h => {
+			h.Class = ShipClass.STATION; h.Size = new Vector3(60, 40, 60); h.Mass = 1e6f; h.Hp = 20000; h.Armor = Facings(500, 4); h.Shield = Facings(200, 4);
+			h.MaxSpeed = h.Thrust = h.TurnRate = h.AfterburnerSpeed = h.AfterburnerThrust = 0; h.Turrets = 0;
+		});
 
 		public static GameObject Herc => Get("Herc", root => BuildPlayerShip(root, HercHull));
 		public static GameObject Interceptor => Get("Interceptor", root => BuildPlayerShip(root, InterceptorHull));
@@ -61,16 +66,13 @@ namespace Host {
 			root.GetComponent<ShipAI>().SetHostileRaces(race == Race.PLAYER ? Race.PIRATES : Race.PLAYER);
 		}
 
-		/// <summary>The station: a vendor of parts and missiles that repairs, and three upgrade tiers (inactive
-		/// "Upgrade tier N" children, each adding armoured defence platforms). The scene adds its custom actions.</summary>
+		/// <summary>The station: a ship that neither moves nor thinks, a vendor of parts and missiles that repairs, and
+		/// three upgrade tiers (inactive "Upgrade tier N" children, each adding armoured defence platforms). The scene
+		/// adds the vendor's custom actions.</summary>
 		private static void BuildStation(GameObject root) {
-			root.Add<Rigidbody>(new { mass = 1e6f, useGravity = false });
-			root.Add<NamedObject>(new { displayName = "Space station" });
-			root.Add<RadarTarget>(new {
-				race = Race.PLAYER, mapIcon = Sprite("Station"), noise = 50000f, detectionDifficulty = 1, acquireDifficulty = 2, semiDetectionDifficulty = 1,
-			});
-			root.Add<Damage>(new { initialHp = 20000f, initialArmor = Dictionary(Facings(500, 4)) });
-			Geometry(root.transform, new Vector3(60, 40, 60));
+			BuildShip(root, StationHull);
+			UnityEngine.Object.DestroyImmediate(root.GetComponent<StarshipAI>());
+			root.GetComponent<RadarTarget>().race = Race.PLAYER;
 			for (int tier = 1; tier <= 3; tier++) {
 				var container = Go("Upgrade tier " + tier, root.transform);
 				container.SetActive(false);
@@ -98,6 +100,7 @@ namespace Host {
 			var geometry = Go("Geometry", root.transform);
 			geometry.transform.localScale = new Vector3(40, 40, 2);
 			geometry.Add<MeshRenderer>();
+			geometry.Add<SphereCollider>(new { isTrigger = true });
 			root.Add<AudioSource>();
 			root.Add<TutorialHoop>();
 		}

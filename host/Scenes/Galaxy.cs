@@ -50,6 +50,7 @@ namespace Host {
 			pirates.Set("containedShips", new[] { Ship("Raider", Race.PIRATES), Ship("Raider Leader", Race.PIRATES) });
 
 			var antaran = Go("Antaran").Add<AntaranState>();
+			PatrolRouteTester(antaran, new Vector3(-1100, 0, 1500));
 			var patrols = new[] { new Vector3(-1100, 0, 1500), new Vector3(-800, 0, 1300) }.Select((p, i) => {
 				var t = Token<NPCToken>("Antaran Patrol " + (i + 1), logic, p);
 				t.Set(new { speed = 20f, maxSpeed = 80f, containedShips = new[] { Ship("Antaran Scout", Race.PIRATES) } });

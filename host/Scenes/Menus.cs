@@ -61,6 +61,7 @@ namespace Host {
 			var camera = Go("Main Camera", rig.transform, new Vector3(40, 5, 0));
 			camera.AddComponent<Camera>();
 			camera.Add<OrbitingCamera>(new { radius = 40f, isStarted = true });
+			RollingDemoStarfield(camera);
 			Go("Entity Managers").Add<EntityManagers>(new { starshipCameraControl = control });
 		}
 
@@ -113,17 +114,6 @@ namespace Host {
 			Button("Try Again", ui, logic, "TryAgainButtonHandler");
 			Button("Back To Menu", ui, logic, "BackToMenuButtonHandler");
 			Button("Quit", ui, logic, "QuitButtonHandler");
-		}
-
-		// The scenarios' own scenes. Each scenario's own issue fills its scene (and moves its builder out of this
-		// file); until then a scene holds just its logic, or only an EntityManagers where the logic needs ships.
-
-		// The "command demo" issue fills this scene (its explorer's logic sits on a ship).
-		[Scene("command demo")]
-		private static void CommandDemo() {
-			var logic = Go("Scene Logic");
-			logic.AddComponent<EntityManagers>();
-			logic.AddComponent<NullGameLogic>();
 		}
 	}
 }

@@ -24,6 +24,7 @@ namespace Host {
 			var player = Prefabs.PlaceShip(Prefabs.Fighter, "PlayerShip", Race.PLAYER, Vector3.zero);
 			player.Add<PlayerShip>();
 			player.Add<CreditsHolder>(new { credits = 1000 });
+			player.Add<CenterOfTheUniverse>();
 			var opponent = Prefabs.PlaceShip(Prefabs.Starship, "OpponentShip", Race.PLAYER, new Vector3(0, 0, -5000));
 
 			var opponentVendor = Vendor("Opponent vendor");
@@ -41,6 +42,7 @@ namespace Host {
 		internal static StarshipCameraControl CameraRig() {
 			var rig = Go("Starship camera").Add<StarshipCameraControl>(new { defaultCameraTargetOffset = new Vector3(0, 5, -25) });
 			Go("Camera", rig.transform).Add<Camera>().gameObject.Add<AudioListener>();
+			CameraEffects(rig);
 			return rig;
 		}
 

@@ -6,6 +6,8 @@ using System.Linq;
 using System.Reflection;
 using LORVEVEX.Common;
 using LORVEVEX.ShipHUD;
+using LORVEVEX.Utility;
+using Rewired;
 using Rewired.UI.ControlMapper;
 using UnityEngine;
 using static Host.Build;
@@ -27,16 +29,22 @@ namespace Host {
 				}
 		}
 
-		/// <summary>"root": RootLogic and ControlsGlyphMapper on "Root", the control mapper, the UI sounds.</summary>
+		/// <summary>"root": RootLogic and ControlsGlyphMapper on "Root", the control mapper, the UI sounds, the device console.</summary>
 		[Scene("root")]
 		private static void Root() {
 			var root = Go("Root");
 			var mapper = Go("ControlMapper", root.transform).AddComponent<ControlMapper>();
 			root.Add<RootLogic>(new { controlMapper = mapper });
-			root.Add<ControlsGlyphMapper>();
+			// Its device pictures (the controls overlay shows the mouse beside a Yaw binding); the glyphs stay empty.
+			root.Add<ControlsGlyphMapper>(new { deviceSprites = new[] { ControllerType.Keyboard, ControllerType.Mouse, ControllerType.Joystick }
+				.Select(type => new SerializableKeyValuePair<ControllerType, Sprite>(type, Sprite(type.ToString()))).ToList() });
 			var sounds = Go("UI Sounds");
 			Sound("Button Click", sounds.transform);
 			Sound("Enemies nearby", sounds.transform);
+			// The device console, kept open across scenes like the control mapper; its panel "UIContainer" is shut.
+			var console = Go("Console");
+			console.Add<MelvoVexConsoleCommands>();
+			Go("UIContainer", console.transform).SetActive(false);
 		}
 	}
 }

@@ -3,17 +3,14 @@
 // mission HUD) and the scene "td1 tutorial" that it loads additively (TechDemo1Tutorial with the hoop course, the
 // target drone, its own canvas and controls overlay).
 using LORVEVEX.Common;
-using LORVEVEX.Controllers;
 using LORVEVEX.OuterSpace;
 using LORVEVEX.ScenarioSpecific;
 using LORVEVEX.ScenarioSpecific.Tutorial;
 using LORVEVEX.ScenarioSpecific.WaveSpawning;
-using LORVEVEX.ShipHUD;
 using LORVEVEX.Utility;
 using SpaceGraphicsToolkit;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.UI;
 using static Host.Build;
 
 namespace Host {
@@ -25,9 +22,6 @@ namespace Host {
 			managers.Set(new { starshipCameraControl = rig, starfield = Go("Starfield").Add<SgtStarfield>() });
 			Prefabs.MissionHud();
 			MusicPlayer();
-			var console = Go("Console");
-			console.Add<MelvoVexConsoleCommands>();
-			Go("UIContainer", console.transform).SetActive(false);
 
 			var station = Object.Instantiate(Prefabs.Station, Vector3.zero, Quaternion.identity);
 			station.name = "Space station";
@@ -82,14 +76,7 @@ namespace Host {
 		[Scene("td1 tutorial")]
 		private static void Td1Tutorial() {
 			var canvas = Ui("Tutorial Canvas").Add<Canvas>();
-			var overlay = Ui("Controls Overlay", canvas.transform);
-			var graphic = Ui("Device", overlay.transform, false);
-			var binding = Image("Binding", graphic.transform);
-			Text("Alt text", binding.transform).gameObject.SetActive(false);
-			binding.gameObject.SetActive(false);
-			overlay.Add<ControlsOverlay>(new {
-				graphicTemplate = graphic.Add<ControlsOverlayGraphic>(new { controllerImage = graphic.Add<Image>(), bindingTemplate = binding }),
-			});
+			var overlay = Prefabs.BindingsOverlay(canvas.transform);
 
 			// The course, 1500 u from the station: four hoops close together, then two far apart for the afterburner.
 			var hoops = Go("Hoops", null, new Vector3(1500, 0, 0));

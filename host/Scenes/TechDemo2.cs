@@ -1,9 +1,9 @@
 // Tech demo 2, exploration: the scene "tech demo 2". TechDemo2GameLogic with its crew messages, the station the player
 // starts at, the places to find (the asteroid field and its anomalous asteroid, the nebula with its escape pod, the
 // weird sphere, the planet and the roadster near it, the pirate base behind the planet with the ending's orbiting
-// camera), an allied scout on the comms network, the player's fighter (orbit helper, gravity, anomaly markers, the
-// enemy waves it meets away from the station), the camera rig ("Starship camera" is the camera the ending fades), the
-// mission HUD and the music player.
+// camera), an allied scout on the comms network, the player's explorer (a starship: the warp keys are starship keys)
+// with its orbit helper, gravity, anomaly markers and the enemy waves it meets away from the station, the camera rig
+// (its "Starship camera" is the camera the ending fades out), the mission HUD and the music player.
 using System.Collections.Generic;
 using System.Linq;
 using LORVEVEX.AI;
@@ -26,6 +26,7 @@ namespace Host {
 			var managers = Go("Entity Managers").Add<EntityManagers>();
 			var rig = Go("Camera Rig").Add<StarshipCameraControl>(new { defaultCameraTargetOffset = new Vector3(0, 5, -25) });
 			Go("Starship camera", rig.transform).Add<Camera>().gameObject.Add<AudioListener>();
+			CameraEffects(rig);
 			managers.Set(new { starshipCameraControl = rig, starfield = Go("Starfield").Add<SgtStarfield>() });
 			var canvas = Prefabs.MissionHud();
 			MusicPlayer();
@@ -60,6 +61,7 @@ namespace Host {
 			var nebulaRock = Prefabs.Place("Nebula asteroid", nebula.transform.position + new Vector3(-800, 300, 0), 100, 40, 70, false, 60);
 			var sphere = Prefabs.Place("Weird sphere", new Vector3(6000, -1500, -10000), 1e4f, 30, 60);
 			sphere.Add<SphereCollider>(new { radius = 100f });
+			TechDemo2Helpers(player, nebula, planet, anomaly);
 
 			var logic = Go("Game Logic");
 			logic.Add<TechDemo2GameLogic>(new {
@@ -92,7 +94,7 @@ namespace Host {
 				Say(TD2MessageId.PLANET_VISITED, Line(pilot, "Approaching the planet. Mind its gravity.")),
 				Say(TD2MessageId.PLANET_ANALYZED, Line(science, "Planet survey done: thin atmosphere, no life signs.")),
 				Say(TD2MessageId.ROADSTER_ANALYZED, Line(pilot, "Is that... a car? With a dummy in a space suit at the wheel?")),
-				Say(TD2MessageId.PIRATE_BASE_FOUND, Line(pilot, "There it is: the pirate base, hidden behind the planet."), Line(station, "Good work. Come home, we'll take it from here.")),
+				Say(TD2MessageId.PIRATE_BASE_FOUND, Line(pilot, "There it is: the pirate base, hidden behind the planet. Station, we found them!")),
 			};
 		}
 	}

@@ -20,6 +20,7 @@ namespace Host {
 			var canvas = Ui("Canvas").Add<Canvas>();
 			Go("GUI Configuration").Add<GuiConfiguration>(new { toastMessagePrefab = Prefabs.Toast });
 			Go("Intro Logic").Add<TechDemo3IntroSceneLogic>(new { starshipCameraControl = rig, canvas });
+			TechDemo3IntroCutscene(rig);
 		}
 
 		[Scene("tech demo 3")]

@@ -26,7 +26,9 @@ namespace LORVEVEX.AI {
     public TurretMode EffectiveTurretMode =>  turretModeOverride.OrElse(hardpoint != null ? hardpoint.TurretMode : TurretMode.DefendShip);
     public Optional<TurretMode> TurretModeOverride {
       get => turretModeOverride;
-      set => turretModeOverride = value;
+      // A new mode starts with the trigger released, so a manual-trigger turret does not go on
+      // firing from the mode before.
+      set { turretModeOverride = value; GunsOptional.IfPresent(g => g.CeaseFire()); }
     }
     public bool IsManualTrigger => EffectiveTurretMode == TurretMode.ManualTrigger;
     public TurretMode TurretMode => EffectiveTurretMode;

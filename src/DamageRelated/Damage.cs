@@ -594,9 +594,9 @@ namespace LORVEVEX.DamageRelated
             if (hp <= 0)
             {
                 // The kill is recorded before Explode, and only when both the attacker and this
-                // target's radar identity are known.
+                // target's radar identity are known and differ: a self-destruct is no kill.
                 var battleEventRecorder = FindObjectOfType<BattleEventRecorder>();
-                if (battleEventRecorder != null && attacker != null && myRadarTarget != null)
+                if (battleEventRecorder != null && attacker != null && myRadarTarget != null && attacker != myRadarTarget)
                     battleEventRecorder.RecordEvent(attacker, myRadarTarget, transform.position);
 
                 hp = 0;

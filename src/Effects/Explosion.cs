@@ -15,7 +15,7 @@ public class Explosion : MonoBehaviour
             var range = GetComponentInChildren<Light>().range;
             // Range grows 20 per second, so the light is removed after about 1.5 seconds at range
             // 30.
-            if (range >= 30 || range <= 0f) {
+            if (range >= 30 || range < 0f) {
                 Destroy(GetComponentInChildren<Light>().gameObject);
                 end = true;
             }

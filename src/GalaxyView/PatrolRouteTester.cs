@@ -25,10 +25,9 @@ namespace LORVEVEX.GalaxyView {
 
             while (true) {
                 var path = creator.CreatePatrol(transform.position, 5).ToArray();
-                lineRenderer.SetPositions(path);
-                // The position count is set after SetPositions, so the line shows exactly
-                // path.Length points.
+                // The position count is set first, so the line shows exactly path.Length points.
                 lineRenderer.positionCount = path.Length;
+                lineRenderer.SetPositions(path);
                 yield return new WaitForSeconds(1);
             }
         }

@@ -28,8 +28,9 @@ namespace LORVEVEX.Menu
 			// The finished game scene is unloaded right away; trying again waits for this to
 			// finish.
 			gameSceneUnloadOperation = SceneManager.UnloadSceneAsync(gameScene);
-			// Making this scene active keeps new objects out of the scene being unloaded.
-			SceneManager.SetActiveScene(RootLogic.GameOverScene);
+			// This scene becomes the active one once the game scene is gone; until then the game
+			// scene's objects still find their own scene's managers.
+			gameSceneUnloadOperation.completed += _ => SceneManager.SetActiveScene(RootLogic.GameOverScene);
 			if (gameOverData != null)
 			{
 				foreach (var field in gameOverData.Fields)

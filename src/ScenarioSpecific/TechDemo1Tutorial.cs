@@ -91,9 +91,6 @@ namespace LORVEVEX.ScenarioSpecific
 			currentRoutine = RearmSchoolRoutine();
 			while (currentRoutine.MoveNext()) yield return currentRoutine.Current;
 
-			// Set only after all three stages finish, so an aborted lesson is not remembered as
-			// complete.
-			PlayerPrefs.SetInt("techDemo1SkipTutorial", 1);
 			gameLogic.ResumeAfterTutorial();
 		}
 
@@ -306,12 +303,14 @@ namespace LORVEVEX.ScenarioSpecific
 		private IEnumerator TellPlayerToTarget(Transform target, string targetName)
 		{
 			ToastMessage.DismissCurrentlyDisplayed();
-			ShowTutorialMessage("Target the " + targetName + ".", 23).WithDelay(1e10f);
+			var toast = ShowTutorialMessage("Target the " + targetName + ".", 23).WithDelay(1e10f);
 			while ((playerShip.Components.Targeting.Target == null) || (playerShip.Components.Targeting.Target.RadarTarget != target.GetComponent<RadarTarget>()))
 			{
 				yield return new WaitForEndOfFrame();
 			}
-			ToastMessage.DismissCurrentlyDisplayed();
+			// This toast itself: with the target already chosen, the one displayed is still the
+			// previous toast, fading out, and this one would stay up for good.
+			toast.Dismiss();
 		}
 
 		private IEnumerator RearmSchoolRoutine()
@@ -427,6 +426,10 @@ namespace LORVEVEX.ScenarioSpecific
 
 			ToastMessage.DismissCurrentlyDisplayed();
 
+			// Remembered (under the key MelvoVexSettings reads) once the last step is reached, not
+			// at the end of Start: pressing "Start wave 1" aborts the tutorial (see
+			// TechDemo1GameLogic.StartNextWave), so that end is never reached.
+			PlayerPrefs.SetInt("td1SkipTutorial", 1);
 			ShowTutorialMessage("Start the mission!");
 			SpawnBlinkingOverlay(smd.transform.Find("Actions/Start wave 1"));
 			EntityManagers.Instance.ShipModDialog.ProhibitModalClose = false;

@@ -381,8 +381,8 @@ namespace LORVEVEX.ScenarioSpecific
             canvas.enabled = true;
             showMessage(TD2MessageId.PIRATE_BASE_FOUND);
 
-            // The HUD is hidden again only once no player message modal remains.
-            while (EntityManagers.Instance.PlayerMessageModal != null)
+            // The HUD is hidden again only once no player message modal or crew message remains.
+            while (EntityManagers.Instance.PlayerMessageModal != null || CommsDialog.Instance.IsShown)
             {
                 yield return new WaitForEndOfFrame();
             }
@@ -429,7 +429,7 @@ namespace LORVEVEX.ScenarioSpecific
             Dictionary<string, string> scoreFields = new Dictionary<string, string> {
                 {"Found pirate base", pirateBaseFound ? "Yes" : "No"},
                 {"Places visited", $"{nrPlacesVisited} out of {3}"},
-                {"Secrets found", $"{nrSecretsFound} out of {6}"},
+                {"Secrets found", $"{nrSecretsFound} out of {5}"},
                 {"Science data collected", $"{nrScienceDataCollected} out of {3}"},
                 {"Scenario completion", $"{percentOfCompletion}%"}
             };
@@ -447,7 +447,7 @@ namespace LORVEVEX.ScenarioSpecific
                     .GetComponent<GameOverLogic>().GameScene = mySceneName;
             };
             SceneManager.sceneLoaded += onSceneLoaded;
-            SceneManager.LoadSceneAsync(GameOverSceneName);
+            SceneManager.LoadSceneAsync(GameOverSceneName, LoadSceneMode.Additive);
         }
 
         private static int countIfTrue(params bool[] values)

@@ -710,6 +710,7 @@ namespace LORVEVEX.ShipSystems {
             if (!IsInOrbit && referenceBody != null && referenceBody.GetComponent<SphereOfInfluence>().canBeOrbited) {
                 var helper = Instantiate(orbitHelperPrefab);
                 orbitHelper = helper.GetComponent<OrbitHelper>();
+                orbitHelperPresent = true;
                 orbitHelper.referenceBody = referenceBody;
                 orbitHelper.gameObject.AddComponent<NamedObject>().displayName =
                     referenceBody.GetComponent<NamedObject>().displayName;

@@ -180,7 +180,7 @@ public class MelvoVexConsoleCommands : MonoBehaviour {
 				if (s.StartsWith("\"")) {
 
 					// Strips the first and last character on the assumption that the token ends in
-					// a quote. The final token, added after the loop, is not unquoted.
+					// a quote.
 					s = s.Substring(1, s.Length - 2);
 				}
 
@@ -196,7 +196,7 @@ public class MelvoVexConsoleCommands : MonoBehaviour {
 
 			string s = data.Substring(startIndex);
 
-			result.Add(s);
+			result.Add(s.StartsWith("\"") ? s.Substring(1, s.Length - 2) : s);
 		}
 
 		return result.ToArray();

@@ -126,10 +126,11 @@ namespace LORVEVEX.Utility
 		private void HandleFadeInFadeOut()
 		{
 			if (!audioSource.isPlaying || fadeRoutine != null) return;
-			// Starts the fade 5.5 seconds before the end so it finishes before the clip does.
+			// Starts the fade 5.5 seconds before the end so it finishes before the clip does; the
+			// next track follows the mood of the moment.
 			if (ClipRemainingTime <= FADE_TIME + 5)
 			{
-				fadeRoutine = StartCoroutine(FadeToNextTrack(currentMood));
+				fadeRoutine = StartCoroutine(FadeToNextTrack(CalculateMood()));
 			}
 		}
 

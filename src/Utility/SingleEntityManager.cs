@@ -15,8 +15,8 @@ namespace LORVEVEX.Utility
         {
             base.Register(item);
 
-            // Register passes the new item; Unregister passes default(T), meaning no current
-            // instance.
+            // Register passes the new item; Unregister passes the item still registered, or
+            // default(T), meaning no current instance.
             RaiseChangeEvent?.Invoke(this, item);
         }
 
@@ -28,7 +28,7 @@ namespace LORVEVEX.Utility
             // application quits.
             if (!isQuitting)
             {
-                RaiseChangeEvent?.Invoke(this, default(T));
+                RaiseChangeEvent?.Invoke(this, items.Count > 0 ? items[items.Count - 1] : default(T));
             }
         }
     }

@@ -34,6 +34,9 @@ namespace LORVEVEX.WarpStates
                 WarpDestination = steering.transform.position + steering.transform.forward * steering.MinimalWarpDistance
             };
             steering.warpState = preparingState;
+            // Steering has not subscribed to the temporary state, so its events are passed on
+            // through this one.
+            preparingState.raiseWarpStateEvent += (sender, @event) => onWarpStateEvent(@event);
             // Calls the new Preparing state, so its switchToInWarp performs the transition and
             // raises EnterWarpEvent.
             steering.warpState.switchToInWarp();

@@ -104,7 +104,6 @@ namespace Rewired {
 		public bool GetButtonUp(int actionId) => Value(actionId) == 0 && Previous(actionId) != 0;
 		public bool GetAnyButton() => EngineHost.AnyAction;
 		public float GetAxis(int actionId) => Value(actionId);
-		public float GetAxis(string actionName) => Actions.Find(actionName) is Actions.Info a ? Value(a.id) : 0f;
 
 		/// <summary>Whether input of that controller type drives the action: the last active controller's.</summary>
 		public bool IsCurrentInputSource(int actionId, ControllerType controllerType) =>
@@ -126,9 +125,15 @@ namespace Rewired {
 
 				internal MapHelper(Controller keyboard) { this.keyboard = keyboard; }
 
-				/// <summary>Whether the keyboard map of the action's category is switched off.</summary>
+				/// <summary>Actions that the mouse also drives (its left button fires the guns), so a switched-off
+				/// keyboard map leaves them working.</summary>
+				private static readonly string[] mouseBound = { "FireGuns" };
+
+				/// <summary>Whether every map that binds the action (the keyboard's, and the mouse's for a mouse-bound
+				/// one) is switched off for the action's category.</summary>
 				internal bool IsDisabled(int actionId) =>
-					Actions.Find(actionId) is Actions.Info a && disabled.Contains((ControllerType.Keyboard, a.category));
+					Actions.Find(actionId) is Actions.Info a && disabled.Contains((ControllerType.Keyboard, a.category))
+					&& (!mouseBound.Contains(a.name) || disabled.Contains((ControllerType.Mouse, a.category)));
 
 				public void SetMapsEnabled(bool state, ControllerType controllerType, int categoryId) {
 					if (state) disabled.Remove((controllerType, categoryId));

@@ -350,13 +350,14 @@ public class CommandDemoExplorerShipAI : StarshipAI
     }
     
     /// <summary>
-    /// A speaker is available when a GameObject with its source name exists and that explorer is
-    /// not in distress.
+    /// A speaker is available when an active explorer has its source name and is not in distress;
+    /// the sender always is, so its own distress calls go out. Searched by component, as a map
+    /// icon takes its ship's name.
     /// </summary>
-    static bool IsMessageOwnerAvailable(CommsMessage message)
+    bool IsMessageOwnerAvailable(CommsMessage message)
     {
-        var aiGameObject = GameObject.Find(message.Source);
-        return aiGameObject != null && !aiGameObject.GetComponent<CommandDemoExplorerShipAI>().IsInDistress;
+        var speaker = FindObjectsOfType<CommandDemoExplorerShipAI>().FirstOrDefault(ai => ai.name == message.Source);
+        return speaker == this || speaker != null && !speaker.IsInDistress;
     }
 
     /// <summary>

@@ -67,6 +67,7 @@ namespace UnityEngine
         public float Evaluate(float time)
         {
             if (m_keys.Count == 0) return 0f;
+            if (float.IsNaN(time)) return float.NaN;
             if (time <= m_keys[0].time) return m_keys[0].value;
             var last = m_keys[m_keys.Count - 1];
             if (time >= last.time) return last.value;

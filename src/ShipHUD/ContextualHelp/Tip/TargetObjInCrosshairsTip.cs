@@ -20,7 +20,7 @@ namespace LORVEVEX.ShipHUD.ContextualHelp.Tip
                     em.PlayerShip.transform.InverseTransformPoint(t.transform.position));
 
             // change these  values if the crosshairs are resized
-            return objScreenPositions.Any(p => p.z > 0f && p.x < 0.2f && p.y < 0.2f);
+            return objScreenPositions.Any(p => p.z > 0f && Mathf.Abs(p.x) < 0.2f && Mathf.Abs(p.y) < 0.2f);
         }
 
         protected override bool DisappearCondition()
