@@ -34,28 +34,28 @@ namespace Tests {
 		[Fact]
 		public void PartsAreBoughtWithTradeInMovedSwappedSoldAndRefusedWithTheirReasons() {
 			StartSandbox("Components");
-			Run("click \"Vendor components/Fighter reactor Mk2\"");
+			Run("click \"Content/Fighter reactor Mk2\"");
 			Assert.StartsWith("Fighter reactor Mk2 (compared to Fighter reactor)", Shown("Actions/Description/Text"));
 			Assert.Contains("Power generation: 60kW (<color=green>+30kW</color>)", Shown("Actions/Power analysis/Text"));
 
-			Run("drag \"Vendor components/Fighter reactor Mk2\" \"Core/Fighter reactor@0,0\"");
+			Run("drag \"Content/Fighter reactor Mk2\" \"Core/Fighter reactor@0,0\"");
 			Assert.Equal("Credits: 500", Shown("Credits"));
 			Assert.Contains("Power generation: 60kW\n", Shown("Actions/Power analysis/Text"));
 			Assert.Contains("Mass: 20t", Shown("Actions/Power analysis/Text"));
 			Assert.Equal(20, Player.GetComponent<Rigidbody>().mass);
 
-			Run("drag \"Core/Fighter shield@4,0\" \"Core/Fighter comms@0,1\"", "drag \"Core/Fighter thrusters@2,0\" \"Components view/Vendor components\"",
-				"drag \"Core/Fighter sensor@5,0\" \"Ship image/Core\"");
+			Run("drag \"Core/Fighter shield@4,0\" \"Core/Fighter comms@0,1\"", "drag \"Core/Fighter thrusters@2,0\" \"Components view/Scroll View/Viewport/Content\"",
+				"drag \"Core/Fighter sensor@5,0\" \"Ship Image/Core\"");
 			Assert.Equal("Fighter reactor Mk2@0,0, Fighter capacitor@1,0, Fighter sensor@2,0, Fighter warp coil@3,0, Fighter comms@4,0, Fighter shield@0,1, " +
 				"Fighter gun@0,0, Fighter gun@1,0", Fitted(Player));
 			Assert.Equal("Credits: 600", Shown("Credits"));
 			Assert.Contains("Max speed: 0\n", Shown("Actions/Power analysis/Text"));
 
-			Run("drag \"Weapons/Fighter gun@0,0\" \"Ship image/Core\"");
+			Run("drag \"Weapons/Fighter gun@0,0\" \"Ship Image/Core\"");
 			Assert.Equal("You can't drop this here.", Shown("Actions/Description/Text"));
-			Run("drag \"Core/Fighter sensor@2,0\" \"Components view/Vendor components\"");
+			Run("drag \"Core/Fighter sensor@2,0\" \"Components view/Scroll View/Viewport/Content\"");
 			Assert.Equal("You can't sell this here.", Shown("Actions/Description/Text"));
-			Run("drag \"Vendor components/Fighter shield Mk2\" \"Ship image/Core\"");
+			Run("drag \"Content/Fighter shield Mk2\" \"Ship Image/Core\"");
 			Assert.Equal("You can't afford this.", Shown("Actions/Description/Text"));
 			Assert.Equal(600, Wallet.Credits);
 			Assert.Empty(EngineHost.Exceptions);
@@ -64,23 +64,23 @@ namespace Tests {
 		[Fact]
 		public void MissilesAreBoughtAndSoldByDragWithTheModifiersCountsAndByDoubleClick() {
 			StartSandbox("Ammunition");
-			const string vendor = "\"Ammunition view/Vendor ammunition\"", ship = "\"Ammunition view/Ship ammunition\"";
-			string Vipers() => Shown("Ammunition view/Ship ammunition/Viper VT/Name");
+			const string vendor = "\"Ammunition view/vendor list/Viewport/Content\"", ship = "\"Ammunition view/ship list/Viewport/Content\"";
+			string Vipers() => Shown("Ammunition view/ship list/Viewport/Content/Viper VT/Name");
 			float Free() => float.Parse(Shown("Ammunition view/Free space").Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture);
 			var free = Free();
-			Run("click \"Ship ammunition/Viper VT\"", "click \"Ship ammunition/Viper VT\"");
+			Run("click \"ship list/Viewport/Content/Viper VT\"", "click \"ship list/Viewport/Content/Viper VT\"");
 			Assert.Equal(free + 6, Free());
-			Assert.Equal("Viper VT (106)", Shown("Ammunition view/Vendor ammunition/Viper VT/Name"));
+			Assert.Equal("Viper VT (106)", Shown("Ammunition view/vendor list/Viewport/Content/Viper VT/Name"));
 			Assert.Equal("Credits: 1300", Shown("Credits"));
 
-			Run($"drag \"Vendor ammunition/Viper VT\" {ship}");
+			Run($"drag \"vendor list/Viewport/Content/Viper VT\" {ship}");
 			Assert.Equal(("Viper VT (1)", "Credits: 1250", free + 5), (Vipers(), Shown("Credits"), Free()));
-			Run("axis Modifier1 1", $"drag \"Vendor ammunition/Viper VT\" {ship}", "axis Modifier1 0");
+			Run("axis Modifier1 1", $"drag \"vendor list/Viewport/Content/Viper VT\" {ship}", "axis Modifier1 0");
 			Assert.Equal(("Viper VT (11)", "Credits: 750"), (Vipers(), Shown("Credits")));
-			Run("axis Modifier2 1", $"drag \"Ship ammunition/Viper VT\" {vendor}", "axis Modifier2 0");
+			Run("axis Modifier2 1", $"drag \"ship list/Viewport/Content/Viper VT\" {vendor}", "axis Modifier2 0");
 			Assert.Equal(("Viper VT (6)", "Credits: 1000", free), (Vipers(), Shown("Credits"), Free()));
 
-			Run("click \"Vendor ammunition/Viper VT\"", "click \"Vendor ammunition/Viper VT\"");
+			Run("click \"vendor list/Viewport/Content/Viper VT\"", "click \"vendor list/Viewport/Content/Viper VT\"");
 			Assert.Equal((0f, $"Viper VT ({6 + (int)free})", $"Credits: {1000 - 50 * (int)free}"), (Free(), Vipers(), Shown("Credits")));
 			Assert.Empty(EngineHost.Exceptions);
 		}
@@ -126,9 +126,9 @@ namespace Tests {
 			Run("press ShipDialog");
 			Assert.NotNull(ModDialog);
 			Run("click \"Start combat\"", "wait 0.5", "press Decoys", "wait 1.1", "press Decoys", "axis Throttle 1", "wait 2", "axis Throttle 0", "press ShipDialog", "wait 0.1");
-			Assert.Equal("Repair & refill (<color=green>11cr.</color>)", Shown("Actions/Repair/Text"));
+			Assert.Equal("Repair & refill (<color=green>11cr.</color>)", Shown("Actions/Repair All Button/Text"));
 			Assert.StartsWith("PlayerShip\n\nPower generation: 30kW\n", Shown("Actions/Power analysis/Text"));
-			Run("click Actions/Repair");
+			Run("click \"Actions/Repair All Button\"");
 			Assert.Equal(989, Wallet.Credits);
 			Assert.Equal((10, 100f), (Player.Steering.DecoysLeft, Player.Steering.FuelLeft));
 
@@ -136,7 +136,7 @@ namespace Tests {
 			pirate.transform.position = Player.transform.position + Vector3.right * 700;
 			Run("wait 1.1");
 			Assert.Equal("There are enemies nearby.", Shown("Vendor not available/Text"));
-			Run("click \"Tab panel/Components\"", "drag \"Vendor components/Fighter gun\" \"Weapons/Fighter gun@0,0\"");
+			Run("click \"Tab panel/Components\"", "drag \"Content/Fighter gun\" \"Weapons/Fighter gun@0,0\"");
 			Assert.Equal(989, Wallet.Credits);
 			Run("press ShipDialog");
 			Assert.Null(ModDialog);
@@ -148,17 +148,17 @@ namespace Tests {
 			Wallet.Credits = 450;
 			ModDialog.RedrawDialog();
 			Run("wait 0.1");
-			Assert.EndsWith(TextFormatter.BeginNegativeColor + "600cr.</color>", Shown("Components view/Vendor components/Fighter reactor Mk2/Description"));
-			Run("drag \"Vendor components/Fighter reactor Mk2\" \"Ship image/Core\"");
+			Assert.EndsWith(TextFormatter.BeginNegativeColor + "600cr.</color>", Shown("Components view/Scroll View/Viewport/Content/Fighter reactor Mk2/Description"));
+			Run("drag \"Content/Fighter reactor Mk2\" \"Ship Image/Core\"");
 			Assert.Equal(("You can't afford this.", 450), (Shown("Actions/Description/Text"), Wallet.Credits));
 
-			Run("drag \"Core/Fighter thrusters@2,0\" \"Components view/Vendor components\"");
+			Run("drag \"Core/Fighter thrusters@2,0\" \"Components view/Scroll View/Viewport/Content\"");
 			Wallet.Credits = 550;
 			ModDialog.RedrawDialog();
 			Run("wait 0.1");
-			Assert.EndsWith(TextFormatter.BeginWarningColor + "600cr.</color>", Shown("Components view/Vendor components/Fighter reactor Mk2/Description"));
+			Assert.EndsWith(TextFormatter.BeginWarningColor + "600cr.</color>", Shown("Components view/Scroll View/Viewport/Content/Fighter reactor Mk2/Description"));
 			// Dropped on the free cell it can't be paid for; the nearest part with a trade-in that covers it is replaced.
-			Run("drag \"Vendor components/Fighter reactor Mk2\" \"Ship image/Core\"");
+			Run("drag \"Content/Fighter reactor Mk2\" \"Ship Image/Core\"");
 			Assert.Equal(50, Wallet.Credits);
 			Assert.StartsWith("Fighter reactor Mk2@0,0, Fighter capacitor@1,0, Fighter warp coil@3,0", Fitted(Player));
 		}
@@ -178,7 +178,7 @@ namespace Tests {
 
 			vendor.Set("willBuyEverythingForFree", true);
 			Assert.Equal(0, vendor.GetPriceFor(sensor).Value);
-			Run("drag \"Core/Fighter sensor@5,0\" \"Components view/Vendor components\"");
+			Run("drag \"Core/Fighter sensor@5,0\" \"Components view/Scroll View/Viewport/Content\"");
 			Assert.Equal("Sell for -", Shown("Actions/Description/Text"));
 			Assert.DoesNotContain("Fighter sensor", Fitted(Player));
 			Assert.Equal(1000, Wallet.Credits);
@@ -215,16 +215,16 @@ namespace Tests {
 			Wallet.Credits = 100;
 			Run("press ShipDialog");
 			Assert.Equal(131, ModDialog.CalcRepairCost());
-			Assert.Equal("Repair & refill (" + TextFormatter.BeginNegativeColor + "131cr.</color>)", Shown("Actions/Repair/Text"));
-			Run("click Actions/Repair");
+			Assert.Equal("Repair & refill (" + TextFormatter.BeginNegativeColor + "131cr.</color>)", Shown("Actions/Repair All Button/Text"));
+			Run("click \"Actions/Repair All Button\"");
 			Assert.Equal(100, Wallet.Credits);
 
 			Wallet.Credits = 1000;
 			ModDialog.RedrawDialog();
-			Run("click Actions/Repair");
+			Run("click \"Actions/Repair All Button\"");
 			Assert.Equal(869, Wallet.Credits);
 			Assert.Equal((damage.initialHp, 0f, 0), (damage.hp, damage.ArmorHitPointsLostInTotal(), Player.Steering.DecoysToRefill));
-			Assert.Equal("Repair & refill (" + TextFormatter.BeginPositiveColor + "-</color>)", Shown("Actions/Repair/Text"));
+			Assert.Equal("Repair & refill (" + TextFormatter.BeginPositiveColor + "-</color>)", Shown("Actions/Repair All Button/Text"));
 		}
 
 		[Fact]
@@ -236,11 +236,11 @@ namespace Tests {
 			Run("wait 1.6", "press ShipDialog");
 			Assert.Null(ModDialog.Vendor);
 			Assert.Equal("Credits: 1000", Shown("Credits"));
-			Assert.Null(GameObject.Find(Dialog + "Actions/Repair"));
+			Assert.Null(GameObject.Find(Dialog + "Actions/Repair All Button"));
 
 			vendor.SetActive(true);
 			Run("wait 2.6");
-			Assert.Equal("Repair & refill (" + TextFormatter.BeginPositiveColor + "-</color>)", Shown("Actions/Repair/Text"));
+			Assert.Equal("Repair & refill (" + TextFormatter.BeginPositiveColor + "-</color>)", Shown("Actions/Repair All Button/Text"));
 			var pirate = GameObject.Find("OpponentShip").transform;
 			pirate.position = Player.transform.position + Vector3.up * 790;
 			Run("wait 1");

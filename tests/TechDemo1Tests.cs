@@ -157,12 +157,16 @@ namespace Tests {
 		public void TheTutorialRunsStepByStepAndOnceDoneTheNextStartSkipsIt() {
 			StartTd1(tutorial: true);
 			var shown = new List<string>();
+			var overlays = new HashSet<string>();
 			void Record() {
 				foreach (var toast in Object.FindObjectsOfType<ToastMessage>().Where(t => (bool)t.Get("canStart"))) {
 					var text = toast.transform.Find("Big text").GetComponent<UnityEngine.UI.Text>().text;
 					if (!shown.Contains(text)) shown.Add(text);
 				}
+				overlays.UnionWith(Object.FindObjectsOfType<BlinkingOverlay>().Select(o => Session.Path(o.transform)));
 			}
+			// The dialog's hints blink on the objects that the tutorial finds by the editor's names.
+			void Blinked(string target) => Assert.Contains($"{Dialog}/{target}/Blinking Overlay(Clone)", overlays);
 			EngineHost.Updated += Record;
 			void Steer(Vector3 at, float seconds, float throttle, float within = 0) {
 				for (float t = 0; t < seconds && Vector3.Distance(Player.position, at) > within; t += 0.02f) {
@@ -213,13 +217,21 @@ namespace Tests {
 			Await("Open the ship dialog");
 			Run("press ShipDialog");
 			Await("Repair and refuel your ship");
-			Run("click Actions/Repair");
+			Blinked("Actions/Repair All Button");
+			Run("click \"Actions/Repair All Button\"");
 			Await("Upgrade the reactor in your ship");
-			Run("drag \"Vendor components/Corvette reactor\" \"Core/Herc reactor@0,0\"");
+			Blinked("Components view/Scroll View/Viewport/Content/Corvette reactor");
+			Run("drag \"Content/Corvette reactor\" \"Components view/Ship Image/Reactor\"");
+			Blinked("Components view/Ship Image/Reactor");
 			Assert.Contains(Player.GetComponent<EquipmentGrids>().Components, c => c.GuiName == "Corvette reactor");
 			Await("Restock missiles");
-			Run("click \"Tab panel/Ammunition\"", "drag \"Vendor ammunition/Viper VT\" \"Ammunition view/Ship ammunition\"");
+			Blinked("Tab panel/Ammunition");
+			Run("click \"Tab panel/Ammunition\"", "wait 0.1");
+			Blinked("Ammunition view/vendor list/Viewport/Content/Viper VT");
+			Run("drag \"vendor list/Viewport/Content/Viper VT\" \"Ammunition view/ship list/Viewport\"");
+			Blinked("Ammunition view/ship list/Viewport");
 			Await("Start the mission!");
+			Blinked("Actions/Start wave 1");
 			Run("click \"Actions/Start wave 1\"", "wait 0.5");
 			Assert.True(Shown("Big text: Wave 1"));
 			Assert.Equal(new[] { "Welcome!", "Look where the arrow is pointing.", "Let's get moving!", "Step on it!", "Great!", "Destroy the hostile.",

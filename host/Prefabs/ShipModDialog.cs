@@ -80,6 +80,9 @@ namespace Host {
 			GameObject Panel(string name, GameObject parent, float x = 0, float y = 0, float width = 100, float height = 100) =>
 				Place(Ui(name, parent.transform), x, y, width, height);
 			LayoutGroup List(string name, GameObject parent, float x) => Panel(name, parent, x, 100, 480, 850).Add<HorizontalLayoutGroup>();
+			// A scrolled list as Unity's ScrollRect template names it: the rows go under "<name>/Viewport/Content".
+			LayoutGroup Scrolled(string name, GameObject parent, float x) =>
+				Panel("Content", Panel("Viewport", Panel(name, parent, x, 100, 480, 850), 0, 0, 480, 850), 0, 0, 480, 850).Add<HorizontalLayoutGroup>();
 			Highlight Highlight(string name, Component over) {
 				var h = Image(name, over.transform.parent).gameObject.Add<Highlight>();
 				var area = over.GetComponent<RectTransform>();
@@ -97,7 +100,7 @@ namespace Host {
 			}
 
 			var components = Tab<ComponentsTabLogic>("Components", null);
-			var shipImage = Place(Image("Ship image", components.transform).gameObject, 100, 250, 1200, 600);
+			var shipImage = Place(Image("Ship Image", components.transform).gameObject, 100, 250, 1200, 600);
 			var grid = Place(Image("Grid template", shipImage.transform).gameObject, 0, 0, 100, 100);
 			Text("Label", grid.transform);
 			var part = Image("Component template", shipImage.transform);
@@ -105,10 +108,10 @@ namespace Host {
 			var vendorItem = ListItem<VendorItemListItem>("Vendor item template", components.transform);
 			vendorItem.transform.localPosition = new Vector3(240, 800);
 			Row(vendorItem, components, "OnVendorItemMouseEnter", "BeginVendorComponentDrag", "OnComponentDrag", "EndComponentDrag");
-			var vendorComponents = List("Vendor components", components.gameObject, 1400);
+			var vendorComponents = Scrolled("Scroll View", components.gameObject, 1400);
 			components.Set(new {
 				shipImage, shipGridTemplate = grid, componentImageTemplate = part, vendorComponentContainer = vendorComponents, vendorItemTemplate = vendorItem,
-				vendorComponentContainerHighlight = Highlight("Vendor highlight", vendorComponents), dropExtents = Image("Drop extents", components.transform),
+				vendorComponentContainerHighlight = Highlight("Vendor highlight", vendorComponents.transform.parent.parent), dropExtents = Image("Drop extents", components.transform),
 			});
 
 			var ammunition = Tab<AmmunitionTabLogic>("Ammunition", null);
@@ -116,12 +119,13 @@ namespace Host {
 			cargo.transform.localPosition = new Vector3(240, 800);
 			Row(cargo, ammunition, "OnAmmunitionItemMouseEnter", "BeginVendorCargoItemDrag", "OnVendorCargoItemDrag", "EndVendorCargoItemDrag");
 			Wiring.On(cargo.gameObject, "click", ammunition, "ClickAmmunitionListItem", cargo);
-			var shipAmmunition = List("Ship ammunition", ammunition.gameObject, 100);
-			var vendorAmmunition = List("Vendor ammunition", ammunition.gameObject, 1400);
+			var shipAmmunition = Scrolled("ship list", ammunition.gameObject, 100);
+			var vendorAmmunition = Scrolled("vendor list", ammunition.gameObject, 1400);
 			ammunition.Set(new {
 				vendorAmmunitionContainer = vendorAmmunition, shipAmmunitionContainer = shipAmmunition, ammunitionItemTemplate = cargo,
 				freeAmmunitionSpaceLabelText = Text("Free space label", ammunition.transform), freeAmmunitionSpaceValueText = Text("Free space", ammunition.transform),
-				vendorAmmunitionHighlight = Highlight("Vendor highlight", vendorAmmunition), shipAmmunitionHighlight = Highlight("Ship highlight", shipAmmunition),
+				vendorAmmunitionHighlight = Highlight("Vendor highlight", vendorAmmunition.transform.parent.parent),
+				shipAmmunitionHighlight = Highlight("Ship highlight", shipAmmunition.transform.parent.parent),
 			});
 
 			var turrets = Tab<TurretsTabLogic>("Turrets", null);
@@ -171,7 +175,7 @@ namespace Host {
 
 			var actions = Panel("Actions", root, 100, 20, 1200, 200);
 			actions.Add<HorizontalLayoutGroup>();
-			var repair = Button("Repair", actions.transform, dialog, "RepairAllButtonClick");
+			var repair = Button("Repair All Button", actions.transform, dialog, "RepairAllButtonClick");
 			repair.gameObject.Add<LorvevexFlexibleButton>();
 			var vendorNotAvailable = Place(Ui("Vendor not available", root.transform, false), 660, 500, 600, 80);
 			Text("Text", vendorNotAvailable.transform, "There are enemies nearby.");

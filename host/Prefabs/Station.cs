@@ -12,6 +12,7 @@ using LORVEVEX.OuterSpace;
 using LORVEVEX.ScenarioSpecific.AI.Behaviors;
 using LORVEVEX.ScenarioSpecific.Tutorial;
 using LORVEVEX.ShipSystems;
+using LORVEVEX.ShipSystems.Equipment;
 using UnityEngine;
 using static Host.Build;
 
@@ -53,9 +54,13 @@ namespace Host {
 
 		public static GameObject GameOverCamera => Get("Game Over Camera", root => root.Add<Camera>());
 
-		/// <summary>The player's ships carry credits; their AI stays off until the player hands the ship over.</summary>
+		/// <summary>The player's ships carry credits; their AI stays off until the player hands the ship over. Their reactor
+		/// has a grid of its own, "Reactor": the fitting dialog draws it as "Ship Image/Reactor", where the tutorial points.</summary>
 		private static void BuildPlayerShip(GameObject root, Hull hull) {
 			BuildShip(root, hull);
+			var grids = root.GetComponent<EquipmentGrids>();
+			grids.Set("grids", Stacked(grids.Grids.Prepend(Grid("Reactor", 1, 1, new[] { GridComponentType.REACTOR }))));
+			root.GetComponentInChildren<BaseReactorComponent>().Set("gridName", "Reactor");
 			root.Add<CreditsHolder>();
 			root.GetComponent<ShipAI>().enabled = false;
 		}

@@ -41,7 +41,7 @@ namespace Host {
 			var sounds = Go("UI Sounds");
 			Sound("Button Click", sounds.transform);
 			Sound("Enemies nearby", sounds.transform);
-			// The device console, kept open across scenes like the control mapper; its panel "UIContainer" is shut.
+			// The device console, at hand in every scene like the control mapper; its panel "UIContainer" is shut.
 			var console = Go("Console");
 			console.Add<MelvoVexConsoleCommands>();
 			Go("UIContainer", console.transform).SetActive(false);

@@ -3,9 +3,9 @@ using UnityEngine;
 
 namespace FXV {
 	public class FXVShield : MonoBehaviour {
-		public Vector3 lastHitPosition { get; private set; }
-		public float lastHitScale { get; private set; }
-		public int hitCount { get; private set; }
+		private Vector3 lastHitPosition;
+		private float lastHitScale;
+		private int hitCount;
 
 		public void OnHit(Vector3 hitPos, float hitScale) {
 			lastHitPosition = hitPos;

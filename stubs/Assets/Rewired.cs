@@ -80,8 +80,8 @@ namespace Rewired {
 	public static class ReInput {
 		public static PlayerHelper players { get; } = new PlayerHelper();
 
-		/// <summary>For the host: the joysticks plugged in (none unless the host adds one).</summary>
-		public static readonly List<Joystick> ConnectedJoysticks = new List<Joystick>();
+		/// <summary>The joysticks plugged in: none, as the host has only a keyboard and a mouse.</summary>
+		internal static readonly List<Joystick> ConnectedJoysticks = new List<Joystick>();
 
 		public sealed class PlayerHelper {
 			private readonly Dictionary<int, Player> byId = new Dictionary<int, Player>();

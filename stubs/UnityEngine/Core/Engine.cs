@@ -312,6 +312,7 @@ namespace UnityEngine {
 				EngineHost.RaiseUpdated();
 				Resume(c => c.IsDueAfterUpdate());
 				CallAll("LateUpdate");
+				ProcessDestroys(); // Unity destroys after the Update loop, before rendering (and so before end-of-frame coroutines)
 				RenderCameras();
 				Resume(c => c.wait == Coroutine.Wait.EndOfFrame);
 				ProcessDestroys();
