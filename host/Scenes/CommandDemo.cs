@@ -44,11 +44,7 @@ namespace Host {
 	public static partial class Scenes {
 		[Scene("command demo")]
 		private static void CommandDemo() {
-			var managers = Go("Entity Managers").Add<EntityManagers>();
-			var rig = CameraRig();
-			managers.Set(new { starshipCameraControl = rig, starfield = Go("Starfield").Add<SgtStarfield>() });
-			Prefabs.MissionHud();
-			MusicPlayer();
+			var rig = Mission();
 			Go("Comms Network").Add<CommsNetwork>();
 			Go("Scene Logic").Add<NullGameLogic>();
 

@@ -15,11 +15,7 @@ namespace Host {
 	public static partial class Scenes {
 		[Scene("sandbox")]
 		private static void Sandbox() {
-			var managers = Go("Entity Managers").Add<EntityManagers>();
-			var rig = CameraRig();
-			managers.Set(new { starshipCameraControl = rig, starfield = Go("Starfield").Add<SgtStarfield>() });
-			Prefabs.MissionHud();
-			MusicPlayer();
+			var rig = Mission();
 
 			var player = Prefabs.PlaceShip(Prefabs.Fighter, "PlayerShip", Race.PLAYER, Vector3.zero);
 			player.Add<PlayerShip>();
@@ -36,6 +32,17 @@ namespace Host {
 				playerVendor = Vendor("Player vendor"), opponentVendor, opponentFlagShip = opponent,
 				shipModDialogPrefab = Prefabs.SandboxShipModDialog(templates.transform, logic),
 			});
+		}
+
+		/// <summary>What a mission scene holds besides its own objects: the EntityManagers with the camera rig and the
+		/// starfield, the HUD canvas and the music player.</summary>
+		internal static StarshipCameraControl Mission() {
+			var managers = Go("Entity Managers").Add<EntityManagers>();
+			var rig = CameraRig();
+			managers.Set(new { starshipCameraControl = rig, starfield = Go("Starfield").Add<SgtStarfield>() });
+			Prefabs.MissionHud();
+			MusicPlayer();
+			return rig;
 		}
 
 		/// <summary>The rig StarshipCameraControl moves, with the camera the HUD projects through.</summary>

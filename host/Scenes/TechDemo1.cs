@@ -17,11 +17,7 @@ namespace Host {
 	public static partial class Scenes {
 		[Scene("tech demo 1")]
 		private static void TechDemo1() {
-			var managers = Go("Entity Managers").Add<EntityManagers>();
-			var rig = CameraRig();
-			managers.Set(new { starshipCameraControl = rig, starfield = Go("Starfield").Add<SgtStarfield>() });
-			Prefabs.MissionHud();
-			MusicPlayer();
+			var rig = Mission();
 
 			var station = Object.Instantiate(Prefabs.Station, Vector3.zero, Quaternion.identity);
 			station.name = "Space station";

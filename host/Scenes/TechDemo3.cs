@@ -25,11 +25,7 @@ namespace Host {
 
 		[Scene("tech demo 3")]
 		private static void TechDemo3() {
-			var managers = Go("Entity Managers").Add<EntityManagers>();
-			var rig = CameraRig();
-			managers.Set(new { starshipCameraControl = rig, starfield = Go("Starfield").Add<SgtStarfield>() });
-			Prefabs.MissionHud();
-			MusicPlayer();
+			var rig = Mission();
 
 			var player = Prefabs.PlaceShip(Prefabs.LightDestroyer, "Light destroyer", Race.PLAYER, Vector3.zero);
 			var playerHard = Prefabs.PlaceShip(Prefabs.Frigate, "Frigate", Race.PLAYER, Vector3.zero);
