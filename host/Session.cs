@@ -150,12 +150,15 @@ namespace Host {
 			return sb.ToString();
 		}
 
-		/// <summary>A graphic is drawn when it is active and enabled and no canvas above it is switched off.</summary>
+		/// <summary>A graphic is drawn when it is active and enabled, under a canvas, with no canvas above it switched off
+		/// and no animator above it in its "Hidden" state.</summary>
 		private static bool Shown(Graphic g) {
 			if (!g.isActiveAndEnabled) return false;
 			bool underCanvas = false;
-			for (var t = g.transform; t != null; t = t.parent)
+			for (var t = g.transform; t != null; t = t.parent) {
 				if (t.GetComponent<Canvas>() is Canvas c) { if (!c.enabled) return false; underCanvas = true; }
+				if (t.GetComponent<Animator>() is Animator a && EngineHost.AnimatorState(a) == "Hidden") return false;
+			}
 			return underCanvas;
 		}
 

@@ -343,7 +343,7 @@ namespace Tests {
 			Run("axis Pitch -1", "wait 0.45", "axis Pitch 0", "axis Yaw 1", "wait 0.1", "axis Yaw 0", "wait 8");
 			var p = Player.transform.InverseTransformPoint(Opponent.transform.position);
 			Assert.True(p.z > 0 && p.x < -100 && p.y < -100);
-			Assert.Null(State("Contextual Tips/Target In Crosshairs"));
+			Assert.Equal("Hidden", State("Contextual Tips/Target In Crosshairs"));
 		}
 	}
 }

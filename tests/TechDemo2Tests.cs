@@ -8,6 +8,7 @@ using LORVEVEX.ShipSystems;
 using LORVEVEX.ShipSystems.Equipment;
 using LORVEVEX.Utility;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -18,6 +19,8 @@ namespace Tests {
 		private static Sensor Sensor => Player.GetComponent<Sensor>();
 		private static Vector3 At(string name) => GameObject.Find(name).transform.position;
 		private static bool Shown(string text) => Session.Screen().Contains(text);
+		/// <summary>The comms dialog's last message, kept in its text once the dialog has hidden again.</summary>
+		private static bool Said(string text) => GameObject.Find("Canvas/Comms/Scroll/Message").GetComponent<Text>().text.Contains(text);
 		private static DetectionStatus Known(string name) => Sensor.KnownObjects.Single(k => k.RadarTarget.name == name).CurrentStatus;
 		private static DetectionStatus Direct(string name) => Sensor.DirectlyDetectedObjects.Single(k => k.RadarTarget.name == name).CurrentStatus;
 		private static int Credits => Player.GetComponent<LORVEVEX.Common.CreditsHolder>().Credits;
@@ -293,7 +296,7 @@ namespace Tests {
 			Assert.Equal(1100, Credits);   // visit 100, pod 500
 			// Out of the nebula, 1500 units from the station: its message comes after 20 s, but the pod is not delivered.
 			FlyTo(new Vector3(0, 0, 1500), null, 30);
-			Assert.True(Shown("Message: We heard you found a survivor."));
+			Assert.True(Said("We heard you found a survivor."));
 			Assert.Equal(1100, Credits);
 			FlyTo(new Vector3(0, 0, 800), null, 14);
 			Assert.Contains("Survivor delivered/+1500 credits", Toast);
@@ -307,7 +310,7 @@ namespace Tests {
 			for (int tick = 0; tick < 24; tick++) FlyTo(near, null, 1.5f);   // holding station against the planet's pull
 			Run("wait 14");
 			Assert.Equal(500 + 100 + 3500 + 400, Credits);
-			Assert.True(Shown("Message: Planet survey done"));
+			Assert.True(Said("Planet survey done"));
 		}
 
 		[Fact]

@@ -185,12 +185,13 @@ namespace Host {
 			delta.gameObject.SetActive(false);
 			credits.gameObject.Add<CreditsText>(new { deltaText = delta });
 
+			// The widgets that show and hide by their Animator start in its "Hidden" state, as their controllers do.
 			var vendor = Image("Vendor Icon", c).gameObject;
-			vendor.Add<Animator>();
+			vendor.Add<Animator>().Play("Hidden");
 			vendor.Add<VendorIcon>();
 
 			var warp = Image("Tactical Warp", c).gameObject;
-			warp.Add<Animator>();
+			warp.Add<Animator>().Play("Hidden");
 			Text("Title", warp.transform, "Tactical warp");
 			Text Row(string label) {
 				Text(label, warp.transform, label);
@@ -199,7 +200,7 @@ namespace Host {
 			warp.Add<TacticalWarpStatusDialog>(new { courseValueText = Row("Obstacles"), speedValueText = Row("Speed"), powerValueText = Row("Power") });
 
 			var comms = Image("Comms", c).gameObject;
-			comms.Add<Animator>();
+			comms.Add<Animator>().Play("Hidden");
 			var portrait = Image("Portrait", comms.transform);
 			var source = Text("Source", comms.transform);
 			var scroll = Ui("Scroll", comms.transform).AddComponent<ScrollRect>();
@@ -211,7 +212,7 @@ namespace Host {
 			foreach (var (name, kind, tipText, inputs, after) in Tips) {
 				var tip = Image(name, tips.transform).gameObject;
 				Text("Text", tip.transform, tipText);
-				tip.Add<Animator>();
+				tip.Add<Animator>().Play("Hidden");
 				((ContextualTip)tip.AddComponent(kind)).Set(new { secondsBeforeHide = 6f, inputsToShowInOverlay = inputs, dependsOnTips = after, controlsOverlay = BindingsOverlay(tip.transform) });
 			}
 

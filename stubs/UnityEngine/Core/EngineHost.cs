@@ -46,6 +46,9 @@ namespace UnityEngine {
 		/// <summary>Makes the random numbers repeat from run to run.</summary>
 		public static void SeedRandom(int seed) => Random.InitState(seed);
 
+		/// <summary>The state an Animator last played: the renderer's stand-in draws nothing under a "Hidden" one.</summary>
+		public static string AnimatorState(Animator animator) => animator.state;
+
 		public static void Frame() => Engine.Frame(FrameTime);
 
 		/// <summary>Plays frames until the given seconds of game time have passed (of real time while paused).</summary>

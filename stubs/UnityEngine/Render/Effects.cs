@@ -36,7 +36,7 @@ namespace UnityEngine {
 
 	public sealed class Animator : Behaviour {
 		public float speed { get; set; } = 1f;
-		[NonSerialized] internal string state;
+		internal string state;
 
 		public void Play(string stateName) => state = stateName;
 	}
