@@ -103,7 +103,6 @@ namespace Tests {
 		public void TheRadarShowsEachContactByRaceAndSoundsOnceWhenEnemiesAppear() {
 			Start();
 			var sound = GameObject.Find("UI Sounds/Enemies nearby").GetComponent<AudioSource>();
-			sound.clip = Build.Asset<AudioClip>("Enemies nearby").Set("clipLength", 1f);
 			Run("wait 1", "click Sandbox", "wait 0.5", "press Submit", "wait 1.5");
 			var blip = Assert.Single(Blips);
 			Assert.NotEqual(Color.red, blip.color);

@@ -39,8 +39,8 @@ namespace Host {
 			root.Add<ControlsGlyphMapper>(new { deviceSprites = new[] { ControllerType.Keyboard, ControllerType.Mouse, ControllerType.Joystick }
 				.Select(type => new SerializableKeyValuePair<ControllerType, Sprite>(type, Sprite(type.ToString()))).ToList() });
 			var sounds = Go("UI Sounds");
-			Sound("Button Click", sounds.transform);
-			Sound("Enemies nearby", sounds.transform);
+			foreach (var name in new[] { "Button Click", "Enemies nearby" })
+				Sound(name, sounds.transform).clip = Asset<AudioClip>(name).Set("clipLength", 1f);
 			// The device console, at hand in every scene like the control mapper; its panel "UIContainer" is shut.
 			var console = Go("Console");
 			console.Add<MelvoVexConsoleCommands>();
