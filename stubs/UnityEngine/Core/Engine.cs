@@ -21,7 +21,6 @@ namespace UnityEngine {
 		private static readonly List<(Object obj, float time)> destroyQueue = new List<(Object, float)>();
 		internal static readonly List<SceneOp> sceneOps = new List<SceneOp>();
 		private static int nextSceneHandle = 1;
-		internal static bool inFrame;
 
 		static partial void PhysicsStep(float dt);
 		static partial void RenderCameras();
@@ -73,8 +72,6 @@ namespace UnityEngine {
 			messageCache[(type, message)] = f;
 			return f;
 		}
-
-		internal static bool HasMessage(MonoBehaviour mb, string message) => Lookup(mb.GetType(), message) != null;
 
 		internal static void Send(MonoBehaviour mb, string message, object arg = null) {
 			var f = Lookup(mb.GetType(), message);
@@ -295,31 +292,26 @@ namespace UnityEngine {
 
 		// ---------- the frame ----------
 		internal static void Frame(float dt) {
-			inFrame = true;
-			try {
-				Time.BeginFrame(dt);
-				ProcessSceneOps();
-				RunStarts();
-				while (Time.fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f) {
-					Time.BeginFixed();
-					CallAll("FixedUpdate");
-					PhysicsStep(Time.fixedDeltaTime);
-					Resume(c => c.wait == Coroutine.Wait.Fixed);
-					Time.EndFixed();
-				}
-				RunStarts();
-				CallAll("Update");
-				EngineHost.RaiseUpdated();
-				Resume(c => c.IsDueAfterUpdate());
-				CallAll("LateUpdate");
-				ProcessDestroys(); // Unity destroys after the Update loop, before rendering (and so before end-of-frame coroutines)
-				RenderCameras();
-				Resume(c => c.wait == Coroutine.Wait.EndOfFrame);
-				ProcessDestroys();
-				Input.EndFrame();
-			} finally {
-				inFrame = false;
+			Time.BeginFrame(dt);
+			ProcessSceneOps();
+			RunStarts();
+			while (Time.fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f) {
+				Time.BeginFixed();
+				CallAll("FixedUpdate");
+				PhysicsStep(Time.fixedDeltaTime);
+				Resume(c => c.wait == Coroutine.Wait.Fixed);
+				Time.EndFixed();
 			}
+			RunStarts();
+			CallAll("Update");
+			EngineHost.RaiseUpdated();
+			Resume(c => c.IsDueAfterUpdate());
+			CallAll("LateUpdate");
+			ProcessDestroys(); // Unity destroys after the Update loop, before rendering (and so before end-of-frame coroutines)
+			RenderCameras();
+			Resume(c => c.wait == Coroutine.Wait.EndOfFrame);
+			ProcessDestroys();
+			Input.EndFrame();
 		}
 
 		private static void Resume(Func<Coroutine, bool> due) {

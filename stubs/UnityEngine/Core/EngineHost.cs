@@ -64,7 +64,6 @@ namespace UnityEngine {
 		public static void SetMouseButton(int button, bool down) => Input.buttons[button] = down;
 		public static void SetMousePosition(Vector3 position) => Input.mousePosition = position;
 		public static void Scroll(Vector2 delta) => Input.mouseScrollDelta = delta;
-		public static void SetScreenSize(int width, int height) { Screen.width = width; Screen.height = height; }
 
 		/// <summary>Sets a Rewired action's value by its id: 1 for a held button, -1..1 for an axis, 0 released.</summary>
 		public static void SetAction(int actionId, float value) { if (value == 0) Input.actions.Remove(actionId); else Input.actions[actionId] = value; }

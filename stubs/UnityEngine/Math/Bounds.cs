@@ -51,7 +51,5 @@ namespace UnityEngine
 
         public Vector3 origin { get => m_origin; set => m_origin = value; }
         public Vector3 direction { get => m_direction; set => m_direction = value.normalized; }
-
-        internal Vector3 GetPoint(float distance) => m_origin + m_direction * distance;
     }
 }

@@ -55,16 +55,6 @@ namespace UnityEngine
             return sqr < Mathf.Epsilon ? zero : onNormal * (Dot(vector, onNormal) / sqr);
         }
 
-        internal static Vector3 ClampMagnitude(Vector3 vector, float maxLength) =>
-            vector.sqrMagnitude > maxLength * maxLength ? vector.normalized * maxLength : vector;
-
-        internal static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-        {
-            var delta = target - current;
-            var distance = delta.magnitude;
-            return distance <= maxDistanceDelta || distance == 0f ? target : current + delta / distance * maxDistanceDelta;
-        }
-
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
