@@ -337,13 +337,13 @@ namespace LORVEVEX.DamageRelated
             if (ctx.DamageType != DamageType.SHIELDS &&
                 !ctx.AlreadyPassedThroughParentDamage && ParentDamage)
             {
-                // Non-NORMAL hits go through the parent first, and only the parent's excess
+                // Hits other than SHIELDS go through the parent first, and only the parent's excess
                 // continues here. The parent's own DealDamage reaches back down to this object
                 // with AlreadyPassedThroughParentDamage set, which stops the relay from looping.
                 remainingKineticEnergyAfterArmor = ParentDamage.DealDamage(ctx).excessDamage;
             }
 
-            // NORMAL damage stops after shields: it never touches armour or hull, and whatever
+            // SHIELDS damage stops after shields: it never touches armour or hull, and whatever
             // passed the shield is returned as residual.
             if (ctx.DamageType == DamageType.SHIELDS || ctx.DamageType == DamageType.SHIELDS_THEN_HULL)
             {
