@@ -9,7 +9,6 @@ using LORVEVEX.AI.Behaviors.Starship;
 using LORVEVEX.AI.Orders;
 using LORVEVEX.Common;
 using LORVEVEX.DamageRelated;
-using LORVEVEX.ShipHUD.ShipModDialogRelated;
 using LORVEVEX.ShipSystems;
 using LORVEVEX.ShipSystems.Weapons;
 using LORVEVEX.Utility;
@@ -36,7 +35,8 @@ namespace Tests {
 		private void StartCombat(string[] mine = null, string[] theirs = null) {
 			Start();
 			EngineHost.SeedRandom(3);
-			Run("wait 1", "click Sandbox", "wait 0.5", "press Submit", "wait 1");
+			Run("wait 1");
+			EnterSandbox();
 			foreach (var name in mine ?? new string[0]) Buy(name);
 			if (theirs != null) {
 				Run("click \"Next vendor\"", "wait 0.2");
@@ -46,10 +46,7 @@ namespace Tests {
 		}
 
 		private void Buy(string prefabName) {
-			var fleet = Object.FindObjectOfType<FleetTabLogic>();
-			var icon = Object.FindObjectsOfType<VendorShipIcon>().First(i => i.SoldGood.Prefab.name == prefabName);
-			fleet.OnVendorShipDragBegin(icon);
-			fleet.OnVendorShipDragEnd(icon);
+			BuyShip(prefabName);
 			Run("wait 0.1");
 		}
 

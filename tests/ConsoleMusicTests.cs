@@ -7,7 +7,6 @@ using Host;
 using LORVEVEX.AI;
 using LORVEVEX.Common;
 using LORVEVEX.DamageRelated;
-using LORVEVEX.ShipHUD.ShipModDialogRelated;
 using LORVEVEX.ShipSystems;
 using LORVEVEX.ShipSystems.Power;
 using LORVEVEX.Utility;
@@ -27,12 +26,11 @@ namespace Tests {
 		private void StartCombat(int pirateFighters = 0) {
 			Start();
 			EngineHost.SeedRandom(3);
-			Run("wait 1", "click Sandbox", "wait 0.5", "press Submit", "wait 1");
+			Run("wait 1");
+			EnterSandbox();
 			if (pirateFighters > 0) Run("click \"Next vendor\"", "wait 0.2");
 			for (int i = 0; i < pirateFighters; i++) {
-				var icon = Object.FindObjectsOfType<VendorShipIcon>().First(v => v.SoldGood.Prefab.name == "Fighter");
-				Object.FindObjectOfType<FleetTabLogic>().OnVendorShipDragBegin(icon);
-				Object.FindObjectOfType<FleetTabLogic>().OnVendorShipDragEnd(icon);
+				BuyShip("Fighter");
 				Run("wait 0.1");
 			}
 			Run("click \"Start combat\"", "wait 0.5");
@@ -70,7 +68,8 @@ namespace Tests {
 			Start();
 			Run("wait 1", "console ls");
 			Assert.True(Logged("Console") && Logged("   UIContainer") && Logged("Root") && Logged("   ControlMapper"));
-			Run("click Sandbox", "wait 0.5", "press Submit", "wait 1", "click \"Start combat\"", "wait 0.5");
+			EnterSandbox();
+			Run("click \"Start combat\"", "wait 0.5");
 
 			Run("console lsdmg");
 			Assert.True(Logged("Cockpit: 100 / 100") && Logged("Engines: 100 / 100"));

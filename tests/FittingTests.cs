@@ -27,7 +27,8 @@ namespace Tests {
 		/// <summary>From the welcome menu through the sandbox button and its loading scene: the dialog is open.</summary>
 		private void StartSandbox(string tab = null) {
 			Start();
-			Run("wait 1", "click Sandbox", "wait 0.5", "press Submit", "wait 1");
+			Run("wait 1");
+			EnterSandbox();
 			if (tab != null) Run($"click \"Tab panel/{tab}\"", "wait 0.1");
 		}
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Host;
+using LORVEVEX.ShipHUD.ShipModDialogRelated;
 using UnityEngine;
 using Xunit;
 
@@ -28,6 +29,17 @@ namespace Tests {
 
 		protected void Run(params string[] lines) {
 			foreach (var line in lines) Session.Run(line);
+		}
+
+		/// <summary>From the welcome menu through the sandbox button and its loading scene: the fitting dialog is open.</summary>
+		protected void EnterSandbox() => Run("click Sandbox", "wait 0.5", "press Submit", "wait 1");
+
+		/// <summary>Drags a vendor's ship into the fleet, as the fleet tab's drag handlers do.</summary>
+		protected static void BuyShip(string prefabName) {
+			var fleet = UnityEngine.Object.FindObjectOfType<FleetTabLogic>();
+			var icon = UnityEngine.Object.FindObjectsOfType<VendorShipIcon>().First(i => i.SoldGood.Prefab.name == prefabName);
+			fleet.OnVendorShipDragBegin(icon);
+			fleet.OnVendorShipDragEnd(icon);
 		}
 
 		protected bool Logged(string fragment) => Log.Any(l => l.Contains(fragment));

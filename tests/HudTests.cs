@@ -6,7 +6,6 @@ using Host;
 using LORVEVEX.Common;
 using LORVEVEX.DamageRelated;
 using LORVEVEX.ShipHUD;
-using LORVEVEX.ShipHUD.ShipModDialogRelated;
 using LORVEVEX.ShipHUD.SystemMessages;
 using LORVEVEX.ShipSystems;
 using LORVEVEX.Utility;
@@ -37,13 +36,11 @@ namespace Tests {
 		private void StartCombat(bool enemyFighter = false) {
 			Start();
 			EngineHost.SeedRandom(1);
-			Run("wait 1", "click Sandbox", "wait 0.5", "press Submit", "wait 1");
+			Run("wait 1");
+			EnterSandbox();
 			if (enemyFighter) {
 				Run("click \"Next vendor\"", "wait 0.2");
-				var fleet = UnityEngine.Object.FindObjectOfType<FleetTabLogic>();
-				var icon = UnityEngine.Object.FindObjectsOfType<VendorShipIcon>().First(i => i.SoldGood.Prefab.name == "Fighter");
-				fleet.OnVendorShipDragBegin(icon);
-				fleet.OnVendorShipDragEnd(icon);
+				BuyShip("Fighter");
 				Run("wait 0.3");
 			}
 			Run("click \"Start combat\"", "wait 0.5");
@@ -319,7 +316,8 @@ namespace Tests {
 			Start();
 			Run("wait 1", "click Options", "wait 0.2", "click \"Enable Contextual Help Toggle\"", "click Back", "wait 0.2");
 			Assert.False(MelvoVexSettings.IsContextualHelpEnabled);
-			Run("click Sandbox", "wait 0.5", "press Submit", "wait 1", "click \"Start combat\"", "wait 12");
+			EnterSandbox();
+			Run("click \"Start combat\"", "wait 12");
 			Assert.Null(EntityManagers.Instance.DisplayedContextualTip);
 
 			MelvoVexSettings.IsContextualHelpEnabled = true;

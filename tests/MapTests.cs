@@ -7,7 +7,6 @@ using LORVEVEX.AI.Orders;
 using LORVEVEX.Common;
 using LORVEVEX.Map;
 using LORVEVEX.OuterSpace;
-using LORVEVEX.ShipHUD.ShipModDialogRelated;
 using LORVEVEX.Utility;
 using UnityEngine;
 using UnityEngine.UI;
@@ -30,13 +29,9 @@ namespace Tests {
 		private void StartCombat(int fighters = 0) {
 			Start();
 			EngineHost.SeedRandom(12);
-			Run("wait 1", "click Sandbox", "wait 0.5", "press Submit", "wait 1");
-			var fleet = Object.FindObjectOfType<FleetTabLogic>();
-			for (int i = 0; i < fighters; i++) {
-				var icon = Object.FindObjectsOfType<VendorShipIcon>().First(v => v.SoldGood.Prefab.name == "Fighter");
-				fleet.OnVendorShipDragBegin(icon);
-				fleet.OnVendorShipDragEnd(icon);
-			}
+			Run("wait 1");
+			EnterSandbox();
+			for (int i = 0; i < fighters; i++) BuyShip("Fighter");
 			Run("click \"Start combat\"", "wait 0.5");
 		}
 
@@ -147,7 +142,8 @@ namespace Tests {
 			Assert.Empty(Icons);
 			Assert.Equal(new[] { "Backdrop", "Map Background", "Map Lines", "Selection Box" }, Map.Get("canvas") is Canvas c ? c.transform.Cast<Transform>().Select(t => t.name).ToArray() : null);
 			Assert.False(MapLogic.IsMapEnabled());
-			Run("click Sandbox", "wait 0.5", "press Submit", "wait 1", "click \"Start combat\"", "press ToggleMap", "wait 0.5");
+			EnterSandbox();
+			Run("click \"Start combat\"", "press ToggleMap", "wait 0.5");
 			Assert.Equal(new[] { "OpponentShip", "PlayerShip" }, Icons.Keys.Select(k => k.name).OrderBy(n => n));
 			Assert.DoesNotContain(EngineHost.Exceptions, e => e.StackTrace.Contains("MapLogic"));
 		}

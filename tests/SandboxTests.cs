@@ -24,7 +24,7 @@ namespace Tests {
 			Start();
 			Run("wait 1");
 			if (difficulty != null) Run($"click {difficulty}");
-			Run("click Sandbox", "wait 0.5", "press Submit", "wait 1");
+			EnterSandbox();
 		}
 
 		private void StartCombat() {
@@ -32,12 +32,8 @@ namespace Tests {
 			Run("click \"Start combat\"", "wait 0.5");
 		}
 
-		/// <summary>Drags a vendor's ship into the fleet, as the fleet tab's drag handlers do.</summary>
 		private void Buy(string prefabName) {
-			var fleet = Object.FindObjectOfType<FleetTabLogic>();
-			var icon = Object.FindObjectsOfType<VendorShipIcon>().First(i => i.SoldGood.Prefab.name == prefabName);
-			fleet.OnVendorShipDragBegin(icon);
-			fleet.OnVendorShipDragEnd(icon);
+			BuyShip(prefabName);
 			Run("wait 0.1");
 		}
 
