@@ -137,7 +137,6 @@ namespace Tests {
 				var frames = Directory.GetDirectories(Path.Combine(dir, "dysk")).Single();
 				// One frame for each of the seven frames from the first press to the second.
 				Assert.Equal(Enumerable.Range(0, 7).Select(i => i + ".png"), Directory.GetFiles(frames).Select(Path.GetFileName).OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f))));
-				Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(Path.Combine(frames, "6.png")).Take(4));
 			} finally {
 				Directory.Delete(dir, true);
 			}

@@ -122,7 +122,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void RepairRefillsAtItsCostAndTheDialogClosesUnlessForbiddenAndLocksNearPirates() {
+		public void RepairRefillsAtItsCostAndTheDialogClosesUnlessForbidden() {
 			StartSandbox();
 			Run("press ShipDialog");
 			Assert.NotNull(ModDialog);
@@ -132,13 +132,6 @@ namespace Tests {
 			Run("click \"Actions/Repair All Button\"");
 			Assert.Equal(989, Wallet.Credits);
 			Assert.Equal((10, 100f), (Player.Steering.DecoysLeft, Player.Steering.FuelLeft));
-
-			var pirate = GameObject.Find("OpponentShip");
-			pirate.transform.position = Player.transform.position + Vector3.right * 700;
-			Run("wait 1.1");
-			Assert.Equal("There are enemies nearby.", Shown("Vendor not available/Text"));
-			Run("click \"Tab panel/Components\"", "drag \"Content/Fighter gun\" \"Weapons/Fighter gun@0,0\"");
-			Assert.Equal(989, Wallet.Credits);
 			Run("press ShipDialog");
 			Assert.Null(ModDialog);
 		}

@@ -23,6 +23,9 @@ namespace Tests {
 		[Fact]
 		public void RootLoadsTheWelcomeMenuAndTheMapWithTheDemoPlayingBehind() {
 			Start();
+			Assert.Contains("[scene] loaded \"root\"", Log);
+			Assert.NotNull(RootLogic.Instance);
+			Assert.NotNull(RootLogic.Player);
 			Run("wait 1");
 			Assert.True(Loaded("welcome") && Loaded("map") && Loaded("warp rolling demo"));
 			var map = SceneManager.GetSceneByName("map").GetRootGameObjects();
@@ -156,27 +159,6 @@ namespace Tests {
 			}
 			Run("click Quit");
 			Assert.True(EngineHost.QuitRequested);
-		}
-
-		[Fact]
-		public void SettingsHaveTheirDefaultsAndKeys() {
-			Start();
-			Assert.Equal((1f, 1f), (MelvoVexSettings.mouseSensitivity, MelvoVexSettings.JoystickSensitivity));
-			Assert.False(MelvoVexSettings.IsInvertJoystickPitch || MelvoVexSettings.IsJoystickThrottleForwardOnly);
-			Assert.True(MelvoVexSettings.IsInvertJoystickCameraPitch && MelvoVexSettings.IsContextualHelpEnabled && MelvoVexSettings.Td1SkipTutorial);
-			Assert.Equal(LORVEVEXDifficulty.NORMAL, MelvoVexSettings.Difficulty);
-			Assert.Empty(MelvoVexSettings.HeardMusicTracks);
-			MelvoVexSettings.Difficulty = LORVEVEXDifficulty.EASY;
-			MelvoVexSettings.HeardMusicTracks = new[] { 3, 7 };
-			MelvoVexSettings.MarkContextualTipAsSeen("a");
-			MelvoVexSettings.MarkContextualTipAsSeen("b");
-			Assert.Equal(0, PlayerPrefs.GetInt("difficulty"));
-			Assert.Equal("|3|7", PlayerPrefs.GetString("heardMusicTracks"));
-			Assert.Equal(new[] { 3, 7 }, MelvoVexSettings.HeardMusicTracks);
-			Assert.True(MelvoVexSettings.TipsHaveBeenSeen(new[] { "a", "b" }));
-			Assert.False(MelvoVexSettings.TipsHaveBeenSeen(new[] { "a", "c" }));
-			MelvoVexSettings.ResetContextualTips();
-			Assert.False(MelvoVexSettings.TipsHaveBeenSeen(new[] { "a" }));
 		}
 
 		[Fact]

@@ -43,7 +43,7 @@ namespace Tests {
 		private static KnownObject Known(ShipAI ai, Transform what) => ai.Sensor.ForceDetectObject(what.GetComponent<RadarTarget>());
 
 		[Fact]
-		public void TheIntroShowsItsToastThenGoesOnToLoadingAfter18SecondsOrOnCancel() {
+		public void TheIntroShowsItsToastThenGoesOnToLoadingAfter18SecondsOrOnCancelOnceTheOptionsClose() {
 			Start();
 			Run("wait 1", "click \"Tech Demo 3\"", "wait 1");
 			Assert.True(Loaded("tech demo 3 intro"));
@@ -59,6 +59,8 @@ namespace Tests {
 
 			Start();
 			Run("wait 1", "click \"Tech Demo 3\"", "wait 2", "press Cancel", "wait 1");
+			Assert.True(Loaded("options") && Loaded("tech demo 3 intro"));
+			Run("click Back", "wait 1");
 			Assert.False(Loaded("options") || Loaded("tech demo 3 intro"));
 			Assert.True(Loaded("tech demo 3 loading"));
 			Assert.Empty(EngineHost.Exceptions);

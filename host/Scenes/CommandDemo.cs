@@ -1,6 +1,6 @@
 // The command demo: the scene "command demo". Three explorers (Copernicus, Faraday, Newton: CommandDemoExplorerShipAI
-// with their visits and their message holders; the lines' sources are the explorers' names, which GameObject.Find
-// looks up) survey the places of a star system: planets they orbit, stars, asteroid fields and a relay they stop
+// with their visits and their message holders; the lines' sources are the explorers' names, matched against their
+// objects' names) survey the places of a star system: planets they orbit, stars, asteroid fields and a relay they stop
 // short of. The player's starship and two fighters take orders from the map; pirates lie in ambush at Relay 2.
 using System.Collections.Generic;
 using System.Linq;

@@ -63,7 +63,7 @@ namespace LORVEVEX.Common {
                 if (IsAnyModalOpen) {
                     CloseTopmostModal();
                 } 
-                else if (!SceneManager.GetSceneByName(WelcomeSceneName).isLoaded && FindObjectOfType<ScenarioSpecific.TechDemo3IntroSceneLogic>() == null) {
+                else if (!SceneManager.GetSceneByName(WelcomeSceneName).isLoaded) {
                     var sceneLogic = EntityManagers.Instance != null ? EntityManagers.Instance.SceneLogic : null;
                     if (sceneLogic != null) {
                         sceneLogic.DisableMouseSteering();

@@ -298,7 +298,7 @@ namespace LORVEVEX.Map
 
             var repr = this.vehicles[target];
 
-            // Identity shows the real icon and name. Lower statuses switch to the anomaly icon
+            // Acquired shows the real icon and name. Lower statuses switch to the anomaly icon
             // only if this object has never been identified, so an identified contact is not
             // downgraded.
             switch (detectionEvent.CurrentStatus)

@@ -26,7 +26,7 @@ namespace ChartAndGraph {
 		}
 
 		private List<Category> categories = new List<Category>();
-		private double? horizontalViewOrigin, horizontalViewSize, verticalViewOrigin, verticalViewSize;
+		private double? horizontalViewSize, verticalViewSize;
 		private bool inBatch;
 		internal bool changed = true;
 
@@ -42,9 +42,9 @@ namespace ChartAndGraph {
 		private double DataMin(int axis) => Values(axis).DefaultIfEmpty(0).Min();
 		private double DataMax(int axis) => Values(axis).DefaultIfEmpty(0).Max();
 
-		public double HorizontalViewOrigin { get => horizontalViewOrigin ?? DataMin(0); set => horizontalViewOrigin = value; }
+		public double HorizontalViewOrigin => DataMin(0);
 		public double HorizontalViewSize { get => horizontalViewSize ?? DataMax(0) - DataMin(0); set => horizontalViewSize = value; }
-		public double VerticalViewOrigin { get => verticalViewOrigin ?? DataMin(1); set => verticalViewOrigin = value; }
+		public double VerticalViewOrigin => DataMin(1);
 		public double VerticalViewSize { get => verticalViewSize ?? DataMax(1) - DataMin(1); set => verticalViewSize = value; }
 
 		public void StartBatch() => inBatch = true;

@@ -1,16 +1,8 @@
-// Stand-in for the FXV shield effect asset: a shield keeps the last hit it was shown.
+// Stand-in for the FXV shield effect asset: a shield shows no hits.
 using UnityEngine;
 
 namespace FXV {
 	public class FXVShield : MonoBehaviour {
-		private Vector3 lastHitPosition;
-		private float lastHitScale;
-		private int hitCount;
-
-		public void OnHit(Vector3 hitPos, float hitScale) {
-			lastHitPosition = hitPos;
-			lastHitScale = hitScale;
-			hitCount++;
-		}
+		public void OnHit(Vector3 hitPos, float hitScale) { }
 	}
 }

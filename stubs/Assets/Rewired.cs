@@ -20,7 +20,7 @@ namespace Rewired {
 	}
 
 	public class Joystick : Controller {
-		public Joystick(string name) : base(name, ControllerType.Joystick) { }
+		private Joystick(string name) : base(name, ControllerType.Joystick) { }
 	}
 
 	public class ControllerMap {

@@ -3,13 +3,9 @@ using UnityEngine;
 
 namespace SpaceGraphicsToolkit {
 	public class SgtStarfield : MonoBehaviour {
-		public Color Color = Color.white;
 		public Vector3 StretchVector;
 
-		public void SetColor(Color color) {
-			Color = color;
-			UpdateMaterial();
-		}
+		public void SetColor(Color color) => UpdateMaterial();
 
 		/// <summary>Rebuilds the starfield's material from its settings; the stand-in has no material to rebuild.</summary>
 		public void UpdateMaterial() { }

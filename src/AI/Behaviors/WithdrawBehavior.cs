@@ -4,6 +4,7 @@ using LORVEVEX.Utility;
 using LORVEVEX.DamageRelated;
 using LORVEVEX.UnityExtensions;
 using System.Linq;
+using Castle.Core;
 using UnityEngine.EventSystems;
 
 namespace LORVEVEX.AI.Behaviors

@@ -305,7 +305,7 @@ namespace LORVEVEX.ShipHUD.HUDWidget
         static Color BlipColor(KnownObject ko)
         {
             var baseColor = RaceColor.ForKnownObject(ko);
-            // Order matters: an Unknown status keeps the race colour even with a ghost position,
+            // Order matters: a NotDetected status keeps the race colour even with a ghost position,
             // and Detected overrides it with magenta before the ghost fade is checked.
             if (ko.CurrentStatus == DetectionStatus.NotDetected)
             {

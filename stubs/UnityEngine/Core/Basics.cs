@@ -9,7 +9,7 @@ namespace UnityEngine {
 		public static float unscaledTime { get; private set; }
 		public static float deltaTime => inFixed ? fixedDeltaTime : frameDelta;
 		public static float unscaledDeltaTime { get; private set; }
-		public static float fixedDeltaTime { get; set; } = 0.02f;
+		public static float fixedDeltaTime { get; private set; } = 0.02f;
 		public static float fixedTime { get; private set; }
 		public static int frameCount { get; private set; }
 		public static float timeScale { get; set; } = 1f;
@@ -57,7 +57,6 @@ namespace UnityEngine {
 		}
 		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
 	}
 
@@ -80,7 +79,7 @@ namespace UnityEngine {
 		public static Rect safeArea => new Rect(0, 0, width, height);
 	}
 
-	public enum CursorMode { Auto, ForceSoftware }
+	public enum CursorMode { Auto }
 
 	public static class Cursor {
 		public static bool visible { get; set; } = true;
@@ -99,24 +98,18 @@ namespace UnityEngine {
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : Attribute {
-		public readonly string header;
-		public HeaderAttribute(string header) { this.header = header; }
+		public HeaderAttribute(string header) { }
 	}
 	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute {
-		public readonly float min, max;
-		public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+		public RangeAttribute(float min, float max) { }
 	}
 	[AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute {
-		public readonly int minLines, maxLines;
-		public TextAreaAttribute() : this(3, 3) { }
-		public TextAreaAttribute(int minLines, int maxLines) { this.minLines = minLines; this.maxLines = maxLines; }
+		public TextAreaAttribute() { }
 	}
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute {
 		internal readonly Type[] Types;
 		public RequireComponent(Type requiredComponent) { Types = new[] { requiredComponent }; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) { Types = new[] { requiredComponent, requiredComponent2 }; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { Types = new[] { requiredComponent, requiredComponent2, requiredComponent3 }; }
 	}
 
 	public interface ISerializationCallbackReceiver {
@@ -156,8 +149,7 @@ namespace UnityEngine {
 namespace UnityEngine.Serialization {
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public class FormerlySerializedAsAttribute : Attribute {
-		public string oldName { get; }
-		public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
+		public FormerlySerializedAsAttribute(string oldName) { }
 	}
 }
 

@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 namespace UnityEngine {
 	public static class EngineHost {
 		/// <summary>Seconds of real time a frame takes; one physics step a frame by default.</summary>
-		public static float FrameTime = 0.02f;
+		private const float FrameTime = 0.02f;
 		/// <summary>Where PlayerPrefs keeps its values; null for the user's own file.</summary>
 		public static string PlayerPrefsPath;
 		/// <summary>Everything that Debug.Log prints, and each scene load and unload.</summary>

@@ -49,8 +49,7 @@ namespace UnityEngine {
 			return clone;
 		}
 
-		public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-		public static Object FindObjectOfType(Type type) => Engine.FindLive(type).FirstOrDefault();
+		public static T FindObjectOfType<T>() where T : Object => (T)Engine.FindLive(typeof(T)).FirstOrDefault();
 		public static T[] FindObjectsOfType<T>() where T : Object => Engine.FindLive(typeof(T)).Cast<T>().ToArray();
 		public static Object[] FindObjectsOfType(Type type) => Engine.FindLive(type).ToArray();
 	}

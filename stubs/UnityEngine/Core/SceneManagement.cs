@@ -15,8 +15,6 @@ namespace UnityEngine.SceneManagement {
 		public GameObject[] GetRootGameObjects() => Data?.roots.Where(g => !g.destroyed).ToArray() ?? new GameObject[0];
 		public override bool Equals(object obj) => obj is Scene s && s.Data == Data;
 		public override int GetHashCode() => Data?.handle ?? 0;
-		public static bool operator ==(Scene a, Scene b) => a.Data == b.Data;
-		public static bool operator !=(Scene a, Scene b) => a.Data != b.Data;
 	}
 
 	public static class SceneManager {

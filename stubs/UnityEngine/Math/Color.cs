@@ -68,16 +68,16 @@ namespace UnityEngine
         public static bool operator ==(Color x, Color y)
         {
             float dr = x.r - y.r, dg = x.g - y.g, db = x.b - y.b, da = x.a - y.a;
-            return dr * dr + dg * dg + db * db + da * da < 9.99999944E-11f;
+            return dr * dr + dg * dg + db * db + da * da < Vector3.Tolerance * Vector3.Tolerance;
         }
         public static bool operator !=(Color x, Color y) => !(x == y);
 
         public override bool Equals(object other) => other is Color c && r.Equals(c.r) && g.Equals(c.g) && b.Equals(c.b) && a.Equals(c.a);
-        public override int GetHashCode() => r.GetHashCode() ^ (g.GetHashCode() << 2) ^ (b.GetHashCode() >> 2) ^ (a.GetHashCode() >> 1);
+        public override int GetHashCode() => HashCode.Combine(r, g, b, a);
         public override string ToString() => FormattableString.Invariant($"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})");
     }
 
-    public enum GradientMode { Blend = 0, Fixed = 1 }
+    public enum GradientMode { Fixed = 1 }
 
     public struct GradientColorKey
     {

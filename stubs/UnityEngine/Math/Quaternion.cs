@@ -5,10 +5,11 @@ namespace UnityEngine
 {
     public struct Quaternion
     {
-        internal const float kEpsilon = 1e-6f;
+        // How close the dot product of two rotations is to 1 for them to count as equal.
+        internal const float Tolerance = 1e-6f;
         public float x, y, z, w;
 
-        public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+        internal Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
@@ -103,11 +104,12 @@ namespace UnityEngine
             return Normalize(q);
         }
 
-        // Angle in degrees between two rotations.
+        // Angle in degrees of the rotation that turns a into b: twice the half-angle of a's inverse times b.
         public static float Angle(Quaternion a, Quaternion b)
         {
-            var dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            return dot > 1f - kEpsilon ? 0f : (float)(Math.Acos(dot) * (360.0 / Math.PI));
+            var r = Inverse(a) * b;
+            var sinHalf = Math.Sqrt((double)r.x * r.x + (double)r.y * r.y + (double)r.z * r.z);
+            return (float)(2.0 * Math.Atan2(sinHalf, Math.Abs(r.w)) * (180.0 / Math.PI));
         }
 
         internal static Quaternion Inverse(Quaternion q)
@@ -136,11 +138,11 @@ namespace UnityEngine
             return v + t * q.w + Vector3.Cross(u, t);
         }
 
-        public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 1f - kEpsilon;
+        public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 1f - Tolerance;
         public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
 
         public override bool Equals(object other) => other is Quaternion q && x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w);
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
+        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
         public override string ToString() => FormattableString.Invariant($"({x:F5}, {y:F5}, {z:F5}, {w:F5})");
     }
 }

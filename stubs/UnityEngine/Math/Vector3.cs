@@ -5,7 +5,8 @@ namespace UnityEngine
 {
     public struct Vector3
     {
-        internal const float kEpsilon = 1e-5f;
+        // How close two vectors are to count as equal, and the shortest length normalized keeps.
+        internal const float Tolerance = 1e-5f;
         public float x, y, z;
 
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
@@ -25,7 +26,7 @@ namespace UnityEngine
             get
             {
                 var m = magnitude;
-                return m > kEpsilon ? this / m : zero;
+                return m > Tolerance ? this / m : zero;
             }
         }
 
@@ -44,7 +45,7 @@ namespace UnityEngine
         public static float Angle(Vector3 from, Vector3 to)
         {
             var denominator = Math.Sqrt((double)from.sqrMagnitude * to.sqrMagnitude);
-            if (denominator < 1e-15) return 0f;
+            if (denominator == 0.0) return 0f;
             var cos = Math.Max(-1.0, Math.Min(1.0, Dot(from, to) / denominator));
             return (float)(Math.Acos(cos) * (180.0 / Math.PI));
         }
@@ -63,14 +64,14 @@ namespace UnityEngine
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
 
         // Unity's equality is approximate: the vectors are closer than 1e-5.
-        public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < kEpsilon * kEpsilon;
+        public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < Tolerance * Tolerance;
         public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
 
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
 
         public override bool Equals(object other) => other is Vector3 v && x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z);
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
+        public override int GetHashCode() => HashCode.Combine(x, y, z);
         public override string ToString() => FormattableString.Invariant($"({x:F2}, {y:F2}, {z:F2})");
     }
 

@@ -20,7 +20,7 @@ namespace UnityEngine {
 
 		public Rigidbody() { all.Add(this); }
 
-		public Vector3 position { get => transform.position; set => transform.position = value; }
+		public Vector3 position => transform.position;
 
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) {
 			if (mode == ForceMode.Impulse) impulse += force;

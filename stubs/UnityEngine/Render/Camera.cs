@@ -9,9 +9,9 @@ namespace UnityEngine {
 		internal static readonly List<Camera> all = new List<Camera>();
 
 		internal float fieldOfView = 60f;   // vertical, in degrees
-		public float nearClipPlane { get; set; } = 0.3f;
+		public float nearClipPlane { get; private set; } = 0.3f;
 		public float farClipPlane { get; set; } = 1000f;
-		public RenderTexture targetTexture { get; set; }
+		public RenderTexture targetTexture { get; private set; }
 
 		public Camera() { all.Add(this); }
 

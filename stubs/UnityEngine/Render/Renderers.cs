@@ -140,7 +140,7 @@ namespace UnityEngine {
 	public static class RenderSettings {
 		public static Color ambientLight { get; set; } = new Color(0.212f, 0.227f, 0.259f);
 		public static Rendering.AmbientMode ambientMode { get; set; } = Rendering.AmbientMode.Skybox;
-		public static Material skybox { get; set; } = new Material();
+		public static Material skybox { get; } = new Material();
 	}
 }
 

@@ -33,13 +33,13 @@ namespace UnityEngine.UI {
 
 	public class Button : Selectable {
 		[Serializable] public class ButtonClickedEvent : UnityEvent { }
-		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+		public ButtonClickedEvent onClick { get; private set; } = new ButtonClickedEvent();
 	}
 
 	public class Toggle : Selectable {
 		[Serializable] public class ToggleEvent : UnityEvent<bool> { }
 		private bool on;
-		public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+		public ToggleEvent onValueChanged { get; private set; } = new ToggleEvent();
 		public bool isOn {
 			get => on;
 			set {
@@ -54,7 +54,7 @@ namespace UnityEngine.UI {
 		[Serializable] public class SliderEvent : UnityEvent<float> { }
 		[SerializeField] private float minValue = 0f, maxValue = 1f;
 		private float current;
-		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+		public SliderEvent onValueChanged { get; private set; } = new SliderEvent();
 		public float value {
 			get => current;
 			set {
@@ -71,7 +71,7 @@ namespace UnityEngine.UI {
 		/// <summary>The options' texts, in order.</summary>
 		internal List<string> options = new List<string>();
 		private int selected;
-		public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
+		public DropdownEvent onValueChanged { get; private set; } = new DropdownEvent();
 
 		public int value {
 			get => selected;

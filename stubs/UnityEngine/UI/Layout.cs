@@ -10,13 +10,13 @@ namespace UnityEngine.UI {
 
 	[RequireComponent(typeof(RectTransform))]
 	public abstract class LayoutGroup : UIBehaviour {
-		public RectOffset padding { get; set; } = new RectOffset();
+		public RectOffset padding { get; private set; } = new RectOffset();
 	}
 
 	public class HorizontalLayoutGroup : LayoutGroup { }
 
 	public class GridLayoutGroup : LayoutGroup {
-		public enum Corner { UpperLeft, UpperRight, LowerLeft, LowerRight }
+		public enum Corner { UpperLeft }
 		public Corner startCorner { get; set; }
 		public int constraintCount { get; set; } = 2;
 	}
