@@ -130,10 +130,9 @@ namespace Host {
 				loadingScreen = loading, starDetailsDialog = details, encounterDialog = encounter,
 			});
 
-			// The scenes open in the editor next to this one: "root" (Rewired's player) when this one is played on its own,
-			// and "encounter", where GalaxyLogic.Start finds the player's ship.
+			// The scene open in the editor next to this one when this one is played on its own: "root" (Rewired's player).
+			// GalaxyLogic.Start loads "encounter", where it finds the player's ship.
 			if (!SceneManager.GetSceneByName("root").isLoaded) SceneManager.LoadScene("root", LoadSceneMode.Additive);
-			SceneManager.LoadScene("encounter", LoadSceneMode.Additive);
 		}
 
 		/// <summary>The fight, loaded dormant next to the galaxy: only EncounterGameLogic (its Start hides the camera rig

@@ -20,8 +20,9 @@ namespace LORVEVEX.GalaxyView {
         // Start is called before the first frame update
         private IEnumerator Start() {
             // Waits one frame so other objects' deferred Start methods have set up the warp coil
-            // first.
+            // first, then until GalaxyLogic has read the player's ship from the encounter scene it loads.
             yield return new WaitForEndOfFrame(); //SpaceStation and others' Start methods are deferred in 1 frame
+            while (galaxyLogic.PlayerShip == null) yield return null;
 
             galaxyLogic.PlayerMaxSpeed = galaxyLogic.PlayerShipWarpCoil.galaxyMaxSpeed();
             galaxyLogic.PlayerSpeed    = galaxyLogic.PlayerShipWarpCoil.galaxyCruiseSpeed();

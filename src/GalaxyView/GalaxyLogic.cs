@@ -104,7 +104,7 @@ namespace LORVEVEX.GalaxyView
 		#endregion Event Handlers
 
 		#region MonoBehaviour Methods
-		private void Start()
+		private IEnumerator Start()
 		{
 			starDetailsDialog.gameObject.SetActive(false);
 
@@ -123,13 +123,17 @@ namespace LORVEVEX.GalaxyView
 				this.recentlyClosedStar = closedStar;
 			};
 
-			// The encounter scene must already be loaded when this scene starts; First throws if
-			// no root object carries a PlayerShip.
-			playerShip = SceneManager.GetSceneByName(this.encounterSceneName).GetRootGameObjects()
-				.First(o => o.GetComponent<PlayerShip>() != null).GetComponent<SpaceShip>();
-
 			this.playerToken.RaiseWaypointReachedEvent += this.OnPlayerWaypointReached;
 			this.playerToken.RaiseAfterWaypointReachedEvent += this.OnAfterPlayerWaypointReached;
+
+			// The encounter scene is loaded next to this one unless it already is; First throws if
+			// no root object of it carries a PlayerShip.
+			if (!SceneManager.GetSceneByName(this.encounterSceneName).isLoaded)
+			{
+				yield return SceneManager.LoadSceneAsync(this.encounterSceneName, LoadSceneMode.Additive);
+			}
+			playerShip = SceneManager.GetSceneByName(this.encounterSceneName).GetRootGameObjects()
+				.First(o => o.GetComponent<PlayerShip>() != null).GetComponent<SpaceShip>();
 		}
 
 		private void Update()
