@@ -103,8 +103,8 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void AnEncounterIsFoughtInTheEncounterSceneAndTheGalaxyComesBack() {
-			Start("galaxy");
+		public void AnEncounterIsAFightInTheEncounterSceneAndTheGalaxyComesBack() {
+			StartGalaxy();
 			var pirates = Token("Pirate Raiders");
 			ClickMap(-250, -50);
 			Run("click /Canvas/Calendar/x10000", "wait 2");
@@ -113,10 +113,12 @@ namespace Tests {
 			Run("click /Canvas/Encounter/Engage", "wait 0.5");
 			Assert.Equal("encounter", SceneManager.GetActiveScene().name);
 			Assert.False(pirates.gameObject.activeInHierarchy);
-			var foes = Object.FindObjectsOfType<SpaceShip>().Where(s => s.name == "Fighter(Clone)").ToList();
+			var foes = Object.FindObjectsOfType<SpaceShip>().Where(s => s.name == "Pirate fighter(Clone)").ToList();
 			Assert.Equal(2, foes.Count);
 			Assert.All(foes, f => Assert.InRange(f.transform.position.magnitude, 2990, 3010));
 			Assert.Contains("image Canvas/HUD", Screen);
+			Run("wait 1"); // the pirates go for the player
+			Assert.All(foes, f => Assert.Equal("PlayerShip", f.GetComponent<Targeting>().Target.RadarTarget.name));
 
 			foes.ForEach(f => f.Damage.dealDamageStraightToHp(1000)); // shot down
 			Run("wait 3");
@@ -139,15 +141,15 @@ namespace Tests {
 			Run("wait 3");
 			Assert.Equal("galaxy", SceneManager.GetActiveScene().name);
 			Assert.False(pirates.IsDestroyed);
-			Assert.Equal(new[] { "Fighter", "Fighter" }, pirates.ContainedShips.Select(s => s.Name)); // the fighters' snapshots
+			Assert.Equal(new[] { "Pirate fighter", "Pirate fighter" }, pirates.ContainedShips.Select(s => s.Name)); // the fighters' snapshots
 			Assert.False(SceneManager.GetSceneByName("encounter").GetRootGameObjects().Single(r => r.name == "PlayerShip").activeSelf);
 			// Still on the fleet, the player meets it again: the dialog shows the new snapshots, and the map takes clicks.
-			Assert.Contains("Encounter/Fleets/Ship(Clone)/Text: Fighter", Screen);
+			Assert.Contains("Encounter/Fleets/Ship(Clone)/Text: Pirate fighter", Screen);
 			Assert.DoesNotContain("Text: Raider", Screen);
 			ClickMap(200, 100);
 			Assert.Single(Player.Waypoints);
 			Run("click /Canvas/Encounter/Engage", "wait 0.5");
-			Assert.Equal(2, Object.FindObjectsOfType<SpaceShip>().Count(s => s.name == "Fighter(Clone)"));
+			Assert.Equal(2, Object.FindObjectsOfType<SpaceShip>().Count(s => s.name == "Pirate fighter(Clone)"));
 			Assert.All(EngineHost.Exceptions, e => Assert.Contains("NavCamera.OnPostRender", e.StackTrace));
 		}
 

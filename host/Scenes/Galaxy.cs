@@ -157,8 +157,9 @@ namespace Host {
 		private static T Token<T>(string name, GalaxyLogic logic, Vector3 position) where T : ShipToken =>
 			Go(name, null, position).Add<T>(new { galaxyLogic = logic, rotationTarget = Optional<Vector3>.Empty });
 
+		/// <summary>A ship of a fleet on the map; an encounter places it as a pirate fighter, hostile to the player.</summary>
 		private static ShipData Ship(string name, Race race) =>
-			new ShipData().Set(new { name, race, mapIcon = Sprite(name), prefab = Prefabs.Fighter });
+			new ShipData().Set(new { name, race, mapIcon = Sprite(name), prefab = Prefabs.PirateFighter });
 
 		private static void Star(string name, Vector3 position, params GalaxyStarBody[] bodies) =>
 			Go(name, null, position).Add<GalaxyStar>(new { starName = name, bodies });
