@@ -116,7 +116,8 @@ namespace Tests {
 			var foes = Object.FindObjectsOfType<SpaceShip>().Where(s => s.name == "Pirate fighter(Clone)").ToList();
 			Assert.Equal(2, foes.Count);
 			Assert.All(foes, f => Assert.InRange(f.transform.position.magnitude, 2990, 3010));
-			Assert.Contains("image Canvas/HUD", Screen);
+			Assert.Contains("HUD Bottom Left/Vehicle Image(Clone)/Image/Shield Bar Front fill 1", Screen);
+			Assert.Contains("HUD Bottom Left/Vehicle Image(Clone)/Image/Armor Back fill 1", Screen);
 			Run("wait 1"); // the pirates go for the player
 			Assert.All(foes, f => Assert.Equal("PlayerShip", f.GetComponent<Targeting>().Target.RadarTarget.name));
 

@@ -306,6 +306,7 @@ namespace UnityEngine {
 			CallAll("Update");
 			EngineHost.RaiseUpdated();
 			Resume(c => c.IsDueAfterUpdate());
+			RunStarts(); // what Update and the coroutines enabled starts before the end of this frame
 			CallAll("LateUpdate");
 			ProcessDestroys(); // Unity destroys after the Update loop, before rendering (and so before end-of-frame coroutines)
 			RenderCameras();
