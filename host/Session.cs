@@ -79,9 +79,14 @@ namespace Host {
 			if (moveMouse && go != null && go.transform is RectTransform rt) EngineHost.SetMousePosition(rt.TransformPoint(rt.rect.center));
 			if (go == hovered) return;
 			var data = new PointerEventData(UnityEngine.Object.FindObjectOfType<EventSystem>());
-			if (hovered != null) Wiring.Raise(hovered, "exit", data);
+			if (hovered != null) {
+				foreach (var h in hovered.GetComponents<IPointerExitHandler>()) h.OnPointerExit(data);
+				Wiring.Raise(hovered, "exit", data);
+			}
 			hovered = go;
-			if (go != null) Wiring.Raise(go, "enter", data);
+			if (go == null) return;
+			foreach (var h in go.GetComponents<IPointerEnterHandler>()) h.OnPointerEnter(data);
+			Wiring.Raise(go, "enter", data);
 		}
 
 		/// <summary>The active object at that path; "NAME#N" in it stands for the Nth of several objects at the same path,
@@ -133,7 +138,6 @@ namespace Host {
 			EngineHost.Frame();
 			Point(target);
 			Wiring.Raise(source, "drag", data);
-			foreach (var h in target.GetComponents<IPointerEnterHandler>()) h.OnPointerEnter(data);
 			Wiring.Raise(target, "drop", data);
 			foreach (var h in source.GetComponents<IEndDragHandler>()) h.OnEndDrag(data);
 			Wiring.Raise(source, "endDrag", data);

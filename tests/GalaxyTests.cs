@@ -103,6 +103,20 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void HoveringTheHelmsSliderShowsACrosshairOnTheFuelChart() {
+			StartGalaxy();
+			Run("click \"/Canvas/Helm/Speed Slider\" 0.25");
+			// The lines cross where the chart (100 square, fuel use 0 to 1) plots the fuel use at a quarter of the maximum speed.
+			var chart = GameObject.Find("Fuel Chart").transform;
+			Vector3 Centre(string line) { var r = (RectTransform)chart.Find("Crosshair/" + line); return chart.InverseTransformPoint(r.TransformPoint(r.rect.center)); }
+			Assert.Equal(-25, Centre("Vertical").x, 2);
+			Assert.Equal(-50 + 100 * Logic.PlayerShipWarpCoil.powerDrainAtSpeedMod().Evaluate(0.25f), Centre("Horizontal").y, 2);
+			Assert.Contains("image Canvas/Helm/Fuel Chart/Crosshair/Horizontal", Screen);
+			Run("mouse 0 0");
+			Assert.DoesNotContain("Crosshair", Screen);
+		}
+
+		[Fact]
 		public void AnEncounterIsAFightInTheEncounterSceneAndTheGalaxyComesBack() {
 			StartGalaxy();
 			var pirates = Token("Pirate Raiders");

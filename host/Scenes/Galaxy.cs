@@ -9,6 +9,7 @@ using LORVEVEX.GalaxyView;
 using LORVEVEX.ProjectAI;
 using LORVEVEX.ScenarioSpecific;
 using LORVEVEX.ShipSystems;
+using LORVEVEX.UI;
 using LORVEVEX.UI.Components;
 using LORVEVEX.Utility;
 using SpaceGraphicsToolkit;
@@ -94,11 +95,17 @@ namespace Host {
 
 			var helm = Ui("Helm", canvas.transform);
 			LorvevexTextWhoseInitialValueIsLabel Label(string name) => Text(name, helm.transform, name + ": ").gameObject.Add<LorvevexTextWhoseInitialValueIsLabel>();
+			var speedSlider = Slider("Speed Slider", helm.transform, 0);
+			var speedChart = Ui("Fuel Chart", helm.transform).Add<ChartAndGraph.GraphChart>();
+			// The crosshair on the chart that follows the slider while it is hovered or dragged.
+			var crosshair = Ui("Crosshair", speedChart.transform, false);
+			RectTransform Line(string name) => Image(name, crosshair.transform).rectTransform.Set("pivot", Vector2.zero);
+			var tracker = crosshair.Add<TrackerLineImproved>(new { chart = speedChart, areaHorizontal = Line("Horizontal"), areaVertical = Line("Vertical") });
+			speedSlider.gameObject.Add<SliderWithOverlay>(new { overlay = crosshair.transform, chart = speedChart, tracker, galaxyLogic = logic });
 			helm.Add<GalaxyHelm>(new {
 				galaxyLogic = logic,
 				speedText = Label("Speed"), fuelUseText = Label("Fuel use"), noiseText = Label("Noise"), rangeText = Label("Range"), fuelLeftText = Label("Fuel left"),
-				speedSlider = Slider("Speed Slider", helm.transform, 0),
-				speedChart = Ui("Fuel Chart", helm.transform).Add<ChartAndGraph.GraphChart>(),
+				speedSlider, speedChart,
 			});
 
 			var details = Ui("Star Details", canvas.transform);

@@ -47,9 +47,9 @@ namespace LORVEVEX.UI
 				// The slider value is a fraction of the chart's largest X value; e.g. a max of 200
 				// and a value of 0.25 put the tracker at 50.
 				tracker.TrackerX = (float)chart.DataSource.GetMaxValue(0, false) * slider.value;
-				// Y is read from the warp coil's drain curve at the same X, so the crosshair sits
-				// on the plotted power curve.
-				tracker.TrackerY = galaxyLogic.PlayerShipWarpCoil.powerDrainAtSpeedMod().Evaluate(tracker.TrackerX);
+				// Y is read from the warp coil's drain curve at the slider's fraction of the maximum,
+				// as the chart plots it, so the crosshair sits on the plotted power curve.
+				tracker.TrackerY = galaxyLogic.PlayerShipWarpCoil.powerDrainAtSpeedMod().Evaluate(slider.value);
 			}
 		}
 
