@@ -9,6 +9,7 @@ using LORVEVEX.GalaxyView;
 using LORVEVEX.ProjectAI;
 using LORVEVEX.ScenarioSpecific;
 using LORVEVEX.ShipSystems;
+using LORVEVEX.UI;
 using LORVEVEX.UI.Components;
 using LORVEVEX.Utility;
 using SpaceGraphicsToolkit;
@@ -94,11 +95,17 @@ namespace Host {
 
 			var helm = Ui("Helm", canvas.transform);
 			LorvevexTextWhoseInitialValueIsLabel Label(string name) => Text(name, helm.transform, name + ": ").gameObject.Add<LorvevexTextWhoseInitialValueIsLabel>();
+			var speedSlider = Slider("Speed Slider", helm.transform, 0);
+			var speedChart = Ui("Fuel Chart", helm.transform).Add<ChartAndGraph.GraphChart>();
+			// The crosshair on the chart that follows the slider while it is hovered or dragged.
+			var crosshair = Ui("Crosshair", speedChart.transform, false);
+			RectTransform Line(string name) => Image(name, crosshair.transform).rectTransform.Set("pivot", Vector2.zero);
+			var tracker = crosshair.Add<TrackerLineImproved>(new { chart = speedChart, areaHorizontal = Line("Horizontal"), areaVertical = Line("Vertical") });
+			speedSlider.gameObject.Add<SliderWithOverlay>(new { overlay = crosshair.transform, chart = speedChart, tracker, galaxyLogic = logic });
 			helm.Add<GalaxyHelm>(new {
 				galaxyLogic = logic,
 				speedText = Label("Speed"), fuelUseText = Label("Fuel use"), noiseText = Label("Noise"), rangeText = Label("Range"), fuelLeftText = Label("Fuel left"),
-				speedSlider = Slider("Speed Slider", helm.transform, 0),
-				speedChart = Ui("Fuel Chart", helm.transform).Add<ChartAndGraph.GraphChart>(),
+				speedSlider, speedChart,
 			});
 
 			var details = Ui("Star Details", canvas.transform);
@@ -130,10 +137,9 @@ namespace Host {
 				loadingScreen = loading, starDetailsDialog = details, encounterDialog = encounter,
 			});
 
-			// The scenes open in the editor next to this one: "root" (Rewired's player) when this one is played on its own,
-			// and "encounter", where GalaxyLogic.Start finds the player's ship.
+			// The scene open in the editor next to this one when this one is played on its own: "root" (Rewired's player).
+			// GalaxyLogic.Start loads "encounter", where it finds the player's ship.
 			if (!SceneManager.GetSceneByName("root").isLoaded) SceneManager.LoadScene("root", LoadSceneMode.Additive);
-			SceneManager.LoadScene("encounter", LoadSceneMode.Additive);
 		}
 
 		/// <summary>The fight, loaded dormant next to the galaxy: only EncounterGameLogic (its Start hides the camera rig
@@ -158,8 +164,9 @@ namespace Host {
 		private static T Token<T>(string name, GalaxyLogic logic, Vector3 position) where T : ShipToken =>
 			Go(name, null, position).Add<T>(new { galaxyLogic = logic, rotationTarget = Optional<Vector3>.Empty });
 
+		/// <summary>A ship of a fleet on the map; an encounter places it as a pirate fighter, hostile to the player.</summary>
 		private static ShipData Ship(string name, Race race) =>
-			new ShipData().Set(new { name, race, mapIcon = Sprite(name), prefab = Prefabs.Fighter });
+			new ShipData().Set(new { name, race, mapIcon = Sprite(name), prefab = Prefabs.PirateFighter });
 
 		private static void Star(string name, Vector3 position, params GalaxyStarBody[] bodies) =>
 			Go(name, null, position).Add<GalaxyStar>(new { starName = name, bodies });
