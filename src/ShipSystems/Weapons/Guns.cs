@@ -786,7 +786,7 @@ namespace LORVEVEX.ShipSystems.Weapons
 			
 			float time = transform.DistanceTo(target) / relativeVelocity.magnitude;
 			Vector3 targetPredictedPosition = target.position + (theirVelocity - myVelocity) * time + aimError;
-			Vector3 bulletPredictedPosition = transform.position + relativeVelocity * time;
+			Vector3 bulletPredictedPosition = transform.position + FiringDirection * BulletSpeed * time;
 			Vector3 positionError =
 				transform.InverseTransformPoint(targetPredictedPosition) - 
 				transform.InverseTransformPoint(bulletPredictedPosition);
