@@ -147,7 +147,7 @@ namespace Tests {
 			Assert.InRange(auto.Count, 4, 5);
 			Assert.InRange(burst.Count, 8, 10);
 
-			// Up close the enemy fighter's shields go first, then its armour, then its hull, and it explodes.
+			// Up close the enemy fighter's shields go first, then its armour, then (past the section behind its back) its hull, and it explodes.
 			Place(enemy, Player, 150);
 			var d = enemy.Damage;
 			var shields = new List<float>();
@@ -156,7 +156,7 @@ namespace Tests {
 			EngineHost.Updated += Sample;
 			void Sample() { shields.Add(Shield(d, ShieldOrArmorIndex.BACK)); armour.Add(Armor(d, ShieldOrArmorIndex.BACK)); hull.Add(d.hp); }
 			Run("axis FireGuns 1");
-			Until(() => d.IsDestroyed, 6);
+			Until(() => d.IsDestroyed, 14);
 			Run("axis FireGuns 0");
 			EngineHost.Updated -= Sample;
 			Assert.True(d.IsDestroyed);
@@ -329,6 +329,22 @@ namespace Tests {
 			Assert.Contains(firing, s => s.RadarTarget.race == Race.PIRATES && !s.Steering.isStarship);
 			Assert.Contains(nameof(LORVEVEX.AI.Behaviors.Turret.TurretAttackBehavior), names);
 			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void HitsOnTheBackAndOnTheSideOfAShipReachDifferentSections() {
+			StartCombat(theirs: new[] { "Fighter" });
+			Place(Opponent, Player, -3000);
+			var enemy = Ships(Race.PIRATES).Single(s => s != Opponent);
+			float Lost(string section) => 100 - enemy.Damage.materials.Single(m => m.subsysKey == section).hp;
+			// Its back (a face of the Engines) to the player's guns, then its right side (a face of the Cockpit).
+			Place(enemy, Player, 150);
+			Run("axis FireGuns 1", "wait 5", "axis FireGuns 0");
+			var (engines, cockpit) = (Lost("Engines"), Lost("Cockpit"));
+			Assert.True(engines > cockpit, $"{engines} {cockpit}");
+			enemy.transform.Rotate(0, 90, 0);
+			Run("axis FireGuns 1", "wait 3", "axis FireGuns 0");
+			Assert.True(Lost("Cockpit") - cockpit > Lost("Engines") - engines, $"{Lost("Cockpit")} {Lost("Engines")}");
 		}
 
 		// ---------- the rules the jobs rest on ----------

@@ -163,7 +163,7 @@ namespace Tests {
 			Click(1);
 			Run("press ToggleMap");
 			foreach (var wing in wings) Assert.Equal("Escort Copernicus", wing.CurrentOrder.DebugName);
-			PlayUntil(() => Raiders.Any(r => r.GetComponent<Damage>().RelativeHpLeft < 1), 45);
+			PlayUntil(() => Raiders.Any(r => r.GetComponent<Damage>().InternalHitPointsLostInTotal() > 0), 45);
 			Assert.Contains(wings, w => Raiders.Contains(w.Targeting.Target?.RadarTarget));
 			Assert.DoesNotContain(EngineHost.Exceptions, e => e.StackTrace.Contains("CommandDemo") || e.StackTrace.Contains("MapLogic"));
 		}

@@ -37,7 +37,8 @@ namespace Host {
 			public float ShieldRecharge, ShieldDrain, WarpSpeed, WarpDistance, WarpDrain;
 			public float GunDamage, GunSpeed, GunCooldown, ShotEnergy, GunHoming;
 			public int Decoys, Turrets;
-			/// <summary>Internal sections (the Damage materials, 100 hp each): subsystems the console's dmg and lsdmg reach.</summary>
+			/// <summary>Internal sections (the Damage materials, 100 hp each): subsystems the console's dmg and lsdmg reach. Each
+			/// takes an equal share of the cube's faces, by the faces' v (see CubeMesh).</summary>
 			public string[] Sections = new string[0];
 		}
 
@@ -103,12 +104,14 @@ namespace Host {
 		}
 
 		private static readonly Mesh cube = CubeMesh();
-		/// <summary>The placeholder art: a unit cube, wound clockwise seen from outside so raycasts hit it.</summary>
+		/// <summary>The placeholder art: a unit cube, wound clockwise seen from outside so raycasts hit it. Face f (in the order
+		/// +x, -x, +y, -y, +z, -z) has uv (0.5, (f + 0.5) / 6), the v by which a hit finds the ship's section.</summary>
 		public static Mesh UnitCube => cube;
 
 		private static Mesh CubeMesh() {
 			var vertices = new List<Vector3>();
 			var triangles = new List<int>();
+			var uv = new List<Vector2>();
 			foreach (var (n, u, v) in new[] {
 				(Vector3.right, Vector3.up, Vector3.forward), (-Vector3.right, Vector3.forward, Vector3.up),
 				(Vector3.up, Vector3.forward, Vector3.right), (-Vector3.up, Vector3.right, Vector3.forward),
@@ -116,8 +119,9 @@ namespace Host {
 				int a = vertices.Count;
 				vertices.AddRange(new[] { n - u - v, n + u - v, n + u + v, n - u + v }.Select(p => p * 0.5f));
 				triangles.AddRange(new[] { a, a + 1, a + 2, a, a + 2, a + 3 });
+				uv.AddRange(Enumerable.Repeat(new Vector2(0.5f, (a / 4 + 0.5f) / 6), 4));
 			}
-			return new Mesh { name = "Cube", vertices = vertices.ToArray(), triangles = triangles.ToArray() };
+			return new Mesh { name = "Cube", vertices = vertices.ToArray(), triangles = triangles.ToArray(), uv = uv.ToArray() };
 		}
 
 		/// <summary>A child "Geometry" holding the ship's or object's collider and renderer, scaled to size.</summary>
@@ -143,7 +147,7 @@ namespace Host {
 				acquireDifficulty = 20, semiDetectionDifficulty = 2,
 			});
 			root.Add<Damage>(new { initialHp = h.Hp, initialArmor = Dictionary(h.Armor), explosionPrefab = Explosion,
-				materials = h.Sections.Select(key => new Damage.MaterialDef { subsysKey = key }).ToArray() });
+				materials = h.Sections.Select((key, i) => new Damage.MaterialDef { subsysKey = key, minv = (float)i / h.Sections.Length }).ToArray() });
 			root.Add<DamageOverlayData>();
 			root.Add<PowerSystem>();
 			root.Add<PIDController>(new { pTerm = 2f, dTerm = 1f, iTerm = 0.01f });
