@@ -174,8 +174,9 @@ namespace Host {
 					new SimpleCargoBay.InitiallyStoredItem { item = ViperMissile.GetComponent<BaseMissile>(), count = 6 },
 					new SimpleCargoBay.InitiallyStoredItem { item = HornetRocket.GetComponent<BaseMissile>(), count = 10 } },
 			});
+			// On rails a unit under the hull, outside its collider, so a missile's first steps meet nothing of its own ship.
 			foreach (var x in new[] { -1f, 1f })
-				Go("Missile Emitter", guns.transform, new Vector3(x * h.Size.x / 4, -h.Size.y / 2, 0)).tag = "Missile Emitter";
+				Go("Missile Emitter", guns.transform, new Vector3(x * h.Size.x / 4, -h.Size.y / 2 - 1, 0)).tag = "Missile Emitter";
 			root.Add<Targeting>();
 			guns.Add<Guns>(new { targeting = root, gunsPowerPriority = 2, missileBay = bay });
 			root.GetComponent<Targeting>().Set("guns", guns);
