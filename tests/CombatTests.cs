@@ -237,13 +237,15 @@ namespace Tests {
 			var top = turrets.Single(t => t.transform.localPosition.y > 0);
 			Assert.Equal(2, GunsOf(starship).AllTurrets.Count());
 
-			// The enemy starship above the top turret's horizon; the turrets engage it by themselves.
+			// The enemy starship level with the top turret's deck; the turrets engage it by themselves.
 			Place(Opponent, starship, 700);
-			Opponent.transform.position += starship.transform.up * 300;
+			Opponent.transform.position += top.transform.position - starship.transform.position;
 			Assert.All(turrets, t => Assert.Equal(TurretMode.DefendShip, t.EffectiveTurretMode));
 			Assert.NotEmpty(Shots(starship.RadarTarget, FromTurret, "wait 3"));
 			Assert.Equal(Opponent.RadarTarget, top.Targeting.Target.RadarTarget);
 
+			// Above the top turret's horizon, where its barrels can pitch onto it.
+			Opponent.transform.position += starship.transform.up * 300;
 			Run("press AllTurretsAttackMyTarget");
 			for (int i = 0; i < 3 && starship.Targeting.Target?.RadarTarget != Opponent.RadarTarget; i++) Run("press NextTarget");
 			Assert.True(Shown("Turrets"));
@@ -251,8 +253,8 @@ namespace Tests {
 			Assert.NotEmpty(Shots(starship.RadarTarget, FromTurret, "wait 2"));
 			Assert.All(turrets, t => Assert.Equal(Opponent.RadarTarget, t.Targeting.Target.RadarTarget));
 
-			// Manual fire: the turrets track the target but hold fire until the trigger (the mouse button on a starship).
-			Run("press AllTurretsManualFire", "wait 0.2");
+			// Manual fire, under way: the turrets track the target but hold fire until the trigger (the mouse button on a starship).
+			Run("axis StarshipThrottle 0.5", "press AllTurretsManualFire", "wait 0.2");
 			Assert.All(turrets, t => Assert.True(t.IsManualTrigger));
 			Assert.Empty(Shots(starship.RadarTarget, FromTurret, "wait 2"));
 			var topGuns = GunsOf(top);

@@ -190,8 +190,9 @@ namespace Host {
 				var barrel = BuildBarrel(Go("Gun barrel", root.transform, hardpoints[i].transform.localPosition));
 				gun.Set(new { gridPosition = new Vector2Int(i, 0), hardpoint = hardpoints[i], _connectedObject = barrel.transform });
 			}
+			// Each turret stands on a tower over the shield, so its line-of-fire rays (a few degrees down) clear the hull and the shield.
 			var turretHardpoints = Enumerable.Range(0, h.Turrets).Select(i => {
-				var hardpoint = Go("Turret hardpoint", root.transform, new Vector3(0, (i == 0 ? 1 : -1) * h.Size.y / 2, 0));
+				var hardpoint = Go("Turret hardpoint", root.transform, new Vector3(0, (i == 0 ? 1 : -1) * (h.Size.y / 2 + 13), 0));
 				hardpoint.transform.localRotation = Quaternion.Euler(0, 0, i * 180);
 				return hardpoint.Add<Hardpoint>(new { type = HardpointType.Turret, size = HardpointSize.M, children = new Hardpoint[0], guiName = i == 0 ? "Top turret" : "Bottom turret" });
 			}).ToArray();
