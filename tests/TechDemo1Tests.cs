@@ -137,9 +137,14 @@ namespace Tests {
 
 		[Fact]
 		public void WhenTheStationDiesTheCameraFollowsItsKillerAndFadesOutAndGameOverShowsTheScores() {
+			float begun = 0;
+			void Loaded(Scene scene, LoadSceneMode mode) { if (scene.name == "tech demo 1") begun = Time.time; }
+			SceneManager.sceneLoaded += Loaded;
 			StartTd1();
+			SceneManager.sceneLoaded -= Loaded;
 			StartWave(3);
 			var killer = WaveShips(Race.PIRATES)[0].GetComponent<RadarTarget>();
+			var ended = Time.time;
 			Station.DealDamage(new DamageContext(1e6f, 0, Vector3.zero, Vector3.forward, Station.gameObject, killer, DamageType.HULL, Vector3.zero, false));
 			Run("wait 1");
 			var camera = GameObject.Find("Game Over Camera(Clone)");
@@ -149,7 +154,8 @@ namespace Tests {
 			Run("wait 2.5");
 			Assert.True(SceneManager.GetSceneByName("game over").isLoaded);
 			Assert.True(Shown("Score Text(Clone): Waves cleared: 0 / 3"));
-			Assert.True(Shown("Score Text(Clone): Station repairs: 0") && Shown("Score Text(Clone): Time: 0m "));
+			// The mission's own time, from its scene's load, not the menu's before it.
+			Assert.True(Shown("Score Text(Clone): Station repairs: 0") && Shown($"Score Text(Clone): Time: 0m {Mathf.FloorToInt(ended - begun)}s{Environment.NewLine}"));
 			NoScenarioExceptions();
 		}
 

@@ -60,6 +60,7 @@ namespace LORVEVEX.ScenarioSpecific {
         private RadarTarget playerShip;
         
         private bool isGameOver;
+        private float startTime;
         private float gameOverTimer = 3f;
         private Camera gameOverCam;
         private int nextStationLevel;
@@ -80,6 +81,7 @@ namespace LORVEVEX.ScenarioSpecific {
 
         private void Awake() {
             waveSpawner = GetComponent<AttackWaveSpawner>();
+            startTime = Time.time;
         }
 
         private IEnumerator Start() {
@@ -196,7 +198,7 @@ namespace LORVEVEX.ScenarioSpecific {
 
         private void BeginGameOverCutscene() {
             EntityManagers.Instance.SceneLogic.DisableMouseSteering();
-            var elapsedTime = Mathf.FloorToInt(Time.timeSinceLevelLoad);
+            var elapsedTime = Mathf.FloorToInt(Time.time - startTime);
             // For example, 135 seconds shows as "2m 15s".
             var timeString = $"{elapsedTime / 60}m {elapsedTime % 60}s";
 
