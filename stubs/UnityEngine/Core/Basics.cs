@@ -13,8 +13,6 @@ namespace UnityEngine {
 		public static float fixedTime { get; private set; }
 		public static int frameCount { get; private set; }
 		public static float timeScale { get; set; } = 1f;
-		public static float timeSinceLevelLoad => time - levelLoadTime;
-		internal static float levelLoadTime;
 		private static float frameDelta;
 		private static bool inFixed;
 		private static float timeBeforeFixed;
@@ -34,7 +32,7 @@ namespace UnityEngine {
 		}
 		internal static void EndFixed() { inFixed = false; time = timeBeforeFixed; }
 		internal static void Reset() {
-			time = unscaledTime = fixedTime = unscaledDeltaTime = frameDelta = levelLoadTime = 0;
+			time = unscaledTime = fixedTime = unscaledDeltaTime = frameDelta = 0;
 			frameCount = 0; timeScale = 1f; fixedDeltaTime = 0.02f; inFixed = false;
 		}
 	}

@@ -270,7 +270,6 @@ namespace UnityEngine {
 			foreach (var root in scene.roots.ToList()) Cloner.FillDefaults(root);
 			if (mode == LoadSceneMode.Single || activeScene == null || !activeScene.isLoaded) {
 				activeScene = scene;
-				if (mode == LoadSceneMode.Single) Time.levelLoadTime = Time.time;
 			}
 			EngineHost.Print($"[scene] loaded \"{name}\"");
 			foreach (var root in scene.roots.ToList()) Sync(root);
