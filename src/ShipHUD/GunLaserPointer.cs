@@ -127,7 +127,7 @@ namespace LORVEVEX.ShipHUD
             // stale dot.
             allDots.ForEach(dot => dot.localPosition = new Vector3(-10000, 0, 0));
 
-            if (!myGuns.Any() || LORVEVEX.Common.RootLogic.IsAnyModalOpen)
+            if (!myGuns.Any() || LORVEVEX.Common.RootLogic.IsAnyModalOpen || EntityManagers.Instance.starshipCameraControl.Camera == null)
             {
                 return;
             }

@@ -86,7 +86,7 @@ namespace LORVEVEX.ShipHUD
         private void LateUpdate()
         {
             // Nothing is drawn until a player ship has been received.
-            if (currentContext == null) return;
+            if (currentContext == null || TargetingCamera == null) return;
             UpdateMissileLockIndicator();
             
             var target = currentContext.Targeting.Target;
