@@ -87,7 +87,7 @@ namespace LORVEVEX.AI.Behaviors
             if (this.targetShip == null
                 || this.targetShip.GhostPosition.HasValue
                 || this.targetShip.IsOrientationLost
-                || this.targetShip.RadarTarget.IsDestroyed)
+                || this.targetShip.RadarTarget == null || this.targetShip.RadarTarget.IsDestroyed)
             {
                 ai.trace(this, "complete because target lost or destroyed");
                 return true;
