@@ -463,7 +463,7 @@ namespace LORVEVEX.ShipSystems.Comms
       }
 
       // Removing a root deletes its size entry and reports the network as destroyed.
-      if (node.Network != null)
+      if (node.Network != null && networkSizes.ContainsKey(node.Network))
       {
         networkSizes[node.Network]--;
         // In case this WAS a root (read: we destroyed a root) we need to tell the original network that it doesn't exist anymore
