@@ -897,7 +897,7 @@ namespace LORVEVEX.Map
             // latest estimated position.
             if (repr.KnownObject != null)
             {
-                repr.KnownObject = this.sourceSensor.KnownObjects.First(ko => ko.RadarTarget == repr.KnownObject.RadarTarget);
+                repr.KnownObject = this.sourceSensor.KnownObjects.FirstOrDefault(ko => ko.RadarTarget == repr.KnownObject.RadarTarget) ?? repr.KnownObject;
                 posOnCanvas = this.WorldToCanvas(repr.KnownObject.EffectivePosition + positionDisorientationVector);
             }
             else
