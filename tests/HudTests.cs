@@ -79,6 +79,18 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void TheLeadMarkerSitsOnTheScreenPointWhereTheGunsMustAim() {
+			StartCombat();
+			Run("press NextTarget", "axis Throttle 1");
+			Assert.True(Until(() => Shown("Canvas/Lead Marker(Clone) "), 10));
+			// The root canvas covers the screen, its lower left corner at pixel (0, 0).
+			var marker = (RectTransform)Hud.Find("Lead Marker(Clone)");
+			var aim = Player.GetComponent<Steering>().MyGuns.OrDefault.CalculateAimingPoint(Opponent.transform);
+			var expected = EntityManagers.Instance.starshipCameraControl.Camera.WorldToScreenPoint(aim.targetPredictedPosition);
+			Assert.InRange(Vector2.Distance(expected, marker.TransformPoint(marker.rect.center)), 0, 0.5f);
+		}
+
+		[Fact]
 		public void BracketsEncloseTheTargetsColliderAndAimDotsTurnRedWhileTheGunsCool() {
 			StartCombat();
 			Run("press NextTarget", "axis Throttle 1");

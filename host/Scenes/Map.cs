@@ -1,7 +1,7 @@
 // The "map" scene (loaded by RootLogic.Start, hidden until the player opens it): MapLogic on the first root object
-// and its Canvas on the second, as MapLogic.IsMapEnabled/SetMapEnabled expect. The canvas is sized to the scaler's
-// reference resolution; the background, the line renderer and the selection box are anchored at its lower left
-// corner, where MapLogic's canvas coordinates start, and stay when a mission's unload clears the canvas.
+// and its Canvas on the second, as MapLogic.IsMapEnabled/SetMapEnabled expect. The canvas covers the screen, whose size
+// is the scaler's reference resolution; the background, the line renderer and the selection box are anchored at its
+// lower left corner, where MapLogic's canvas coordinates start, and stay when a mission's unload clears the canvas.
 using LORVEVEX.Map;
 using LORVEVEX.Utility;
 using UnityEngine;
@@ -17,7 +17,6 @@ namespace Host {
 			canvas.AddComponent<Canvas>().enabled = false;
 			var size = new Vector2(1920, 1080);
 			canvas.Add<CanvasScaler>(new { referenceResolution = size });
-			((RectTransform)canvas.transform).sizeDelta = size;
 			// The backdrop hides the mission's view; index 1 (the background) lies above it, the icons above both.
 			var backdrop = Image("Backdrop", canvas.transform);
 			backdrop.color = Color.black;

@@ -37,6 +37,8 @@ namespace UnityEngine {
 				var srcT = sourceGo.transform;
 				if (parent != null) {
 					t.SetParent(parent, false);
+					// A UI object keeps its anchored position: its place in the new parent's rect follows its anchors.
+					if (t is RectTransform rt) rt.anchoredPosition = ((RectTransform)srcT).anchoredPosition;
 					if (position.HasValue) { t.position = position.Value; t.rotation = rotation.Value; }
 					else if (worldSpace) { t.position = srcT.position; t.rotation = srcT.rotation; }
 				} else {

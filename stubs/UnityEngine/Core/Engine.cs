@@ -90,6 +90,7 @@ namespace UnityEngine {
 		}
 
 		internal static void ComponentAdded(Component c) {
+			if (c is Canvas canvas) canvas.DriveRootRect();
 			if (c is MonoBehaviour && c.owner.IsLive && suppressMessages == 0) Sync(c.owner, false);
 		}
 
@@ -100,9 +101,11 @@ namespace UnityEngine {
 		internal static void Activated(GameObject go) { if (suppressMessages == 0) Sync(go); }
 		internal static void Deactivated(GameObject go) { if (suppressMessages == 0) Sync(go); }
 
-		/// <summary>Brings each behaviour under go in line with its object's state: Awake, OnEnable, OnDisable.</summary>
+		/// <summary>Brings each behaviour under go in line with its object's state: Awake, OnEnable, OnDisable; and a root
+		/// canvas that comes live to the screen.</summary>
 		internal static void Sync(GameObject go, bool recursive = true) {
 			if (suppressMessages > 0 || go.destroyed) return;
+			if (go.IsLive) go.GetComponent<Canvas>()?.DriveRootRect();
 			foreach (var c in go.components.ToList())
 				if (c is MonoBehaviour mb && !mb.destroyed) SyncBehaviour(mb);
 			if (recursive)

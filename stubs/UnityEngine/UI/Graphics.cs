@@ -1,12 +1,22 @@
 // Stand-in for the Unity engine: Canvas, CanvasScaler and the UI graphics (Graphic, Image, Text). They keep what is
-// set on them; CrossFadeAlpha fades the rendered alpha over the frames.
+// set on them; a root canvas drives its RectTransform to the screen; CrossFadeAlpha fades the rendered alpha over the
+// frames.
 using System;
 using System.Collections;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine {
 	[RequireComponent(typeof(RectTransform))]
-	public sealed class Canvas : Behaviour { }
+	public sealed class Canvas : Behaviour {
+		/// <summary>A root canvas (no canvas above it) renders in screen space, Unity's default, which drives its
+		/// RectTransform: the screen's size, centred on the screen, so that its lower left corner is screen pixel (0, 0).</summary>
+		internal void DriveRootRect() {
+			if (transform.parent != null && transform.parent.GetComponentInParent<Canvas>() != null) return;
+			var rt = (RectTransform)transform;
+			rt.sizeDelta = new Vector2(Screen.width, Screen.height);
+			rt.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+		}
+	}
 }
 
 namespace UnityEngine.UI {
