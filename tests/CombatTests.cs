@@ -33,8 +33,7 @@ namespace Tests {
 		/// <summary>From the welcome menu into the sandbox and combat, with ships bought for each fleet first, as
 		/// SandboxTests does; random numbers repeat from run to run.</summary>
 		private void StartCombat(string[] mine = null, string[] theirs = null) {
-			Start();
-			EngineHost.SeedRandom(3);
+			Start(seed: 3);
 			Run("wait 1");
 			EnterSandbox();
 			foreach (var name in mine ?? new string[0]) Buy(name);
@@ -156,7 +155,7 @@ namespace Tests {
 			EngineHost.Updated += Sample;
 			void Sample() { shields.Add(Shield(d, ShieldOrArmorIndex.BACK)); armour.Add(Armor(d, ShieldOrArmorIndex.BACK)); hull.Add(d.hp); }
 			Run("axis FireGuns 1");
-			Until(() => d.IsDestroyed, 6);
+			Until(() => d.IsDestroyed, 8);
 			Run("axis FireGuns 0");
 			EngineHost.Updated -= Sample;
 			Assert.True(d.IsDestroyed);

@@ -24,8 +24,7 @@ namespace Tests {
 
 		/// <summary>From the welcome menu to the sandbox's fight, with as many pirate fighters bought for the opponent.</summary>
 		private void StartCombat(int pirateFighters = 0) {
-			Start();
-			EngineHost.SeedRandom(3);
+			Start(seed: 3);
 			Run("wait 1");
 			EnterSandbox();
 			if (pirateFighters > 0) Run("click \"Next vendor\"", "wait 0.2");
@@ -115,6 +114,15 @@ namespace Tests {
 			Assert.InRange(volumes.Take(silent + 1).Reverse().TakeWhile(v => v < 1).Count(), 10, 26);
 			Assert.InRange(volumes.Skip(silent).TakeWhile(v => v < 1).Count(), 20, 40);
 			Assert.Equal(1, volumes.Last());
+		}
+
+		[Fact]
+		public void RootsMusicPlaysOverTheMenuInTheMoodOfNoMission() {
+			Start();
+			Run("wait 1");
+			Assert.Equal("root", Music.gameObject.scene.name);
+			Assert.True(Source.isPlaying);
+			Assert.Equal(MusicType.EPIC_BUILDUP, MoodNow);
 		}
 
 		[Fact]

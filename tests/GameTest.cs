@@ -21,8 +21,8 @@ namespace Tests {
 			EngineHost.Output += Log.Add;
 		}
 
-		protected Session Start(string scene = "root") {
-			EngineHost.SeedRandom(1);
+		protected Session Start(string scene = "root", int seed = 1) {
+			EngineHost.SeedRandom(seed);
 			Session = new Session(scene);
 			return Session;
 		}

@@ -27,8 +27,7 @@ namespace Tests {
 		/// <summary>From the welcome menu into the sandbox, with fighters bought for the player's fleet (through the fleet tab's
 		/// drag handlers, as SandboxTests does), to Start combat.</summary>
 		private void StartCombat(int fighters = 0) {
-			Start();
-			EngineHost.SeedRandom(12);
+			Start(seed: 12);
 			Run("wait 1");
 			EnterSandbox();
 			for (int i = 0; i < fighters; i++) BuyShip("Fighter");

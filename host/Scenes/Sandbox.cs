@@ -1,6 +1,6 @@
 // The scene "sandbox": SandboxGameLogic with its two vendors and the sandbox's fitting dialog, the flagships
 // "PlayerShip" (a fighter the player flies, with 1000 credits) and "OpponentShip" (a starship), the scene's
-// EntityManagers with the camera rig and starfield, the mission HUD and the music player.
+// EntityManagers with the camera rig and starfield, and the mission HUD.
 using System.Linq;
 using LORVEVEX.Common;
 using LORVEVEX.Controllers;
@@ -35,13 +35,12 @@ namespace Host {
 		}
 
 		/// <summary>What a mission scene holds besides its own objects: the EntityManagers with the camera rig and the
-		/// starfield, the HUD canvas and the music player.</summary>
+		/// starfield, and the HUD canvas.</summary>
 		internal static StarshipCameraControl Mission() {
 			var managers = Go("Entity Managers").Add<EntityManagers>();
 			var rig = CameraRig();
 			managers.Set(new { starshipCameraControl = rig, starfield = Go("Starfield").Add<SgtStarfield>() });
 			Prefabs.MissionHud();
-			MusicPlayer();
 			return rig;
 		}
 
@@ -51,16 +50,6 @@ namespace Host {
 			Go("Camera", rig.transform).Add<Camera>().gameObject.Add<AudioListener>();
 			CameraEffects(rig);
 			return rig;
-		}
-
-		internal static MusicPlayer MusicPlayer() {
-			var tracks = new[] { MusicType.CALM, MusicType.BUILDUP, MusicType.BATTLE, MusicType.EPIC_BUILDUP, MusicType.EPIC_BATTLE }
-				.SelectMany(mood => new[] { 1, 2 }.Select(n => new MusicClip {
-					audioClip = Asset<AudioClip>($"{mood} {n}").Set("clipLength", 120f), types = new[] { mood } }))
-				.ToList();
-			var music = Go("Music");
-			music.Add<AudioSource>();
-			return music.Add<MusicPlayer>(new { music = tracks });
 		}
 
 		/// <summary>A station at the player's start selling both ships, their parts, a better reactor and shield for the

@@ -29,7 +29,8 @@ namespace Host {
 				}
 		}
 
-		/// <summary>"root": RootLogic and ControlsGlyphMapper on "Root", the control mapper, the UI sounds, the device console.</summary>
+		/// <summary>"root": RootLogic and ControlsGlyphMapper on "Root", the control mapper, the UI sounds, the device console,
+		/// the music player (over the menu and every mission).</summary>
 		[Scene("root")]
 		private static void Root() {
 			var root = Go("Root");
@@ -45,6 +46,17 @@ namespace Host {
 			var console = Go("Console");
 			console.Add<MelvoVexConsoleCommands>();
 			Go("UIContainer", console.transform).SetActive(false);
+			MusicPlayer();
+		}
+
+		private static MusicPlayer MusicPlayer() {
+			var tracks = new[] { MusicType.CALM, MusicType.BUILDUP, MusicType.BATTLE, MusicType.EPIC_BUILDUP, MusicType.EPIC_BATTLE }
+				.SelectMany(mood => new[] { 1, 2 }.Select(n => new MusicClip {
+					audioClip = Asset<AudioClip>($"{mood} {n}").Set("clipLength", 120f), types = new[] { mood } }))
+				.ToList();
+			var music = Go("Music");
+			music.Add<AudioSource>();
+			return music.Add<MusicPlayer>(new { music = tracks });
 		}
 	}
 }

@@ -3,7 +3,7 @@
 // weird sphere, the planet and the roadster near it, the pirate base behind the planet with the ending's orbiting
 // camera), an allied scout on the comms network, the player's explorer (a starship: the warp keys are starship keys)
 // with its orbit helper, gravity, anomaly markers and the enemy waves it meets away from the station, the camera rig
-// (its "Starship camera" is the camera the ending fades out), the mission HUD and the music player.
+// (its "Starship camera" is the camera the ending fades out) and the mission HUD.
 using System.Collections.Generic;
 using System.Linq;
 using LORVEVEX.AI;
@@ -29,7 +29,6 @@ namespace Host {
 			CameraEffects(rig);
 			managers.Set(new { starshipCameraControl = rig, starfield = Go("Starfield").Add<SgtStarfield>() });
 			var canvas = Prefabs.MissionHud();
-			MusicPlayer();
 			Go("Comms Network").Add<CommsNetwork>();
 
 			var station = Object.Instantiate(Prefabs.Station, Vector3.zero, Quaternion.identity);
