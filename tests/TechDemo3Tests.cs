@@ -124,6 +124,16 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void UnderAllTurretsAttackMyTargetEveryTurretBarrelShowsItsAimDotToo() {
+			StartBattle("Easy");
+			int Dots() => Session.Screen().Split('\n').Count(l => l.Contains("Canvas/laser dot for "));
+			Assert.Equal(Player.GetComponent<Steering>().MyGuns.OrDefault.GunData.Count(), Dots());
+			Run("press AllTurretsAttackMyTarget", "wait 0.2");
+			Assert.True(Shown("Turrets Attack my target"));
+			Assert.Equal(Player.GetComponentsInChildren<LORVEVEX.ShipSystems.Weapons.Guns>().Sum(g => g.GunData.Count()), Dots());
+		}
+
+		[Fact]
 		public void OnlyThePlayerPassesTheDestroyersFilterAndAlliesShunItsSurroundingsUntilTheWavesAreDone() {
 			StartBattle("Easy");
 			var destroyerFilter = Destroyer.TargetFilter();

@@ -145,7 +145,6 @@ namespace Host {
 			var c = canvas.transform;
 			foreach (var layout in HudLayouts) Ui(layout, c).Add<HorizontalLayoutGroup>();
 			canvas.gameObject.Add<TargetTracking>();
-			canvas.gameObject.Add<GunLaserPointer>();
 			var building = SceneManager.GetSceneAt(SceneManager.sceneCount - 1).GetRootGameObjects();
 			building.Select(o => o.GetComponent<StarshipCameraControl>()).First(r => r != null).gameObject.Add<SimpleRadar>(new { imagePrefab = Radar, blipPrefab = Picture("Blip") });
 

@@ -145,6 +145,7 @@ namespace Host {
 				Say(Id.NEWTON_HEAVY_DAMAGE, Type.FILTER_OUT_UNAVAILABLE_PARTICIPANTS, ("Newton", "We're taking heavy damage!")),
 				Say(Id.NEWTON_RETREATING, Type.FILTER_OUT_UNAVAILABLE_PARTICIPANTS, ("Newton", "Too much damage. Newton is retreating!")),
 			});
+			GunLaserPointer();
 		}
 
 		/// <summary>An explorer with its visits, the ids of its lines for each event, and its message holder.</summary>

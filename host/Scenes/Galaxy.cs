@@ -151,6 +151,7 @@ namespace Host {
 			player.Add<PlayerShip>();
 			player.GetComponent<ShipAI>().enabled = false;
 			player.GetComponentInChildren<BaseWarpcoilComponent>().Set(new { _galaxyMaxSpeed = 80f, _galaxyCruiseSpeed = 20f });
+			GunLaserPointer();
 			foreach (var root in SceneManager.GetSceneByName("encounter").GetRootGameObjects().Where(r => r != logic.gameObject && r != managers.gameObject))
 				root.SetActive(false);
 		}

@@ -1,11 +1,12 @@
 // The scene "sandbox": SandboxGameLogic with its two vendors and the sandbox's fitting dialog, the flagships
 // "PlayerShip" (a fighter the player flies, with 1000 credits) and "OpponentShip" (a starship), the scene's
-// EntityManagers with the camera rig and starfield, and the mission HUD.
+// EntityManagers with the camera rig and starfield, and the mission HUD with its aim dots.
 using System.Linq;
 using LORVEVEX.Common;
 using LORVEVEX.Controllers;
 using LORVEVEX.OuterSpace;
 using LORVEVEX.ScenarioSpecific;
+using LORVEVEX.ShipHUD;
 using LORVEVEX.Utility;
 using SpaceGraphicsToolkit;
 using UnityEngine;
@@ -32,6 +33,7 @@ namespace Host {
 				playerVendor = Vendor("Player vendor"), opponentVendor, opponentFlagShip = opponent,
 				shipModDialogPrefab = Prefabs.SandboxShipModDialog(templates.transform, logic),
 			});
+			GunLaserPointer();
 		}
 
 		/// <summary>What a mission scene holds besides its own objects: the EntityManagers with the camera rig and the
@@ -43,6 +45,12 @@ namespace Host {
 			Prefabs.MissionHud();
 			return rig;
 		}
+
+		/// <summary>The HUD's aim dots, on an object of its own that a mission scene places after its ships: GunLaserPointer
+		/// collects the player ship's guns at the end of the first frame, after the turrets that the ships' grids spawn then
+		/// (the rest of the HUD comes before the ships, so that the situation monitor hears of a kill before the player's
+		/// targeting drops the target).</summary>
+		internal static void GunLaserPointer() => Go("Gun Laser Pointer").Add<GunLaserPointer>();
 
 		/// <summary>The rig StarshipCameraControl moves, with the camera the HUD projects through.</summary>
 		internal static StarshipCameraControl CameraRig() {

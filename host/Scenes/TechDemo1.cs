@@ -48,6 +48,7 @@ namespace Host {
 				VendorAction("Upgrade station", 0, logic, "UpgradeStation", "InitStationUpgradeAction", false),
 				VendorAction("Start wave 1", 0, logic, "StartNextWave", "InitStartNextWaveAction"),
 			});
+			GunLaserPointer();
 		}
 
 		/// <summary>A vendor's action as the inspector wires it; most also re-run their init every frame the dialog

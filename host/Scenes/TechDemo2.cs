@@ -3,7 +3,7 @@
 // weird sphere, the planet and the roadster near it, the pirate base behind the planet with the ending's orbiting
 // camera), an allied scout on the comms network, the player's explorer (a starship: the warp keys are starship keys)
 // with its orbit helper, gravity, anomaly markers and the enemy waves it meets away from the station, the camera rig
-// (its "Starship camera" is the camera the ending fades out) and the mission HUD.
+// (its "Starship camera" is the camera the ending fades out) and the mission HUD with its aim dots.
 using System.Collections.Generic;
 using System.Linq;
 using LORVEVEX.AI;
@@ -61,6 +61,7 @@ namespace Host {
 			var sphere = Prefabs.Place("Weird sphere", new Vector3(6000, -1500, -10000), 1e4f, 30, 60);
 			sphere.Add<SphereCollider>(new { radius = 100f });
 			TechDemo2Helpers(player, nebula, planet, anomaly);
+			GunLaserPointer();
 
 			var logic = Go("Game Logic");
 			logic.Add<TechDemo2GameLogic>(new {

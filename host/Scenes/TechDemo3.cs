@@ -50,6 +50,7 @@ namespace Host {
 				playerShip = player, playerShipHard = playerHard, pirateDestroyer = destroyer, pirateFighterSpawner = spawner,
 				battleEventRecorder = Go("Battle Event Recorder").Add<BattleEventRecorder>(), alliedFighters = escorts,
 			});
+			GunLaserPointer();
 		}
 	}
 }
