@@ -1,11 +1,13 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Host;
 using LORVEVEX.Common;
 using LORVEVEX.Map;
 using LORVEVEX.Menu;
 using LORVEVEX.Utility;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -87,6 +89,22 @@ namespace Tests {
 			Run("click Options", "wait 0.2");
 			Assert.Equal(2f, Find<Slider>("mouse sensitivity/Sensitivity Slider").value);
 			Assert.False(Find<Toggle>("Enable Contextual Help Toggle").isOn);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void OptionsOverTheMenuSwitchTheMenusEventSystemOffAndSelectTheirFirstButtonUntilBack() {
+			Start();
+			Run("wait 1");
+			EventSystem Events(string scene) => SceneManager.GetSceneByName(scene).GetRootGameObjects().Single(o => o.name == "EventSystem").GetComponent<EventSystem>();
+			var menu = Events("welcome");
+			Assert.Equal("Sandbox", menu.currentSelectedGameObject.name);
+			Run("click Options", "wait 0.2");
+			Assert.False(menu.gameObject.activeSelf);
+			Assert.Equal("Reset Contextual Help", Events("options").currentSelectedGameObject.name);
+			Run("click Back", "wait 0.2");
+			Assert.True(menu.gameObject.activeSelf);
+			Assert.Equal("Sandbox", menu.currentSelectedGameObject.name);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 

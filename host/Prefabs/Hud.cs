@@ -1,7 +1,8 @@
 // The mission HUD: the root "Canvas" that EntityManagers.Canvas finds beside a scene's BaseGameSceneLogic, with the
 // layouts that widgets join by name (Widget.layoutName), the scene-placed widgets, dialogs and contextual tips (each
-// with its own controls overlay); and "GUI Configuration", the scene object holding the HUD prefabs that the game's
-// scripts instantiate. The radar joins the scene's StarshipCameraControl, so a scene builds its camera rig first.
+// with its own controls overlay); "GUI Configuration", the scene object holding the HUD prefabs that the game's
+// scripts instantiate; and the HUD's event system. The radar joins the scene's StarshipCameraControl, so a scene builds
+// its camera rig first.
 using System;
 using System.Linq;
 using LORVEVEX.Controllers;
@@ -228,6 +229,7 @@ namespace Host {
 				targetingSubsystemVisibleSprite = Sprite("Subsystem visible"), targetingSubsystemObstructedSprite = Sprite("Subsystem obstructed"),
 				targetingSubsystemMarkerPrefab = Picture("Subsystem Marker"),
 			});
+			Scenes.EventSystem();
 			return canvas;
 		}
 	}

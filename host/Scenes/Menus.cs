@@ -1,5 +1,6 @@
 // The menu scenes: the welcome menu, the rolling demo that plays behind it, options, each scenario's loading scene
-// and game over; and, until each scenario's own issue fills it, a scene for each scenario holding just its logic.
+// and game over (the welcome menu, options and game over each with its event system); and, until each scenario's own
+// issue fills it, a scene for each scenario holding just its logic.
 using LORVEVEX.Common;
 using LORVEVEX.Controllers;
 using LORVEVEX.Menu;
@@ -49,6 +50,7 @@ namespace Host {
 				notDetectedText = Text("No Joystick", joysticks.transform, "No joystick found"),
 				notDetectedLinuxText = Text("No Joystick Linux", joysticks.transform, "No joystick found (on Linux, check that the device can be read)"),
 			});
+			EventSystem(ui.GetComponentInChildren<Button>());
 		}
 
 		/// <summary>The demo behind the menu: a camera orbiting the rig, which the welcome menu fades to black.</summary>
@@ -88,6 +90,7 @@ namespace Host {
 			Button("Back", ui, logic, "BackButtonHandler");
 			Button("Restart", ui, logic, "RestartButtonHandler");
 			Button("Quit", ui, logic, "QuitButtonHandler");
+			EventSystem(ui.GetComponentInChildren<Button>());
 		}
 
 		[Scene("sandbox loading"), Scene("tech demo 1 loading"), Scene("tech demo 2 loading"), Scene("tech demo 3 loading"),
@@ -114,6 +117,7 @@ namespace Host {
 			Button("Try Again", ui, logic, "TryAgainButtonHandler");
 			Button("Back To Menu", ui, logic, "BackToMenuButtonHandler");
 			Button("Quit", ui, logic, "QuitButtonHandler");
+			EventSystem(ui.GetComponentInChildren<Button>());
 		}
 	}
 }

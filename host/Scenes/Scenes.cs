@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using LORVEVEX.Common;
 using LORVEVEX.ShipHUD;
+using LORVEVEX.UI;
 using LORVEVEX.Utility;
 using Rewired;
 using Rewired.UI.ControlMapper;
@@ -30,7 +31,8 @@ namespace Host {
 		}
 
 		/// <summary>"root": RootLogic and ControlsGlyphMapper on "Root", the control mapper, the UI sounds, the device console,
-		/// the music player (over the menu and every mission).</summary>
+		/// the music player (over the menu and every mission) and the EventSystemManager that the scenes' event systems
+		/// register with.</summary>
 		[Scene("root")]
 		private static void Root() {
 			var root = Go("Root");
@@ -47,7 +49,13 @@ namespace Host {
 			console.Add<MelvoVexConsoleCommands>();
 			Go("UIContainer", console.transform).SetActive(false);
 			MusicPlayer();
+			Go("Event System Manager").Add<EventSystemManager>();
 		}
+
+		/// <summary>The event system of a scene whose UI opens over another's, on an object of its own (EventSystemManager
+		/// switches off the object of every system but the topmost), with the scene's first button selected first.</summary>
+		internal static void EventSystem(Component firstButton = null) =>
+			Go("EventSystem").Add<LORVEVEXRewiredEventSystemWrapper>(new { firstSelectedGameObject = firstButton });
 
 		private static MusicPlayer MusicPlayer() {
 			var tracks = new[] { MusicType.CALM, MusicType.BUILDUP, MusicType.BATTLE, MusicType.EPIC_BUILDUP, MusicType.EPIC_BATTLE }
