@@ -33,8 +33,7 @@ namespace Tests {
 		/// <summary>From the welcome menu into the sandbox and combat, with ships bought for each fleet first, as
 		/// SandboxTests does; random numbers repeat from run to run.</summary>
 		private void StartCombat(string[] mine = null, string[] theirs = null) {
-			Start();
-			EngineHost.SeedRandom(3);
+			Start(seed: 3);
 			Run("wait 1");
 			EnterSandbox();
 			foreach (var name in mine ?? new string[0]) Buy(name);

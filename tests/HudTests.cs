@@ -79,6 +79,18 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void TheLeadMarkerSitsOnTheScreenPointWhereTheGunsMustAim() {
+			StartCombat();
+			Run("press NextTarget", "axis Throttle 1");
+			Assert.True(Until(() => Shown("Canvas/Lead Marker(Clone) "), 10));
+			// The root canvas covers the screen, its lower left corner at pixel (0, 0).
+			var marker = (RectTransform)Hud.Find("Lead Marker(Clone)");
+			var aim = Player.GetComponent<Steering>().MyGuns.OrDefault.CalculateAimingPoint(Opponent.transform);
+			var expected = EntityManagers.Instance.starshipCameraControl.Camera.WorldToScreenPoint(aim.targetPredictedPosition);
+			Assert.InRange(Vector2.Distance(expected, marker.TransformPoint(marker.rect.center)), 0, 0.5f);
+		}
+
+		[Fact]
 		public void BracketsEncloseTheTargetsColliderAndAimDotsTurnRedWhileTheGunsCool() {
 			StartCombat();
 			Run("press NextTarget", "axis Throttle 1");
@@ -191,8 +203,10 @@ namespace Tests {
 			Assert.Contains(Blips, b => b.color == Color.yellow);
 			var text = GameObject.Find("Warnings/template(Clone)/Text").GetComponent<Text>();
 			var before = text.color;
-			Run("wait 0.12");
-			Assert.NotEqual(before, text.color);
+			Run("wait 0.06");
+			var between = text.color;
+			Run("wait 0.06");
+			Assert.True(before != between || between != text.color); // a swap within 0.12 s, whatever its phase
 
 			Assert.True(Until(() => !EntityManagers.Instance.Alerts.For(Player.transform).Any(), 20));
 			Run("wait 0.1");

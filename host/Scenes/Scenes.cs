@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using LORVEVEX.Common;
 using LORVEVEX.ShipHUD;
+using LORVEVEX.UI;
 using LORVEVEX.Utility;
 using Rewired;
 using Rewired.UI.ControlMapper;
@@ -29,7 +30,9 @@ namespace Host {
 				}
 		}
 
-		/// <summary>"root": RootLogic and ControlsGlyphMapper on "Root", the control mapper, the UI sounds, the device console.</summary>
+		/// <summary>"root": RootLogic and ControlsGlyphMapper on "Root", the control mapper, the UI sounds, the device console,
+		/// the music player (over the menu and every mission) and the EventSystemManager that the scenes' event systems
+		/// register with.</summary>
 		[Scene("root")]
 		private static void Root() {
 			var root = Go("Root");
@@ -45,6 +48,23 @@ namespace Host {
 			var console = Go("Console");
 			console.Add<MelvoVexConsoleCommands>();
 			Go("UIContainer", console.transform).SetActive(false);
+			MusicPlayer();
+			Go("Event System Manager").Add<EventSystemManager>();
+		}
+
+		/// <summary>The event system of a scene whose UI opens over another's, on an object of its own (EventSystemManager
+		/// switches off the object of every system but the topmost), with the scene's first button selected first.</summary>
+		internal static void EventSystem(Component firstButton = null) =>
+			Go("EventSystem").Add<LORVEVEXRewiredEventSystemWrapper>(new { firstSelectedGameObject = firstButton });
+
+		private static MusicPlayer MusicPlayer() {
+			var tracks = new[] { MusicType.CALM, MusicType.BUILDUP, MusicType.BATTLE, MusicType.EPIC_BUILDUP, MusicType.EPIC_BATTLE }
+				.SelectMany(mood => new[] { 1, 2 }.Select(n => new MusicClip {
+					audioClip = Asset<AudioClip>($"{mood} {n}").Set("clipLength", 120f), types = new[] { mood } }))
+				.ToList();
+			var music = Go("Music");
+			music.Add<AudioSource>();
+			return music.Add<MusicPlayer>(new { music = tracks });
 		}
 	}
 }
