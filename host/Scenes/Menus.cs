@@ -1,6 +1,5 @@
 // The menu scenes: the welcome menu, the rolling demo that plays behind it, options, each scenario's loading scene
-// and game over (the welcome menu, options and game over each with its event system); and, until each scenario's own
-// issue fills it, a scene for each scenario holding just its logic.
+// and game over (the welcome menu, options and game over each with its event system).
 using LORVEVEX.Common;
 using LORVEVEX.Controllers;
 using LORVEVEX.Menu;
