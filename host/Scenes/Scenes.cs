@@ -57,14 +57,14 @@ namespace Host {
 		internal static void EventSystem(Component firstButton = null) =>
 			Go("EventSystem").Add<LORVEVEXRewiredEventSystemWrapper>(new { firstSelectedGameObject = firstButton });
 
-		private static MusicPlayer MusicPlayer() {
+		private static void MusicPlayer() {
 			var tracks = new[] { MusicType.CALM, MusicType.BUILDUP, MusicType.BATTLE, MusicType.EPIC_BUILDUP, MusicType.EPIC_BATTLE }
 				.SelectMany(mood => new[] { 1, 2 }.Select(n => new MusicClip {
 					audioClip = Asset<AudioClip>($"{mood} {n}").Set("clipLength", 120f), types = new[] { mood } }))
 				.ToList();
 			var music = Go("Music");
 			music.Add<AudioSource>();
-			return music.Add<MusicPlayer>(new { music = tracks });
+			music.Add<MusicPlayer>(new { music = tracks });
 		}
 	}
 }
