@@ -1,5 +1,5 @@
-// The example that does the Unity player's part: builds the scene named on the command line ("root" by default),
-// plays its frames and reads input commands, one a line, from standard input.
+// The example that does the Unity player's part: builds the scene named on the command line ("root" by default, and beside
+// any other), plays its frames and reads input commands, one a line, from standard input.
 using System;
 using UnityEngine;
 

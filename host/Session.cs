@@ -16,11 +16,12 @@ namespace Host {
 			.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.IsLiteral)
 			.ToDictionary(f => f.Name, f => (int)f.GetRawConstantValue(), StringComparer.OrdinalIgnoreCase);
 
-		/// <summary>Starts afresh and plays the given scene as the editor would.</summary>
+		/// <summary>Starts afresh and plays the given scene as the editor would, with "root" (Rewired's player) open next to it.</summary>
 		public Session(string scene = "root") {
 			EngineHost.Reset();
 			Scenes.RegisterAll();
 			SceneManager.LoadScene(scene);
+			if (scene != "root") SceneManager.LoadScene("root", LoadSceneMode.Additive);
 			EngineHost.Frame();
 		}
 

@@ -9,6 +9,7 @@ using LORVEVEX.ShipSystems;
 using LORVEVEX.ShipSystems.Power;
 using LORVEVEX.Utility;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests {
@@ -35,6 +36,15 @@ namespace Tests {
 		private void Buy(string prefabName) {
 			BuyShip(prefabName);
 			Run("wait 0.1");
+		}
+
+		[Fact]
+		public void TheSandboxNamedAtTheStartPlaysWithRootBesideItAndNoMenu() {
+			Start("sandbox");
+			Run("wait 2");
+			Assert.True(SceneManager.GetSceneByName("root").isLoaded);
+			Assert.False(SceneManager.GetSceneByName("welcome").isLoaded);
+			Assert.DoesNotContain(Log, l => l.Contains("[Exception]"));
 		}
 
 		[Fact]

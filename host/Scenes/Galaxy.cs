@@ -136,10 +136,6 @@ namespace Host {
 				galaxyCamera, playerToken = player, waypointRenderer = line, waypointMarkerTemplate = marker,
 				loadingScreen = loading, starDetailsDialog = details, encounterDialog = encounter,
 			});
-
-			// The scene open in the editor next to this one when this one is played on its own: "root" (Rewired's player).
-			// GalaxyLogic.Start loads "encounter", where it finds the player's ship.
-			if (!SceneManager.GetSceneByName("root").isLoaded) SceneManager.LoadScene("root", LoadSceneMode.Additive);
 		}
 
 		/// <summary>The fight, loaded dormant next to the galaxy: only EncounterGameLogic (its Start hides the camera rig
