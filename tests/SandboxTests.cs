@@ -44,7 +44,7 @@ namespace Tests {
 			Run("wait 2");
 			Assert.True(SceneManager.GetSceneByName("root").isLoaded);
 			Assert.False(SceneManager.GetSceneByName("welcome").isLoaded);
-			Assert.DoesNotContain(Log, l => l.Contains("[Exception]"));
+			Assert.Empty(EngineHost.Exceptions);
 		}
 
 		[Fact]
