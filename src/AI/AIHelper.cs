@@ -62,9 +62,9 @@ namespace LORVEVEX.AI
                 Vector3 projectedVector = projectFromGunBarrelsAsTheyAreOrientedNow
                     ? ai.Guns.FiringDirection
                     : (target.position - gunBarrel.position).normalized;
-                // Hits are not sorted by distance, so "first obstacle" means first in buffer
-                // order, not nearest.
+                // Hits are sorted by distance, so "first obstacle" means the nearest one.
                 int hitCount = Physics.RaycastNonAlloc(gunBarrel.position, projectedVector, hitInfos, 2000);
+                Array.Sort(hitInfos, 0, hitCount, Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance)));
                 Debug.DrawRay(gunBarrel.position, projectedVector * 200, Color.green, -1f, true);
                 for (int i = 0; i < hitCount; i++)
                 {
@@ -96,9 +96,10 @@ namespace LORVEVEX.AI
 
         public static IEnumerable<KnownObject> FindNewTargets(ShipAI ai, params Func<KnownObject, bool>[] additionalFilters)
         {
-            // The filters only apply when the cache is refreshed; a cached list built with other
-            // filters is returned unchanged.
-            return FindNewTargetsCache.Get(ai, () => DoFindNewTargets(ai, additionalFilters).ToList(), list => list.Any());
+            // The cached list is built without the additional filters; they are applied to it on
+            // every call.
+            return FindNewTargetsCache.Get(ai, () => DoFindNewTargets(ai).ToList(), list => list.Any())
+                .Where(t => additionalFilters.All(f => f(t)));
         }
 
         private static IEnumerable<KnownObject> DoFindNewTargets(ShipAI ai, params Func<KnownObject, bool>[] additionalFilters)
