@@ -215,7 +215,9 @@ namespace LORVEVEX.AI.Behaviors
                 if (targetSteering.warpTarget != null)
                 {
                     var targetTypeSoi = targetSteering.warpTarget.RadarTarget.GetComponent<SphereOfInfluence>();
-                    if (targetTypeSoi != null && targetTypeSoi.canBeOrbited)
+                    if (targetTypeSoi != null && targetTypeSoi.canBeOrbited
+                        && (targetTypeSoi.GetComponent<RadarTarget>().IsWellKnown
+                            || ai.Sensor.KnownObjects.Any(ko => ko.RadarTarget == targetTypeSoi.GetComponent<RadarTarget>())))
                     {
                         return CalculateEnterOrbitDestination(targetTypeSoi);
                     }
@@ -230,7 +232,8 @@ namespace LORVEVEX.AI.Behaviors
                     {
                         return moveOrder.WorldCoordinates;
                     }
-                    else if (leaderAi.CurrentOrder is EnterOrbitOrder orbitOrder)
+                    else if (leaderAi.CurrentOrder is EnterOrbitOrder orbitOrder
+                        && (orbitOrder.Target.IsWellKnown || ai.Sensor.KnownObjects.Any(ko => ko.RadarTarget == orbitOrder.Target)))
                     {
                         return CalculateEnterOrbitDestination(orbitOrder.TargetSoi);
                     }
