@@ -20,8 +20,8 @@ namespace LORVEVEX.AI.Behaviors.Turret
 
         private KnownObject targetShip;
         /// <summary>
-        /// -1 marks an unobstructed line of fire; a positive value is the last time something
-        /// blocked it.
+        /// -1 marks an unobstructed line of fire; a positive value is the time the current
+        /// blockage began.
         /// </summary>
         private float lineOfFireBlockedTime = -1.0f;
         private bool isReadyToFire;
@@ -282,7 +282,10 @@ namespace LORVEVEX.AI.Behaviors.Turret
                 // firing is not cancelled.
                 if (ai.Guns.thereIsSomethingBlockingLineOfFire())
                 {
-                    lineOfFireBlockedTime = Time.time;
+                    if (lineOfFireBlockedTime < 0)
+                    {
+                        lineOfFireBlockedTime = Time.time;
+                    }
 
                     if (!ai.IsManualTrigger)
                     {
