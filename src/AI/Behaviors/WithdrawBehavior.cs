@@ -47,7 +47,7 @@ namespace LORVEVEX.AI.Behaviors
             // Every radar target of a hostile race is considered regardless of distance, ordered by
             // distance to this ship.
             return EntityManagers.Instance.radarTargets.All().Where(t => ai.HostileRaces.Contains(t.race))
-                        .Select(t => t.transform).OrderBy(t => t.DistanceTo(ai))
+                        .Select(t => t.transform).Where(t => t != ai.transform).OrderBy(t => t.DistanceTo(ai))
                         .FirstOrDefault();
         }
 
