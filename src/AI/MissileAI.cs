@@ -73,7 +73,7 @@ namespace LORVEVEX.AI {
       // A decoy only weakens lock when it is launched from the missile's current target.
       disposables.Add(EntityManagers.Instance.DecoyLaunchSubject.Subscribe((launcher => {
         var decoyGameObject = launcher.gameObject;
-        if (decoyGameObject == missile.Target.gameObject) {
+        if (missile.Target != null && decoyGameObject == missile.Target.gameObject) {
           LockStrength -= launcher.DecoyPower;
         }
       })));
