@@ -16,7 +16,7 @@ namespace LORVEVEX.AI.Orders {
       this.ai = ai;
     }
 
-    public string DebugName => $"Enter orbit {TargetSoi.DebugName}";
+    public string DebugName => TargetSoi == null ? $"Enter orbit {Target.name}" : $"Enter orbit {TargetSoi.DebugName}";
     public void OnBegin() {
     }
     public bool IsComplete() {
@@ -27,7 +27,7 @@ namespace LORVEVEX.AI.Orders {
     }
 
     public Vector3 OrderPosition() {
-      return TargetSoi.transform.position;
+      return TargetSoi == null ? Target.transform.position : TargetSoi.transform.position;
     }
 
     public Color OrderColor() {
