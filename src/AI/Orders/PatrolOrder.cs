@@ -16,6 +16,7 @@ namespace LORVEVEX.AI.Orders
 
         public override void OnComplete()
         {
+            base.OnComplete();
             // The new order's OnBegin records the current position, so the next leg returns here.
             ai.AddOrder(new PatrolOrder(ai, startingPoint));
         }
