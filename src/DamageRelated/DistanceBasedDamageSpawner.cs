@@ -18,7 +18,7 @@ namespace LORVEVEX.DamageRelated
         /// </summary>
         private void OnTriggerEnter(Collider other)
         {
-            var damage = other.GetComponentInParent<Damage>();
+            var damage = EldestDamage(other.transform);
             if (damage == null || FindMyDamagersOnObject(other.gameObject).Any())
             {
                 return;
@@ -38,9 +38,17 @@ namespace LORVEVEX.DamageRelated
         /// </summary>
         private List<DistanceBasedDamager> FindMyDamagersOnObject(GameObject other)
         {
-            return other.transform.GetEldestComponentInParents<Damage>()
+            return EldestDamage(other.transform)
                 .SelectMany(d => d.GetComponents<DistanceBasedDamager>())
                 .Where(dmgr => dmgr.Spawner == this).ToList();
+        }
+
+        /// <summary>
+        /// The eldest Damage above the object, or the object's own Damage when none is above it.
+        /// </summary>
+        private static Damage EldestDamage(Transform other)
+        {
+            return other.GetEldestComponentInParents<Damage>() ?? other.GetComponent<Damage>();
         }
     }
 }
