@@ -97,6 +97,8 @@ namespace LORVEVEX.DamageRelated
                     int hasResult = Physics.RaycastNonAlloc(ray, rayCastHitsResult, distanceNeeded);
                     if (hasResult > 0)
                     {
+                        System.Array.Sort(rayCastHitsResult, 0, hasResult,
+                            Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance)));
                         for (int i = 0; i < hasResult; i++)
                         {
                             if (rayCastHitsResult[i].collider.GetComponent<LorvevexFxvShieldAdapter>() !=
@@ -106,10 +108,13 @@ namespace LORVEVEX.DamageRelated
                             }
 
                             // Only the first non-shield hit along each ray counts, and the target
-                            // keeps the last such hit for its contact point and direction.
+                            // keeps the last such hit on itself for its contact point and direction.
                             potentialHits.Add(rayCastHitsResult[i]);
-                            explosionData[potentialTarget].Hit = rayCastHitsResult[i];
-                            explosionData[potentialTarget].Direction = ray.direction;
+                            if (rayCastHitsResult[i].collider == potentialTarget)
+                            {
+                                explosionData[potentialTarget].Hit = rayCastHitsResult[i];
+                                explosionData[potentialTarget].Direction = ray.direction;
+                            }
                             Debug.DrawLine(ray.origin, rayCastHitsResult[i].point, Color.magenta);
                             break;
                         }
