@@ -61,7 +61,7 @@ namespace LORVEVEX.Effects
         {
             // Update stops driving the values during removal so the coroutine's fade isn't
             // overwritten each frame.
-            if (this.isEffectBeingRemoved)
+            if (this.isEffectBeingRemoved || this.effectCamera == null)
             {
                 return;
             }
