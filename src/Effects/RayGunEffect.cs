@@ -71,12 +71,22 @@ namespace LORVEVEX.Effects
             // Positions are in local space, so the start point stays at this object's origin.
             positions[0] = Vector3.zero;
 
-            // Get a random line of sight!
-            if (Physics.RaycastNonAlloc(this.transform.position, this.transform.forward, this.results) > 0)
+            // Get the line of sight.
+            int hitCount = Physics.RaycastNonAlloc(this.transform.position, this.transform.forward, this.results);
+            if (hitCount > 0)
             {
-                // Non-alloc raycast hits aren't sorted by distance, so results[0] need not be the
-                // nearest hit; at most 32 are kept.
-                positions[1] = this.transform.InverseTransformPoint(results[0].point);
+                // Non-alloc raycast hits aren't sorted by distance, so the nearest one is searched
+                // for; at most 32 are kept.
+                int nearest = 0;
+                for (int i = 1; i < hitCount; i++)
+                {
+                    if (results[i].distance < results[nearest].distance)
+                    {
+                        nearest = i;
+                    }
+                }
+
+                positions[1] = this.transform.InverseTransformPoint(results[nearest].point);
             }
             else
             {
