@@ -8,9 +8,9 @@ namespace LORVEVEX.GalaxyView {
         private Vector3 MyExtents => myRenderer.bounds.extents;
 
         void Start() {
-            // GetComponentInParent also checks this object first, so it can return this object's
-            // own renderer.
-            textRenderer = GetComponentInParent<MeshRenderer>();
+            // GetComponentInParent also checks the object it is called on first, so the search
+            // starts from the parent to skip this object's own renderer.
+            textRenderer = transform.parent.GetComponentInParent<MeshRenderer>();
             myRenderer = GetComponent<MeshRenderer>();
             var textSize = textRenderer.bounds.size;
 
