@@ -48,6 +48,7 @@ namespace LORVEVEX.OuterSpace
         /// </summary>
         private void Update()
         {
+            gravForcePerDrain.Clear();
             foreach (var drain in EntityManagers.Instance.gravityDrains.All())
             {
                 var force = GravForceAt(drain.Rigidbody.transform.position, drain.Rigidbody.mass);
@@ -62,6 +63,10 @@ namespace LORVEVEX.OuterSpace
         {
             foreach (var gravitation in gravForcePerDrain)
             {
+                if (gravitation.Key == null)
+                {
+                    continue;
+                }
                 // Applied as an impulse every physics step, so the effective pull scales with the
                 // fixed timestep rate, not only with the force value.
                 gravitation.Key.Rigidbody.AddForce(gravitation.Value, ForceMode.Impulse);
