@@ -33,8 +33,13 @@ namespace LORVEVEX.OuterSpace
             
             var cam = Utility.EntityManagers.Instance.starshipCameraControl.Camera;
             var nebulaEffect = cam.GetComponent<NebulaCameraEffect>();
-            // The camera effect is created once and bound to the ship's InsideNebula; an existing
-            // effect keeps its earlier binding.
+            // The camera effect is bound to the ship's InsideNebula; an effect still fading out for an
+            // earlier one is removed at once, so it restores the camera before the new effect starts.
+            if (nebulaEffect != null && nebulaEffect.InsideNebula != insideNebula)
+            {
+                DestroyImmediate(nebulaEffect);
+                nebulaEffect = null;
+            }
             if (nebulaEffect == null)
             {
                 nebulaEffect = cam.gameObject.AddComponent<NebulaCameraEffect>();
