@@ -26,8 +26,8 @@ namespace LORVEVEX.ScenarioSpecific
         protected override void doUpdate()
         {
             // The flag stops the timed ending from running a second time. Pressing the button
-            // again starts another ending coroutine.
-            if (RootLogic.Player.GetButtonDown(3))
+            // again, or after the timed ending started, does nothing.
+            if (!endingRequestedSooner && RootLogic.Player.GetButtonDown(3))
             {
                 endingRequestedSooner = true;
                 StartCoroutine(ending());
@@ -41,6 +41,7 @@ namespace LORVEVEX.ScenarioSpecific
 
             if (!endingRequestedSooner)
             {
+                endingRequestedSooner = true;
                 StartCoroutine(ending());
             }
         }
