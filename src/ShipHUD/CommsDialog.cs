@@ -84,9 +84,11 @@ namespace LORVEVEX.ShipHUD
                         var scrollStart = Mathf.Max(audioSource.time - 3f, 0f);
                         // Scrolling waits 3 s into the clip and ends 3 s early, so both ends stay
                         // readable. For a 20 s clip at 10 s in: (10 - 3) / (20 - 6) = 0.5. Clips
-                        // of 6 s or less make the divisor zero or negative.
-                        var percentageDone = Mathf.Min(1f,
-                            scrollStart / (currentMessage.AudioClip.length - 6f));
+                        // of 6 s or less scroll across the whole clip instead.
+                        var scrollLength = currentMessage.AudioClip.length - 6f;
+                        var percentageDone = scrollLength > 0f
+                            ? Mathf.Min(1f, scrollStart / scrollLength)
+                            : Mathf.Min(1f, audioSource.time / currentMessage.AudioClip.length);
                         scrollRect.normalizedPosition = Vector2.up * (1f - percentageDone);
                     }
                     else
