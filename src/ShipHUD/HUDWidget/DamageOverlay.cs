@@ -101,6 +101,17 @@ namespace LORVEVEX.ShipHUD.HUDWidget {
 
             this.playerShipSubscription?.Dispose();
 
+            if(this.previousDamage != null) {
+                this.previousDamage.RaiseDamageTakenEvent -= this.OnDamage;
+            }
+            if(this.previousGrids != null) {
+                this.previousGrids.RaiseEquipmentGridChangedEvent -= this.OnEquipmentGridChanged;
+            }
+            if(this.playerShipTargeting != null) {
+                this.playerShipTargeting.RaiseTargetChangedEvent -= this.OnTargetChanged;
+                this.playerShipTargeting.RaiseTargetSubsystemChangedEvent -= this.OnTargetSubsystemChanged;
+            }
+
             if(EntityManagers.Instance != null) {
                 EntityManagers.Instance.RaiseRadarTargetDestroyedEvent -= this.OnRadarTargetDestroyed;
             }
@@ -108,8 +119,8 @@ namespace LORVEVEX.ShipHUD.HUDWidget {
 
         private void OnEnable() {
             // Subscription is deferred to the end of the frame, presumably so EntityManagers and
-            // the player ship are ready. Enabling again starts another coroutine, which adds
-            // another subscription and handler.
+            // the player ship are ready. Enabling again starts another coroutine, which replaces
+            // the earlier subscription and handler.
             this.StartCoroutine(this.StartDelayed());
         }
 
@@ -124,9 +135,11 @@ namespace LORVEVEX.ShipHUD.HUDWidget {
         private System.Collections.IEnumerator StartDelayed() {
             yield return new WaitForEndOfFrame();
 
-            // Local to this coroutine, so each subscription tracks its own Targeting to unhook.
-            Targeting previousTargeting = null;
+            // Local to this coroutine, starting from the last hooked Targeting so it is unhooked.
+            Targeting previousTargeting = this.playerShipTargeting;
 
+            this.playerShipSubscription?.Dispose();
+            EntityManagers.Instance.RaiseRadarTargetDestroyedEvent -= this.OnRadarTargetDestroyed;
             EntityManagers.Instance.RaiseRadarTargetDestroyedEvent += this.OnRadarTargetDestroyed;
 
             this.playerShipSubscription = EntityManagers.Instance.PlayerShipObservable.Subscribe(playerShip => {
@@ -211,7 +224,9 @@ namespace LORVEVEX.ShipHUD.HUDWidget {
         }
 
         private void OnTargetSubsystemChanged(object sender, Damage.Subsystem subsystem) {
-            this.UpdateSubsystemIcons(this.previousDamage);
+            if(this.previousDamage != null && this.vehicleImage != null) {
+                this.UpdateSubsystemIcons(this.previousDamage);
+            }
         }
 
         /// <summary>
@@ -223,6 +238,7 @@ namespace LORVEVEX.ShipHUD.HUDWidget {
 
             if(this.previousDamage != null) {
                 this.previousDamage.RaiseDamageTakenEvent -= this.OnDamage;
+                this.previousDamage = null;
             }
 
             if(newTarget == null) {
