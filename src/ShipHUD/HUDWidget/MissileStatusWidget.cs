@@ -52,6 +52,15 @@ namespace LORVEVEX.ShipHUD.HUDWidget {
     void OnDestroy() {
       playerShipSubscription.Dispose();
       disposables.Dispose();
+      if(playerShip != null) {
+        playerShip.GetComponent<Steering>().RaiseDecoyCountChanged -= OnDecoyCountChanged;
+      }
+      if(guns != null) {
+        guns.RaiseMissileSelectedEvent -= OnMissileSelect;
+        if(guns.MissileBay != null) {
+          guns.MissileBay.RaiseCargoChangeEvent -= OnCargoBayChange;
+        }
+      }
     }
 
     void Refresh() {
