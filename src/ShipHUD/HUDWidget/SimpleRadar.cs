@@ -95,7 +95,7 @@ namespace LORVEVEX.ShipHUD.HUDWidget
             {
                 return;
             }
-            if (alert.recipient != steering.transform)
+            if (steering == null || alert.recipient != steering.transform)
             {
                 return;
             }
@@ -159,6 +159,12 @@ namespace LORVEVEX.ShipHUD.HUDWidget
             if (!KnownObjectShouldHaveBlip(e.KnownObject))
             {
                 DestroyBlipForObject(e.KnownObject.RadarTarget.gameObject);
+                var lostBlip = targetImages.Find(t => t.Target == e.KnownObject.RadarTarget);
+                if (lostBlip != null)
+                {
+                    Destroy(lostBlip.Blip.gameObject);
+                    targetImages.Remove(lostBlip);
+                }
             }
         }
 
@@ -180,6 +186,11 @@ namespace LORVEVEX.ShipHUD.HUDWidget
             {
                 sensor.RaiseNoiseBlipAppearEvent -= NoiseBlipAppear;
                 sensor.RaiseNoiseBlipFadeEvent -= NoiseBlipFade;
+                sensor.RaiseDetectionEvent -= DetectionEvent;
+            }
+            if (steering != null)
+            {
+                steering.RaiseReferenceBodyChange -= ReferenceBodyChanged;
             }
             if (EntityManagers.Instance != null)
             {
