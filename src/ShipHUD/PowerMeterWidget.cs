@@ -86,6 +86,10 @@ namespace LORVEVEX.ShipHUD
             // Disposing the subscription stops ship changes from calling back into a destroyed
             // widget.
             this.playerShipSubscription.Dispose();
+            if (this.powerSystem != null)
+            {
+                this.powerSystem.RaisePowerComponentsChangedEvent -= this.OnPowerComponentsChanged;
+            }
         }
 
         /// <summary>
