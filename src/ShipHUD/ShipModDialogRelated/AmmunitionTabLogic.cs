@@ -69,7 +69,7 @@ public class AmmunitionTabLogic : ShipModDialogTab
 
             // Only one unit has to fit to start the drag; the final quantity is clamped later in
             // SetDraggedItemCount.
-            if (cargoListItem.CargoBayItem.Volume > MissileBay.Value.VolumeFree)
+            if (cargoListItem.CargoBayItem.Volume > MissileBay.Select(mb => mb.VolumeFree).OrElse(0))
             {
                 shipModDialog.FailPick("Not enough space in missile bay.");
                 return;
@@ -366,7 +366,7 @@ public class AmmunitionTabLogic : ShipModDialogTab
     {
         // only safe to sell to the vendor, if it sells the component we're selling,
         // otherwise, we'd have to store a counter of unsold items in the item itself
-        if (!Vendor.GetPriceFor(item.CargoBayItem).HasValue)
+        if (Vendor == null || !Vendor.GetPriceFor(item.CargoBayItem).HasValue)
             return 0;
         return item.Count;
     }
