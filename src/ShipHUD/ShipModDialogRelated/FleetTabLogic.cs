@@ -181,13 +181,18 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated {
 
         /// <summary>
         /// Dropped inside the fleet area the icon is moved to a free spot if it sticks out of the
-        /// panel and its position is saved; anywhere else counts as a sale.
+        /// panel and its position is saved; anywhere else counts as a sale when trading is possible.
         /// </summary>
         public void OnFleetShipDragEnd(DraggableShipIcon shipIcon) {
             if (GetDropContainer() == fleetPanel) {
                 var draggedShip = shipIcon.transform as RectTransform;
                 if (!IsInsideContainer(draggedShip.rect, fleetPanel))
                     PutShipIconInFreeSpace(draggedShip, shipIcon.transform.position);
+                savedShipPositions[shipIcon.ActualShip.transform] = shipIcon.transform.position;
+            }
+            else if (Vendor == null || IsVendorDisabledDueToHostiles) {
+                shipModDialog.FailDrop();
+                var _ = PutShipIconInFreeSpace(shipIcon.transform as RectTransform, shipIcon.transform.position);
                 savedShipPositions[shipIcon.ActualShip.transform] = shipIcon.transform.position;
             }
             else {
@@ -262,11 +267,11 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated {
             // points at the current flagship.
             if (shipIcon.IsFlagShip
                 || shipIcon.ActualShip == null
-                || (EffectiveFlagShip.gameObject == shipIcon.ActualShip.gameObject))
+                || (EffectiveFlagShip != null && EffectiveFlagShip.gameObject == shipIcon.ActualShip.gameObject))
                 return;
 
             // Player control moves only when the old flagship is the one the player flies.
-            if (EffectiveFlagShip.GetComponent<PlayerShip>() != null)
+            if (EffectiveFlagShip != null && EffectiveFlagShip.GetComponent<PlayerShip>() != null)
                 MovePlayerShip(EffectiveFlagShip, shipIcon.ActualShip.GetComponent<SpaceShip>());
             var newFlagShip = shipIcon.ActualShip.GetComponent<SpaceShip>();
 
@@ -409,6 +414,7 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated {
                 // moves to it when the sold ship was flown by the player.
                 var newFlagShip = flagShips.First(s => s != EffectiveFlagShip);
                 flagShips.Where(s => s != newFlagShip).ForEach(s => s.FlagShip = newFlagShip);
+                newFlagShip.FlagShip = null;
                 // The override is updated only when one exists; otherwise the moved player ship
                 // becomes the effective flagship by itself.
                 if (shipModDialog.FlagShipOverride != null)
