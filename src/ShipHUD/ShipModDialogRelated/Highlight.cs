@@ -58,6 +58,7 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated {
                 var colorDifference = targetAlpha - image.color.a;
 
                 if (Mathf.Abs(colorDifference) < .0001f) {
+                    image.color = new Color(currentColor.r, currentColor.g, currentColor.b, image.color.a);
                     // The image stays enabled only when it faded in to a visible alpha.
                     image.enabled = image.color.a.isNotNearZero();
                     workRoutine = null;
