@@ -100,9 +100,8 @@ namespace Tests {
 			var corners = new[] { -1f, 1f }.SelectMany(x => new[] { -1f, 1f }.SelectMany(y => new[] { -1f, 1f }.Select(z =>
 				camera.WorldToViewportPoint(bounds.center + new Vector3(bounds.extents.x * x, bounds.extents.y * y, bounds.extents.z * z))))).ToList();
 			var anchors = Hud.Cast<Transform>().Where(t => t.name == "Target Bracket(Clone)").Select(t => ((RectTransform)t).anchorMin).ToList();
-			// The brackets sit half a canvas from the projected points (TargetTracking.DrawTargetRects).
-			Assert.Equal(corners.Min(p => p.x) + 0.5f, anchors.Min(a => a.x), 2);
-			Assert.Equal(corners.Max(p => p.y) + 0.5f, anchors.Max(a => a.y), 2);
+			Assert.Equal(corners.Min(p => p.x), anchors.Min(a => a.x), 2);
+			Assert.Equal(corners.Max(p => p.y), anchors.Max(a => a.y), 2);
 
 			Run("axis Throttle 0", "hold FireGuns 0.1");
 			Assert.Contains(OnCanvas("laser dot for "), d => (d.color.r, d.color.g) == (1f, 0f));

@@ -148,6 +148,10 @@ namespace LORVEVEX.ShipHUD
             {
                 EntityManagers.Instance.RaiseRadarTargetDestroyedEvent -= RadarTargetDestroyed;
             }
+            if (currentContext != null)
+            {
+                currentContext.Targeting.RaiseTargetChangedEvent -= OnTargetChanged;
+            }
         }
 
         /// <summary>
@@ -408,9 +412,9 @@ namespace LORVEVEX.ShipHUD
             raycastPos = new Vector3(raycastPos.x, raycastPos.y + 1, raycastPos.z);
             raycastPos = subsystem.Transform.TransformPoint(raycastPos);
             // The results go into the shared 32-entry buffer, so any hits beyond 32 are dropped.
-            // Hits are read in the order they are returned. RaycastNonAlloc does not sort them by
-            // distance.
+            // RaycastNonAlloc does not sort them by distance, so they are sorted nearest first.
             var numHits = Physics.RaycastNonAlloc(raycastPos, subsystem.Transform.Towards(TargetingCamera.transform), raycastHits);
+            Array.Sort(raycastHits, 0, numHits, Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance)));
             if (numHits == 0)
             {
                 return false;
@@ -442,7 +446,7 @@ namespace LORVEVEX.ShipHUD
         private void RadarTargetDestroyed(object sender, RadarTarget destroyedTarget)
         {
             // Only the destruction of the current target's radar object clears the indicators.
-            if (currentContext.Targeting.Target == null || destroyedTarget != currentContext.Targeting.Target.RadarTarget) return;
+            if (currentContext == null || currentContext.Targeting.Target == null || destroyedTarget != currentContext.Targeting.Target.RadarTarget) return;
             DestroyAllIndicators();
         }
         
@@ -468,11 +472,8 @@ namespace LORVEVEX.ShipHUD
             {
                 var corner = entry.Key;
                 var viewport = entry.Value;
-                // The corner anchors are offset by 0.5 here. CornerProjectedPoints already returns
-                // full viewport coordinates, so this shifts the anchors by half the canvas from
-                // the projected points.
-                viewport.x += 0.5f;
-                viewport.y += 0.5f;
+                // CornerProjectedPoints already returns full viewport coordinates, so they are
+                // used directly as the corner anchors.
                 rects[corner].GetComponent<RectTransform>().anchorMin = viewport;
                 rects[corner].GetComponent<RectTransform>().anchorMax = viewport;
             }
