@@ -72,6 +72,7 @@ namespace LORVEVEX.ShipHUD
     void OnNewAlert(object sender, Alert e)
     {
       if (
+        playerShip == null ||
         e.recipient !=
         playerShip.transform
       )
@@ -91,6 +92,7 @@ namespace LORVEVEX.ShipHUD
     void OnRemoveAlert(object sender, Alert removedAlert)
     {
       if (
+        playerShip == null ||
         removedAlert.recipient !=
         playerShip.transform
       )
