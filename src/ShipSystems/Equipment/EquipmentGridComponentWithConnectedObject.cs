@@ -33,7 +33,7 @@ namespace LORVEVEX.ShipSystems.Equipment
       // lands on the hardpoint even when parent and hardpoint sit in different branches of the
       // hierarchy.
       spawnedObject.localPosition = parent.InverseTransformPoint(Hardpoint.transform.position);
-      spawnedObject.localRotation = Hardpoint.transform.localRotation;
+      spawnedObject.rotation = Hardpoint.transform.rotation;
       _connectedObject = spawnedObject;
     }
 
