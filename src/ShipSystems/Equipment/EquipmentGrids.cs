@@ -79,6 +79,7 @@ namespace LORVEVEX.ShipSystems.Equipment
       Destroy(componentBehaviorContainer.GetComponentsInChildren<EquipmentGridComponent>()
         .First(c => c == component)
         .gameObject);
+      component.gameObject.SetActive(false);
       components.Remove(component);
       // Mass is recomputed before the events fire so listeners see the new value.
       rigidBody.mass = CalculateShipMass();
@@ -105,7 +106,10 @@ namespace LORVEVEX.ShipSystems.Equipment
       // The passed component acts as a template; only the new instance is stored and reported in
       // the event.
       component.CopyTo(instance);
-      components.Add(instance);
+      if (!Components.Contains(instance))
+      {
+        components.Add(instance);
+      }
       rigidBody.mass = CalculateShipMass();
       RaiseComponentAddedEvent?.Invoke(this, instance);
       RaiseEquipmentGridChangedEvent?.Invoke(this, EventArgs.Empty);
@@ -140,7 +144,7 @@ namespace LORVEVEX.ShipSystems.Equipment
     [CanBeNull]
     private EquipmentGridComponent ComponentInHardpoint(Hardpoint hardpoint)
     {
-      return components.FirstOrDefault(c => c.Hardpoint == hardpoint);
+      return Components.FirstOrDefault(c => c.Hardpoint == hardpoint);
     }
 
     public EquipmentGrid FindGrid(string guiName)
