@@ -26,7 +26,6 @@ namespace LORVEVEX.ShipSystems.Equipment
       List<Hardpoint> allChildren = new List<Hardpoint>();
       foreach (var child in children)
       {
-        allChildren.Add(child);
         allChildren.AddRange(child.GetAllChildrenRecursively());
       }
 
