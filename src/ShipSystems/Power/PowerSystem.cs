@@ -300,9 +300,12 @@ namespace LORVEVEX.ShipSystems.Power
             reverseStorages.Reverse();
             if (stockpilingForWarp)
             {
-                // While stockpiling, the warp storage is offered power first. First() throws if no
-                // warp storage exists, which BeginStockpilingForWarp guards against.
-                powerLeftToStore = reverseStorages.First(s => s.IsWarp).Source(powerLeftToStore);
+                // While stockpiling, the warp storage is offered power first, if one is still
+                // installed.
+                foreach (InstalledPowerStorage warpStorage in reverseStorages.Where(s => s.IsWarp).Take(1))
+                {
+                    powerLeftToStore = warpStorage.Source(powerLeftToStore);
+                }
             }
             
             foreach (InstalledPowerStorage storeInto in reverseStorages)
