@@ -167,6 +167,7 @@ namespace LORVEVEX.ShipSystems
 			// disposed.
 			knownObjects.ForEach(ko => RadarTargetDestroyed(sender, target, true, false));
 			directlyDetectedObjects.RemoveAll(knownObjects.Contains);
+			kosForRadarTarget.Remove(target);
 			knownObjects.ForEach(ko => ko.Dispose());
 		}
 
