@@ -461,9 +461,9 @@ namespace LORVEVEX.ShipSystems {
 
             // Each axis is capped at the residual velocity on that axis, so compensation can bring
             // it to zero but never reverse it.
-            if (Math.Abs(inertiaCompensation.x) > Math.Abs(velocityDiff.x)) inertiaCompensation.x = -velocityDiff.x;
-            if (Math.Abs(inertiaCompensation.y) > Math.Abs(velocityDiff.y)) inertiaCompensation.y = -velocityDiff.y;
-            if (Math.Abs(inertiaCompensation.z) > Math.Abs(velocityDiff.z)) inertiaCompensation.z = -velocityDiff.z;
+            if (Math.Abs(inertiaCompensation.x) > Math.Abs(velocityDiff.x)) inertiaCompensation.x = velocityDiff.x;
+            if (Math.Abs(inertiaCompensation.y) > Math.Abs(velocityDiff.y)) inertiaCompensation.y = velocityDiff.y;
+            if (Math.Abs(inertiaCompensation.z) > Math.Abs(velocityDiff.z)) inertiaCompensation.z = velocityDiff.z;
 
             myRB.velocity -= inertiaCompensation;
         }
@@ -497,11 +497,11 @@ namespace LORVEVEX.ShipSystems {
         }
 
         public void goLeft() {
-            moveControls.x = -1;
+            moveControls.x = 1;
         }
 
         public void stopGoingLeft() {
-            if (moveControls.x < 0)
+            if (moveControls.x > 0)
                 moveControls.x = 0;
         }
 
