@@ -263,7 +263,7 @@ namespace LORVEVEX.Utility
 	                // replacement may already match the old status.
 	                if (oldStatus != betterKo.CurrentStatus)
 	                {
-		                NotifyNetworkAboutDetectionStatusChange(originNode, betterKo, knownObject.CurrentStatus, betterKo.CurrentStatus);
+		                NotifyNetworkAboutDetectionStatusChange(originNode, betterKo, oldStatus, betterKo.CurrentStatus);
 	                }
                 }
                 else
