@@ -296,6 +296,9 @@ namespace LORVEVEX.Utility
 				
 				if (clipCandidates.Length == 0) // no music of that type available
 				{
+					// the only matching track may be the current one; replay it
+					if (currentClipIndex < parsedMusic.Length && parsedMusic[currentClipIndex].Types.Contains(nextMood))
+						return currentClipIndex;
 					Debug.LogError($"No music tracks for mood {nextMood}");
 					isEnabled = false;
 					return -1;
