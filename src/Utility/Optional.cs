@@ -432,9 +432,9 @@ namespace LORVEVEX.Utility
       /// <returns></returns>
       public Optional<U> GetComponent<U>()
       {
-         // The cast gives null when the value is not a MonoBehaviour, so the call throws
+         // The cast gives null when the value is not a Component, so the call throws
          // NullReferenceException and Select turns that into Empty.
-         return this.Select(obj => (obj as MonoBehaviour).GetComponent<U>());
+         return this.Select(obj => (obj as Component).GetComponent<U>());
       }
       #endregion
    }
