@@ -14,6 +14,7 @@ namespace LORVEVEX.Utility
         {
             // The source scene is disabled while copying, so the clones are made from a disabled
             // state.
+            GameObject[] activeRoots = System.Array.FindAll(sceneToClone.GetRootGameObjects(), o => o.activeSelf);
             SceneHelper.DisableScene(sceneToClone);
 
             Scene newScene = SceneManager.CreateScene(sceneToClone.name + " save");
@@ -28,7 +29,10 @@ namespace LORVEVEX.Utility
                 SceneManager.MoveGameObjectToScene(obj, sceneToClone);
             }
 
-            SceneHelper.EnableScene(sceneToClone);
+            foreach (var obj in activeRoots)
+            {
+                obj.SetActive(true);
+            }
 
             // The new scene's name is the source name with " save" appended.
             return newScene;
