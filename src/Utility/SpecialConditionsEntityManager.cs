@@ -79,11 +79,17 @@ namespace LORVEVEX.Utility {
             base.Register(sc);
             // Any added zone can change the answer for any tile, so the whole cache is dropped
             // rather than patched.
+            foreach (ScForPointResult entry in scForPointCache.Values) {
+                entry.DisposeJobIfPending();
+            }
             scForPointCache.Clear();
         }
 
         public override void Unregister(SpecialConditions sc) {
             base.Unregister(sc);
+            foreach (ScForPointResult entry in scForPointCache.Values) {
+                entry.DisposeJobIfPending();
+            }
             scForPointCache.Clear();
         }
         
@@ -189,6 +195,7 @@ namespace LORVEVEX.Utility {
                 if (!resultHandled) {
                     jobHandle.Complete();
                     job.Dispose();
+                    resultHandled = true;
                 }
             }
         }
