@@ -56,6 +56,14 @@ namespace LORVEVEX.ShipHUD
         private void OnDestroy()
         {
             disposables.Dispose();
+            if (EntityManagers.Instance != null)
+            {
+                EntityManagers.Instance.RaiseRadarTargetDestroyedEvent -= OnRadarTargetDestroyed;
+            }
+            if (playerTargeting != null)
+            {
+                playerTargeting.RaiseTargetChangedEvent -= OnPlayerShipTargetChanged;
+            }
         }
 
         private void OnNextPlayerShip([CanBeNull] PlayerShip nextPlayerShip)
