@@ -131,9 +131,10 @@ namespace LORVEVEX.DamageRelated
             var initialPosition = transform.position + velocity * Time.fixedDeltaTime;
 
             // The cast covers exactly one step of travel, so thin or fast objects are not skipped
-            // between physics steps. Only the first 32 hits are kept, and the loop takes them in
-            // the order they are returned.
+            // between physics steps. Only the first 32 hits are kept, and the loop takes them
+            // nearest first.
             var nHits = Physics.RaycastNonAlloc(transform.position, velocity.normalized, hits, velocity.magnitude * Time.fixedDeltaTime);
+            System.Array.Sort(hits, 0, nHits, Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance)));
             for (int i = 0; i < nHits; ++i)
             {
                 // The bullet is moved to each hit before handling it so damage, effects and the
