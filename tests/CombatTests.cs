@@ -226,6 +226,18 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void ADecoyLaunchedWhileADumbFireRocketFliesGoesOut() {
+			StartCombat();
+			Place(Opponent, Player, 700);
+			Run("press NextMissile", "wait 1", "hold LaunchMissile 0.1");
+			Assert.Null(Object.FindObjectsOfType<MissileProjectile>().Single().Target);
+			Opponent.Steering.LaunchDecoyIfPossible();
+			Run("wait 0.1");
+			Assert.Equal(Prefabs.StarshipHull.Decoys - 1, Opponent.Steering.Get("decoysLeft"));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
 		public void TurretsDefendTheShipAttackTheSelectedTargetOrFireOnlyOnTheTrigger() {
 			StartCombat(mine: new[] { "Starship" });
 			var starship = Ships(Race.PLAYER).Single(s => s != Player);

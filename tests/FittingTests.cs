@@ -87,6 +87,21 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void PartsRemovedInOneFrameStayRemovedAndNoVendorBuysMissiles() {
+			StartSandbox();
+			Run("click \"Start combat\"", "wait 0.5");
+			foreach (var part in Player.Grids.Components.ToList()) Player.Grids.RemoveComponent(part);
+			Assert.Empty(Player.Grids.Components);
+			Run("wait 0.1");
+			Assert.Equal(Player.Steering.ShipDryMass, Player.GetComponent<Rigidbody>().mass);
+
+			GameObject.Find("Player vendor").SetActive(false);
+			Run("wait 1.6", "press ShipDialog", "click \"Tab panel/Ammunition\"", "wait 0.1");
+			Run("click \"ship list/Viewport/Content/Viper VT\"", "click \"ship list/Viewport/Content/Viper VT\"");
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
 		public void EachTurretsDropdownSetsItsMode() {
 			StartSandbox();
 			Run("click \"Next vendor\"", "click \"Tab panel/Turrets\"", "wait 0.1");

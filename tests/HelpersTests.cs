@@ -168,7 +168,12 @@ namespace Tests {
 			Player.transform.position = nebula + new Vector3(0, 0, -5000);
 			Run("wait 0.3");
 			Assert.InRange(camera.farClipPlane, 500, 999);
-			Run("wait 1");
+			// Back in while the fog fades: it comes back, and clears again outside.
+			Player.transform.position = nebula;
+			Run("wait 5.5");
+			Assert.Equal(400, camera.farClipPlane);
+			Player.transform.position = nebula + new Vector3(0, 0, -5000);
+			Run("wait 1.3");
 			Assert.Equal(1000, camera.farClipPlane);
 			Assert.Null(camera.GetComponent<NebulaCameraEffect>());
 			Run("wait 3.5");

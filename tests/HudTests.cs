@@ -215,6 +215,17 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void AlertsForOtherShipsAreIgnoredWhileThereIsNoPlayerShip() {
+			StartCombat();
+			Player.SetActive(false);
+			Run("wait 0.1");
+			var alert = new Alert { id = AlertID.MISSILE, recipient = Opponent.transform, owner = Opponent.transform, timeToReact = 1 };
+			EntityManagers.Instance.Alerts.Register(alert);
+			EntityManagers.Instance.Alerts.Unregister(alert);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
 		public void TechDemo2ShowsItsToastSystemMessagesAndTheCrewsRadioMessagesInTurn() {
 			Start();
 			EngineHost.SeedRandom(1);

@@ -6,6 +6,7 @@ using LORVEVEX.Controllers;
 using LORVEVEX.ScenarioSpecific;
 using LORVEVEX.ShipHUD.ShipModDialogRelated;
 using LORVEVEX.ShipSystems;
+using LORVEVEX.ShipSystems.Equipment;
 using LORVEVEX.ShipSystems.Power;
 using LORVEVEX.Utility;
 using UnityEngine;
@@ -183,6 +184,28 @@ namespace Tests {
 			Player.PowerSystem.Storages.ForEach(s => s.Set("currentLevel", s.Capacity * 0.05f));
 			Run("wait 0.2");
 			Assert.True(Shown("Low power"));
+		}
+
+		[Fact]
+		public void PowerKeepsFlowingWhenTheWarpCoilIsRemovedWhileStockpiling() {
+			StartCombat();
+			Player.PowerSystem.BeginStockpilingForWarp();
+			Player.Grids.RemoveComponent(Player.Grids.Components.First(c => c is WarpcoilComponent));
+			var main = Storage(Player, "Main");
+			main.Set("currentLevel", main.Capacity * 0.6f);
+			Run("wait 1");
+			Assert.True(main.CurrentLevel > main.Capacity * 0.6f);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void TheInertiaCompensatorStopsASmallSidewaysDrift() {
+			StartCombat();
+			Run("press ToggleMouseLook");
+			var body = Player.GetComponent<Rigidbody>();
+			body.velocity = Player.transform.right * 0.7f;
+			Run("wait 0.5");
+			Assert.True(body.velocity.magnitude < 0.1f);
 		}
 
 		[Fact]
