@@ -59,7 +59,7 @@ namespace LORVEVEX.Common {
         }
 
         private void Update() {
-            if (player.GetButtonDown(3) && !this.controlMapper.isOpen) {
+            if (player.GetButtonDown(ATWI.Action.Cancel) && !this.controlMapper.isOpen) {
                 if (IsAnyModalOpen) {
                     CloseTopmostModal();
                 } 

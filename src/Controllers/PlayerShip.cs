@@ -104,8 +104,8 @@ namespace LORVEVEX.Controllers {
                     ControllerType.Keyboard, ATWI.Category.Fighter);
             }
             // These resting axis values serve as the reference for the throttle-change checks.
-            initialFighterThrottleSetting = player.GetAxis(6);
-            initialStarshipThrottleSetting = player.GetAxis(15);
+            initialFighterThrottleSetting = player.GetAxis(ATWI.Action.Throttle);
+            initialStarshipThrottleSetting = player.GetAxis(ATWI.Action.StarshipThrottle);
         }
 
         IEnumerator doInitilize() {

@@ -39,7 +39,7 @@ namespace LORVEVEX.GalaxyView {
             if (Input.GetMouseButtonDown(1))
                 mouseLookCenter = RootLogic.MousePosition.WithoutZ();
 
-            var moveVector = -100f * Time.deltaTime * new Vector2(player.GetAxis(0), player.GetAxis(1));
+            var moveVector = -100f * Time.deltaTime * new Vector2(player.GetAxis(ATWI.Action.Horizontal), player.GetAxis(ATWI.Action.Vertical));
             var mouseLook = Input.GetMouseButton(1)
                 ? MouseLook.GetDelta(centerOverride: mouseLookCenter) * (Time.deltaTime * 512)
                 : Vector2.zero;

@@ -27,7 +27,7 @@ namespace LORVEVEX.ScenarioSpecific
         {
             // The flag stops the timed ending from running a second time. Pressing the button
             // again, or after the timed ending started, does nothing.
-            if (!endingRequestedSooner && RootLogic.Player.GetButtonDown(3))
+            if (!endingRequestedSooner && RootLogic.Player.GetButtonDown(ATWI.Action.Cancel))
             {
                 endingRequestedSooner = true;
                 StartCoroutine(ending());

@@ -57,7 +57,7 @@ namespace LORVEVEX.ShipHUD
         {
             // Polled every frame; this still works while the time scale is zero because button
             // input does not depend on scaled time.
-            if (RootLogic.Player.GetButtonDown(8))
+            if (RootLogic.Player.GetButtonDown(ATWI.Action.FireGuns))
             {
                 DismissModal();
             }

@@ -130,9 +130,9 @@ namespace LORVEVEX.Utility
 
         private void Update()
         {
-            // Rewired action 41 spawns one enemy on demand, ignoring every check and the wave
+            // The SpawnEnemy action spawns one enemy on demand, ignoring every check and the wave
             // timer.
-            if (RootLogic.Player.GetButtonDown(41))
+            if (RootLogic.Player.GetButtonDown(ATWI.Action.SpawnEnemy))
             {
                 spawnEnemy();
             }

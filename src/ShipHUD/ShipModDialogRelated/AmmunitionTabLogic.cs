@@ -213,8 +213,8 @@ public class AmmunitionTabLogic : ShipModDialogTab
 
         // Modifier quantities: Ctrl+Shift gives 100, Ctrl 10, Shift 5, none 1, each then clamped
         // to what can be traded.
-        bool ctrlIsPressed = LORVEVEX.Common.RootLogic.Player.GetButton(45);
-        bool shiftIsPressed = LORVEVEX.Common.RootLogic.Player.GetButton(46);
+        bool ctrlIsPressed = LORVEVEX.Common.RootLogic.Player.GetButton(ATWI.Action.Modifier1);
+        bool shiftIsPressed = LORVEVEX.Common.RootLogic.Player.GetButton(ATWI.Action.Modifier2);
         if (ctrlIsPressed && shiftIsPressed)
             SetDraggedItemCount(100);
         else if (ctrlIsPressed)

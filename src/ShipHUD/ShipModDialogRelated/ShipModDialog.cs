@@ -252,7 +252,7 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
 				               });
 			}
 
-			if (RootLogic.Player.GetButtonDown(21) && !prohibitModalClose)
+			if (RootLogic.Player.GetButtonDown(ATWI.Action.ShipDialog) && !prohibitModalClose)
 			{
 				DismissModal();
 			}
@@ -264,8 +264,8 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
 				// Each axis pair takes whichever stick has the larger deflection, by absolute
 				// value, so either stick can move the dragged icon. Movement runs at 800 units per
 				// second at full tilt.
-				var d = new Vector3(GetAxisMax(5, 0),
-				                    GetAxisMax(4, 1),
+				var d = new Vector3(GetAxisMax(ATWI.Action.Yaw, ATWI.Action.Horizontal),
+				                    GetAxisMax(ATWI.Action.Pitch, ATWI.Action.Vertical),
 				                    0);
 
 				draggedObject.transform.Translate(d * Time.deltaTime * 800);
@@ -281,7 +281,7 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
 					componentsTabLogic.OnComponentDrag(null);
 				}
 
-				if (RootLogic.Player.GetButtonDown(2))
+				if (RootLogic.Player.GetButtonDown(ATWI.Action.Submit))
 				{
 					if (isDraggingCargoItem)
 					{
