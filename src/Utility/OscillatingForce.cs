@@ -23,20 +23,20 @@ namespace LORVEVEX.Utility
         {
             // Phase counts completed sine cycles; an odd count flips the push.
             float sign = phase % 2 == 0 ? 1 : -1; // sign is determined by integer part
-            float deltaV = wtf(timeSinceStart);
+            float deltaV = Oscillation(timeSinceStart);
             GetComponent<Rigidbody>().AddForce(sign * deltaV * force * direction);
             // Increment ending at the same phase & magnitude it started at. Elegance.
             float newTimeSinceStart = timeSinceStart + Time.fixedDeltaTime;
             // Phase increases only when the sine crosses from negative to positive between two
             // fixed steps.
-            if (Math.Sign(wtf(timeSinceStart)) < 0 && Math.Sign(wtf(newTimeSinceStart)) > 0)
+            if (Math.Sign(Oscillation(timeSinceStart)) < 0 && Math.Sign(Oscillation(newTimeSinceStart)) > 0)
             {
                 phase++;
             }
             timeSinceStart = newTimeSinceStart;
         }
 
-        private float wtf(float s)
+        private float Oscillation(float s)
         {
             // TimeMod is the angular rate; a full cycle lasts 2π/timeMod seconds.
             return (float)Math.Sin(s * timeMod);

@@ -113,12 +113,12 @@ namespace LORVEVEX.ShipHUD.HUDWidget {
 
 
         // check if this missile type is the selected one    
-        string foo = (selected != null && selected.Label == missileAndCount.Key.Label) ?
+        string rowName = (selected != null && selected.Label == missileAndCount.Key.Label) ?
                       ">"+missileAndCount.Key.Label :
                       missileAndCount.Key.Label;
 
         row.Find("count").GetComponent<Text>().text = missileAndCount.Value.ToString("");
-        row.Find("name").GetComponent<Text>().text = foo;
+        row.Find("name").GetComponent<Text>().text = rowName;
 
         // remembe that we want to keep this row, but destroy the others
         keepers.Add(row);
@@ -127,12 +127,12 @@ namespace LORVEVEX.ShipHUD.HUDWidget {
 
       // delete children we don't keep
       // this is a hack to find children that are "direct child" of the transform
-      IEnumerable<Transform> bar = transform.GetComponentsInChildren<Transform>().Where(t => t.parent == transform);
-      var foo2 = bar.Except(keepers);
+      IEnumerable<Transform> directChildren = transform.GetComponentsInChildren<Transform>().Where(t => t.parent == transform);
+      var notKept = directChildren.Except(keepers);
       // The label, the template and the decoy row are never destroyed, even though they are not
       // missile rows.
-      var foo3 = foo2.Except(new Transform[]{label, rowTemplate, decoysRow});
-      foreach(var throwAway in foo3) {
+      var rowsToDestroy = notKept.Except(new Transform[]{label, rowTemplate, decoysRow});
+      foreach(var throwAway in rowsToDestroy) {
         print(throwAway.name);
         Destroy(throwAway.gameObject);
       }
