@@ -628,12 +628,12 @@ namespace LORVEVEX.DamageRelated
             if (exploders == null || exploders.Length == 0)
             {
                 if (explosionPrefab != null)
-                    Destroy((Instantiate(explosionPrefab, transform.position, Quaternion.identity) as Transform)?.gameObject, 1.5f);
+                    Destroy(Instantiate(explosionPrefab, transform.position, Quaternion.identity).gameObject, 1.5f);
             }
             else
             {
                 foreach (Transform exploder in exploders)
-                    Destroy((Instantiate(explosionPrefab, exploder.position, Quaternion.identity) as Transform)?.gameObject, 1.5f);
+                    Destroy(Instantiate(explosionPrefab, exploder.position, Quaternion.identity).gameObject, 1.5f);
             }
 
             WreckOrRestoreAllMaterials(true);

@@ -133,7 +133,7 @@ namespace LORVEVEX.ScenarioSpecific
 
         private void handleAsteroidFieldStory()
         {
-            if (!playerIsIn((MonoBehaviour)asteroidField))
+            if (!playerIsIn(asteroidField))
             {
                 return;
             }
@@ -189,7 +189,7 @@ namespace LORVEVEX.ScenarioSpecific
         private void handleNebulaStory()
         {
 
-            if (playerIsIn((MonoBehaviour)nebula))
+            if (playerIsIn(nebula))
             {
                 if (!nebulaVisited)
                 {

@@ -240,7 +240,7 @@ namespace LORVEVEX.ShipHUD
         {
             for (var i = 0; i < MAX_NUM_ARROWS; ++i)
             {
-                var arrow = Instantiate(GuiConfiguration.instance.TargetingArrowImagePrefab) as GameObject;
+                var arrow = Instantiate(GuiConfiguration.instance.TargetingArrowImagePrefab);
                 arrow.transform.SetParent(canvas.transform);
                 arrow.GetComponent<RectTransform>().anchorMin = new Vector3(1, 1, 0);
                 arrow.GetComponent<RectTransform>().anchorMax = new Vector3(1, 1, 0);
@@ -456,7 +456,7 @@ namespace LORVEVEX.ShipHUD
             {
                 foreach (var corner in Enum.GetValues(typeof(Corner)))
                 {
-                    var rect = Instantiate(GuiConfiguration.instance.TargetingRectImagePrefab) as GameObject;
+                    var rect = Instantiate(GuiConfiguration.instance.TargetingRectImagePrefab);
                     rect.transform.SetParent(canvas.transform);
                     rect.GetComponent<RectTransform>().Rotate(new Vector3(0, 0, RotateCorner((Corner)corner)));
                     rect.GetComponent<RectTransform>().localScale = new Vector3(0.1f, 0.1f, 0.1f);

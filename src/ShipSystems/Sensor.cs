@@ -328,7 +328,7 @@ namespace LORVEVEX.ShipSystems
 
 		private float SoiMod(RadarTarget target)
 		{
-			var refBody = steering == null ? null : steering.getReferenceBody() as SphereOfInfluence;
+			var refBody = steering == null ? null : steering.getReferenceBody();
 			if (refBody == null) return 1;
 			var targetOfBody      = refBody.GetComponent<RadarTarget>();
 			// The body whose sphere of influence the ship is in can hide itself from the active

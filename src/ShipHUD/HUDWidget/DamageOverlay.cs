@@ -496,15 +496,15 @@ namespace LORVEVEX.ShipHUD.HUDWidget {
 
             icon.gameObject.SetActive(true);
             
-            (icon.GetComponent<Image>() as Graphic).color = ColorHelper.RelativeDamageToColor(relativeHpLeft);
+            icon.GetComponent<Image>().color = ColorHelper.RelativeDamageToColor(relativeHpLeft);
 
             Optional<Color>.FromNullable(innerColor).IfPresent(c => {
-                (icon.Find("Icon").GetComponent<Image>() as Graphic).color = c;    
+                icon.Find("Icon").GetComponent<Image>().color = c;    
             });
         }
 
         private void SetVehicleImageColor(Damage dmg) {
-            (vehicleImage.transform.Find("Image/Icon").GetComponent<Image>() as Graphic).color =
+            vehicleImage.transform.Find("Image/Icon").GetComponent<Image>().color =
                 ColorHelper.RelativeDamageToColor(dmg.hp / dmg.initialHp);
         }
 
@@ -548,7 +548,7 @@ namespace LORVEVEX.ShipHUD.HUDWidget {
             foreach(var o in shieldBarList) {
                 Image component = o.GetComponent<Image>();
                 component.enabled = curBarIndex < numShownBars;
-                (component as Graphic).color = shieldColor;
+                component.color = shieldColor;
                 curBarIndex++;
             }
         }

@@ -486,8 +486,8 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated {
         /// Starships carry a StarshipAI, other ships a ShipAI.
         /// </summary>
         ShipAI GetAIFromShip(SpaceShip ship) => ship.Steering.isStarship
-                                                    ? ship.GetComponent<StarshipAI>() as ShipAI
-                                                    : ship.GetComponent<ShipAI>() as ShipAI;
+                                                    ? ship.GetComponent<StarshipAI>()
+                                                    : ship.GetComponent<ShipAI>();
         #endregion
     }
 }

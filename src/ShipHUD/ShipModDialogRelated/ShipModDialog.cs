@@ -539,7 +539,7 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
 			}
 
 			// A new drag always replaces the previous icon, and the count resets to 1.
-			draggedObject = (RectTransform) Instantiate(dragObjectTemplate, transform);
+			draggedObject = Instantiate(dragObjectTemplate, transform);
 			draggedObject.GetComponent<Image>().sprite = objectIcon;
 			draggedObject.gameObject.SetActive(true);
 

@@ -456,10 +456,10 @@ namespace LORVEVEX.ShipSystems.Weapons
 		private Transform SpawnProjectile(Transform prefab, Vector3 position, Quaternion fireDirection)
 		{
 			Transform spawnedObject = 
-				((GameObject)GameObject.Instantiate(
+				GameObject.Instantiate(
 					prefab.gameObject,
 					position,
-					fireDirection)).transform;
+					fireDirection).transform;
 			// Missiles are tagged "Bullet" as well, since they come through this same spawner.
 			spawnedObject.tag = "Bullet";
 			
