@@ -20,7 +20,6 @@ public class TechDemo3ScoutTakeOffAI : MonoBehaviour
     /// </summary>
     IEnumerator doStart()
     {
-        var aggr01 = gameObject.GetComponent<ShipAI>().PilotSkill01;
         Destroy(gameObject.GetComponent<ShipAI>());
         var aigf = gameObject.AddComponent<AIGoForward>();
         yield return new WaitForSeconds(5);
