@@ -529,86 +529,84 @@ namespace LORVEVEX.ShipHUD
         /// <summary>
         /// Returns the viewport-space rectangle that encloses all eight corners of the collider's
         /// world-space bounding box. Only x and y are kept, so depth is ignored. The eight corners
-        /// follow the ±extents pattern. The local names (topLeft, min and the per-corner names) do
-        /// not describe what they hold: topLeft accumulates the running minimum and min accumulates
-        /// the running maximum.
+        /// follow the ±extents pattern.
         /// </summary>
         private Rect ViewportBoundsFromCollider(Collider collider)
         {
             var center = collider.bounds.center;
             var extents = collider.bounds.extents;
-            var topLeft = ((Vector2) TargetingCamera.WorldToViewportPoint(new Vector3(
+            var min = ((Vector2) TargetingCamera.WorldToViewportPoint(new Vector3(
                 center.x - extents.x, center.y - extents.y, center.z - extents.z)));
             // Both accumulators are seeded with the first corner, so the two compare steps that
             // follow leave them unchanged.
-            var min = topLeft;
-            var max = topLeft;
-            topLeft = new Vector2(
-                topLeft.x >= min.x ? min.x : topLeft.x, 
-                topLeft.y >= min.y ? min.y : topLeft.y);
+            var max = min;
+            var first = min;
             min = new Vector2(
-                min.x <= max.x ? max.x : min.x,
-                min.y <= max.y ? max.y : min.y);
-            var topRight = ((Vector2) TargetingCamera.WorldToViewportPoint(new Vector3(
+                min.x >= max.x ? max.x : min.x, 
+                min.y >= max.y ? max.y : min.y);
+            max = new Vector2(
+                max.x <= first.x ? first.x : max.x,
+                max.y <= first.y ? first.y : max.y);
+            var bottomRightBack = ((Vector2) TargetingCamera.WorldToViewportPoint(new Vector3(
                 center.x + extents.x, center.y - extents.y, center.z - extents.z)));
-            topLeft = new Vector2(
-                topLeft.x >= topRight.x ? topRight.x : topLeft.x,
-                topLeft.y >= topRight.y ? topRight.y : topLeft.y);
             min = new Vector2(
-                min.x <= topRight.x ? topRight.x : min.x,
-                min.y <= topRight.y ? topRight.y : min.y);
-            var bottomLeft = ((Vector2) TargetingCamera.WorldToViewportPoint(new Vector3(
+                min.x >= bottomRightBack.x ? bottomRightBack.x : min.x,
+                min.y >= bottomRightBack.y ? bottomRightBack.y : min.y);
+            max = new Vector2(
+                max.x <= bottomRightBack.x ? bottomRightBack.x : max.x,
+                max.y <= bottomRightBack.y ? bottomRightBack.y : max.y);
+            var bottomLeftFront = ((Vector2) TargetingCamera.WorldToViewportPoint(new Vector3(
                 center.x - extents.x, center.y - extents.y, center.z + extents.z)));
-            topLeft = new Vector2(
-                topLeft.x >= bottomLeft.x ? bottomLeft.x : topLeft.x,
-                topLeft.y >= bottomLeft.y ? bottomLeft.y : topLeft.y);
             min = new Vector2(
-                min.x <= bottomLeft.x ? bottomLeft.x : min.x,
-                min.y <= bottomLeft.y ? bottomLeft.y : min.y);
-            var bottomRight = ((Vector2) TargetingCamera.WorldToViewportPoint(new Vector3(
+                min.x >= bottomLeftFront.x ? bottomLeftFront.x : min.x,
+                min.y >= bottomLeftFront.y ? bottomLeftFront.y : min.y);
+            max = new Vector2(
+                max.x <= bottomLeftFront.x ? bottomLeftFront.x : max.x,
+                max.y <= bottomLeftFront.y ? bottomLeftFront.y : max.y);
+            var bottomRightFront = ((Vector2) TargetingCamera.WorldToViewportPoint(new Vector3(
                 center.x + extents.x, center.y - extents.y, center.z + extents.z)));
-            topLeft = new Vector2(
-                topLeft.x >= bottomRight.x ? bottomRight.x : topLeft.x,
-                topLeft.y >= bottomRight.y ? bottomRight.y : topLeft.y);
             min = new Vector2(
-                min.x <= bottomRight.x ? bottomRight.x : min.x,
-                min.y <= bottomRight.y ? bottomRight.y : min.y);
-            var upperRightFront = ((Vector2) TargetingCamera.WorldToViewportPoint(new Vector3(
+                min.x >= bottomRightFront.x ? bottomRightFront.x : min.x,
+                min.y >= bottomRightFront.y ? bottomRightFront.y : min.y);
+            max = new Vector2(
+                max.x <= bottomRightFront.x ? bottomRightFront.x : max.x,
+                max.y <= bottomRightFront.y ? bottomRightFront.y : max.y);
+            var topLeftBack = ((Vector2) TargetingCamera.WorldToViewportPoint(new Vector3(
                 center.x - extents.x, center.y + extents.y, center.z - extents.z)));
-            topLeft = new Vector2(
-                topLeft.x >= upperRightFront.x ? upperRightFront.x : topLeft.x,
-                topLeft.y >= upperRightFront.y ? upperRightFront.y : topLeft.y);
             min = new Vector2(
-                min.x <= upperRightFront.x ? upperRightFront.x : min.x,
-                min.y <= upperRightFront.y ? upperRightFront.y : min.y);
-            var upperLeftFront = ((Vector2) TargetingCamera.WorldToViewportPoint(new Vector3(
+                min.x >= topLeftBack.x ? topLeftBack.x : min.x,
+                min.y >= topLeftBack.y ? topLeftBack.y : min.y);
+            max = new Vector2(
+                max.x <= topLeftBack.x ? topLeftBack.x : max.x,
+                max.y <= topLeftBack.y ? topLeftBack.y : max.y);
+            var topRightBack = ((Vector2) TargetingCamera.WorldToViewportPoint(new Vector3(
                 center.x + extents.x, center.y + extents.y, center.z - extents.z)));
-            topLeft = new Vector2(
-                topLeft.x >= upperLeftFront.x ? upperLeftFront.x : topLeft.x,
-                topLeft.y >= upperLeftFront.y ? upperLeftFront.y : topLeft.y);
             min = new Vector2(
-                min.x <= upperLeftFront.x ? upperLeftFront.x : min.x,
-                min.y <= upperLeftFront.y ? upperLeftFront.y : min.y);
-            var lowerLeftBack = ((Vector2) TargetingCamera.WorldToViewportPoint(new Vector3(
+                min.x >= topRightBack.x ? topRightBack.x : min.x,
+                min.y >= topRightBack.y ? topRightBack.y : min.y);
+            max = new Vector2(
+                max.x <= topRightBack.x ? topRightBack.x : max.x,
+                max.y <= topRightBack.y ? topRightBack.y : max.y);
+            var topLeftFront = ((Vector2) TargetingCamera.WorldToViewportPoint(new Vector3(
                 center.x - extents.x, center.y + extents.y, center.z + extents.z)));
-            topLeft = new Vector2(
-                topLeft.x >= lowerLeftBack.x ? lowerLeftBack.x : topLeft.x,
-                topLeft.y >= lowerLeftBack.y ? lowerLeftBack.y : topLeft.y);
             min = new Vector2(
-                min.x <= lowerLeftBack.x ? lowerLeftBack.x : min.x,
-                min.y <= lowerLeftBack.y ? lowerLeftBack.y : min.y);
-            var lowerLeftFront = ((Vector2) TargetingCamera.WorldToViewportPoint(new Vector3(
+                min.x >= topLeftFront.x ? topLeftFront.x : min.x,
+                min.y >= topLeftFront.y ? topLeftFront.y : min.y);
+            max = new Vector2(
+                max.x <= topLeftFront.x ? topLeftFront.x : max.x,
+                max.y <= topLeftFront.y ? topLeftFront.y : max.y);
+            var topRightFront = ((Vector2) TargetingCamera.WorldToViewportPoint(new Vector3(
                 center.x + extents.x, center.y + extents.y, center.z + extents.z)));
-            topLeft = new Vector2(
-                topLeft.x >= lowerLeftFront.x ? lowerLeftFront.x : topLeft.x,
-                topLeft.y >= lowerLeftFront.y ? lowerLeftFront.y : topLeft.y);
             min = new Vector2(
-                min.x <= lowerLeftFront.x ? lowerLeftFront.x : min.x,
-                min.y <= lowerLeftFront.y ? lowerLeftFront.y : min.y);
+                min.x >= topRightFront.x ? topRightFront.x : min.x,
+                min.y >= topRightFront.y ? topRightFront.y : min.y);
+            max = new Vector2(
+                max.x <= topRightFront.x ? topRightFront.x : max.x,
+                max.y <= topRightFront.y ? topRightFront.y : max.y);
             // The rectangle's origin is the minimum x,y corner, and its size is the maximum minus
             // the minimum. For example, a minimum of (0.4, 0.3) and a maximum of (0.6, 0.5) give
             // Rect(0.4, 0.3, 0.2, 0.2).
-            return new Rect(topLeft.x, topLeft.y, min.x - topLeft.x, min.y - topLeft.y);
+            return new Rect(min.x, min.y, max.x - min.x, max.y - min.y);
         }
         /// <summary>
         /// Rotation in degrees applied to the corner bracket sprite, so that each copy faces its
