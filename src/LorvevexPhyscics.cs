@@ -4,6 +4,18 @@ using UnityEngine;
 
 public static class LorvevexPhyscics
 {
+    private static readonly Comparer<RaycastHit> ByDistance =
+        Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance));
+
+    /// <summary>
+    /// Puts the first count hits of a non-alloc raycast nearest first, since RaycastNonAlloc
+    /// leaves them in no particular order.
+    /// </summary>
+    public static void SortByDistance(RaycastHit[] hits, int count)
+    {
+        System.Array.Sort(hits, 0, count, ByDistance);
+    }
+
     public static List<RaycastHit> fatRaycastAll(Transform originTransform, Vector3 direction, float rayRadius,
         float range = Mathf.Infinity, int numberOfRays = 10, float raySpread = 0f, float pitchFactor = 0f)
     {

@@ -64,7 +64,7 @@ namespace LORVEVEX.AI
                     : (target.position - gunBarrel.position).normalized;
                 // Hits are sorted by distance, so "first obstacle" means the nearest one.
                 int hitCount = Physics.RaycastNonAlloc(gunBarrel.position, projectedVector, hitInfos, 2000);
-                Array.Sort(hitInfos, 0, hitCount, Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance)));
+                LorvevexPhyscics.SortByDistance(hitInfos, hitCount);
                 Debug.DrawRay(gunBarrel.position, projectedVector * 200, Color.green, -1f, true);
                 for (int i = 0; i < hitCount; i++)
                 {

@@ -134,7 +134,7 @@ namespace LORVEVEX.DamageRelated
             // between physics steps. Only the first 32 hits are kept, and the loop takes them
             // nearest first.
             var nHits = Physics.RaycastNonAlloc(transform.position, velocity.normalized, hits, velocity.magnitude * Time.fixedDeltaTime);
-            System.Array.Sort(hits, 0, nHits, Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance)));
+            LorvevexPhyscics.SortByDistance(hits, nHits);
             for (int i = 0; i < nHits; ++i)
             {
                 // The bullet is moved to each hit before handling it so damage, effects and the

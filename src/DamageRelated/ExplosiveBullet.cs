@@ -97,8 +97,7 @@ namespace LORVEVEX.DamageRelated
                     int hasResult = Physics.RaycastNonAlloc(ray, rayCastHitsResult, distanceNeeded);
                     if (hasResult > 0)
                     {
-                        System.Array.Sort(rayCastHitsResult, 0, hasResult,
-                            Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance)));
+                        LorvevexPhyscics.SortByDistance(rayCastHitsResult, hasResult);
                         for (int i = 0; i < hasResult; i++)
                         {
                             if (rayCastHitsResult[i].collider.GetComponent<LorvevexFxvShieldAdapter>() !=

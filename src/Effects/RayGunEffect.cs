@@ -75,18 +75,10 @@ namespace LORVEVEX.Effects
             int hitCount = Physics.RaycastNonAlloc(this.transform.position, this.transform.forward, this.results);
             if (hitCount > 0)
             {
-                // Non-alloc raycast hits aren't sorted by distance, so the nearest one is searched
-                // for; at most 32 are kept.
-                int nearest = 0;
-                for (int i = 1; i < hitCount; i++)
-                {
-                    if (results[i].distance < results[nearest].distance)
-                    {
-                        nearest = i;
-                    }
-                }
-
-                positions[1] = this.transform.InverseTransformPoint(results[nearest].point);
+                // Non-alloc raycast hits aren't sorted by distance, so they are sorted nearest
+                // first; at most 32 are kept.
+                LorvevexPhyscics.SortByDistance(results, hitCount);
+                positions[1] = this.transform.InverseTransformPoint(results[0].point);
             }
             else
             {

@@ -414,7 +414,7 @@ namespace LORVEVEX.ShipHUD
             // The results go into the shared 32-entry buffer, so any hits beyond 32 are dropped.
             // RaycastNonAlloc does not sort them by distance, so they are sorted nearest first.
             var numHits = Physics.RaycastNonAlloc(raycastPos, subsystem.Transform.Towards(TargetingCamera.transform), raycastHits);
-            Array.Sort(raycastHits, 0, numHits, Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance)));
+            LorvevexPhyscics.SortByDistance(raycastHits, numHits);
             if (numHits == 0)
             {
                 return false;

@@ -23,7 +23,7 @@ namespace LORVEVEX.ShipSystems
             var raycastHits = new RaycastHit[32];
             // Only the first 32 hits are examined; any hits past that are ignored.
             int hitCount = Physics.RaycastNonAlloc(startingPoint, directionNormalized, raycastHits, distance);
-            System.Array.Sort(raycastHits, 0, hitCount, System.Collections.Generic.Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance)));
+            LorvevexPhyscics.SortByDistance(raycastHits, hitCount);
             for (int i = 0; i < hitCount; i++)
             {
                 Transform hitObjectTransform = raycastHits[i].collider.gameObject.transform;
