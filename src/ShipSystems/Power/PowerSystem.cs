@@ -302,7 +302,8 @@ namespace LORVEVEX.ShipSystems.Power
             {
                 // While stockpiling, the warp storage is offered power first, if one is still
                 // installed.
-                foreach (InstalledPowerStorage warpStorage in reverseStorages.Where(s => s.IsWarp).Take(1))
+                var warpStorage = reverseStorages.FirstOrDefault(s => s.IsWarp);
+                if (warpStorage != null)
                 {
                     powerLeftToStore = warpStorage.Source(powerLeftToStore);
                 }
