@@ -575,5 +575,29 @@ namespace Tests {
 			Assert.False(homing);
 			Assert.Equal(290, Shield(Opponent.Damage, ShieldOrArmorIndex.BACK));
 		}
+
+		[Fact]
+		public void ABulletGoesOffWhenATargetCatchesUpWithinItsFusesUnconditionalRadiusOrSceneryRunsIntoIt() {
+			StartCombat();
+			var bullet = Object.Instantiate(Prefabs.Bullet, new Vector3(0, 500, 0), Quaternion.identity).GetComponent<Bullet>();
+			bullet.gameObject.Add<SphereCollider>(new { isTrigger = true });
+			bullet.BulletData = new BulletData { speed = 5, timeToLive = 5, proximityFuseRadius = 10, proximityUnconditionalFuseRadius = 3 };
+			// A small body overtakes it 2.5 units to the side: inside the fuse's unconditional radius, never in its path.
+			var chaser = Go("Chaser", null, new Vector3(2.5f, 500, -20));
+			chaser.Add<Rigidbody>(new { useGravity = false, velocity = new Vector3(0, 0, 30) });
+			chaser.Add<SphereCollider>(new { radius = 0.5f });
+			chaser.Add<Damage>(new { initialHp = 100f });
+			// Scenery without Damage that runs into a bullet's solid collider from the side ends it too.
+			var shot = Object.Instantiate(Prefabs.Bullet, new Vector3(0, 800, 0), Quaternion.identity).GetComponent<Bullet>();
+			shot.tag = "Bullet";
+			shot.gameObject.Add<SphereCollider>();
+			shot.BulletData = new BulletData { speed = 5, timeToLive = 5 };
+			var rock = Go("Rock", null, new Vector3(20, 800, 2.5f));
+			rock.Add<Rigidbody>(new { useGravity = false, velocity = new Vector3(-40, 0, 0) });
+			rock.Add<SphereCollider>(new { radius = 3f });
+			Run("wait 1.5");
+			Assert.False(bullet);
+			Assert.False(shot);
+		}
 	}
 }

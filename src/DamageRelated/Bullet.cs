@@ -216,7 +216,6 @@ namespace LORVEVEX.DamageRelated
             else
             {
                 // Something without a Damage component, such as scenery, just absorbs the bullet.
-                consumed = true;
                 Explode(ExplosionCause.HitHull);
             }
         }
@@ -455,8 +454,7 @@ namespace LORVEVEX.DamageRelated
                     // The object is close enough for an explosion to trigger
                     if (distance <= BulletData.proximityUnconditionalFuseRadius)
                     {
-                        // Ending the coroutine here does not detonate; that is left to a later
-                        // trigger, a hit or the timeout.
+                        Explode(ExplosionCause.ManualTrigger);
                         yield break;
                     }
             
