@@ -87,8 +87,10 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void PartsRemovedInOneFrameStayRemovedAndNoVendorBuysMissiles() {
+		public void PartsRemovedInOneFrameStayRemovedAShieldlessOpponentIsShownAndNoVendorBuysMissiles() {
 			StartSandbox();
+			var opponent = GameObject.Find("OpponentShip").GetComponent<EquipmentGrids>();
+			foreach (var shield in opponent.Components.Where(c => c is ShieldComponent).ToList()) opponent.RemoveComponent(shield);
 			Run("click \"Start combat\"", "wait 0.5");
 			foreach (var part in Player.Grids.Components.ToList()) Player.Grids.RemoveComponent(part);
 			Assert.Empty(Player.Grids.Components);

@@ -821,12 +821,12 @@ namespace LORVEVEX.DamageRelated
         }
 
         /// <summary>
-        /// Returns the ratio of summed current values to summed initial values. An empty dictionary
-        /// gives 0. Initial values that sum to zero divide by zero.
+        /// Returns the ratio of summed current values to summed initial values. A missing or empty
+        /// dictionary gives 0. Initial values that sum to zero divide by zero.
         /// </summary>
         private float CalcSimplifiedShieldOrArmorLevel(Dictionary<ShieldOrArmorIndex, float> shieldOrArmor, Dictionary<ShieldOrArmorIndex, float> initialShieldOrArmor)
         {
-            if (shieldOrArmor.Count == 0) return 0f;
+            if (shieldOrArmor == null || shieldOrArmor.Count == 0) return 0f;
 
             float initialSum = 0;
             float sum = 0;
@@ -839,11 +839,11 @@ namespace LORVEVEX.DamageRelated
         }
         
         /// <summary>
-        /// Returns the lowest per-facing fraction, starting from 1. An empty dictionary gives 0.
+        /// Returns the lowest per-facing fraction, starting from 1. A missing or empty dictionary gives 0.
         /// </summary>
         private float CalcSimplifiedShieldOrArmorLevelWorstCase(Dictionary<ShieldOrArmorIndex, float> shieldOrArmor, Dictionary<ShieldOrArmorIndex, float> initialShieldOrArmor)
         {
-            if (shieldOrArmor.Count == 0) return 0f;
+            if (shieldOrArmor == null || shieldOrArmor.Count == 0) return 0f;
             float worstCase = 1;
             foreach (var key in shieldOrArmor.Keys)
             {
