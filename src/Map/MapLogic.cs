@@ -483,10 +483,16 @@ namespace LORVEVEX.Map
         /// <summary>
         /// Only the nebula's Z level nearest the player ship is drawn bright, with its levels above
         /// and below darker. Each level is a closed ring of nodes walked until it returns to its
-        /// start. The name label is centred on the mean of the bright level's vertices.
+        /// start. The name label is centred on the mean of the bright level's vertices. Without a
+        /// player ship nothing is drawn.
         /// </summary>
         private void RenderImageForNebulaShape(NebulaShape nebulaShape)
         {
+            if (!EntityManagers.Instance.PlayerShipPresent)
+            {
+                return;
+            }
+
             var baseColor = UnityEngine.Color.green.DarkenPercent(20);
             var lineColor = baseColor.DarkenPercent(50);
             var closestNode = nebulaShape.FindClosestNodeByZLevel(EntityManagers.Instance.PlayerShip.transform.position);
@@ -888,7 +894,8 @@ namespace LORVEVEX.Map
         private void UpdateVehicleIconPositionAndRotation(MapVehicleRepr repr, RadarTarget radarTarget)
         {
             Vector2 posOnCanvas;
-            var positionDisorientationVector = radarTarget.gameObject == EntityManagers.Instance.PlayerShip
+            var positionDisorientationVector = EntityManagers.Instance.PlayerShipPresent
+                                               && radarTarget.gameObject == EntityManagers.Instance.PlayerShip
                                                && EntityManagers.Instance.PlayerShip.GetComponent<Sensor>().IsOrientationLost
                 ? this.playerShipDisorientationVector
                 : Vector3.zero;
