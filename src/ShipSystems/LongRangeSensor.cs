@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LORVEVEX.Common;
+using LORVEVEX.Controllers;
 using LORVEVEX.Utility;
 using UnityEngine;
 using UnityEngine.UI;
@@ -53,7 +54,11 @@ namespace LORVEVEX.ShipSystems
             {
                 var anomaly = new Anomaly(target.gameObject);
                 detectedAnomalies.Add(target.name, anomaly);
-                detectAnomaly(anomaly);
+                // Only the player's ship shows the marker and plays the sound; others just collect.
+                if (GetComponent<PlayerShip>() != null)
+                {
+                    detectAnomaly(anomaly);
+                }
             }
         }
 
