@@ -150,7 +150,7 @@ namespace LORVEVEX.ShipHUD.ShipModDialogRelated
 		/// The override always wins while set. Without one, the vendor comes from the ship's
 		/// Steering, which must be present.
 		/// </summary>
-		public EquipmentVendor EffectiveVendor => vendorOverridePresent
+		public EquipmentVendor EffectiveVendor => vendorOverridePresent || vendorOverride != null
 		                                          ? vendorOverride
 		                                          : equipmentGrids.GetComponent<Steering>() .VendorInRange;
 
