@@ -122,8 +122,7 @@ namespace LORVEVEX.GalaxyView
         /// </summary>
         public void MergeBodiesInto(Scene targetScene)
         {
-            // If an unload is still pending, PreloadScene returns early and myScene may be empty
-            // here.
+            // While an unload is still pending, myScene stays set, so its bodies are merged.
             if (!IsLoaded)
             {
                 PreloadScene();

@@ -305,7 +305,7 @@ public class CommandDemoExplorerShipAI : StarshipAI
     }
 
     /// <summary>
-    /// NONE sends nothing. An id with no matching entry in this object's holder logs an error.
+    /// NO_MESSAGE sends nothing. An id with no matching entry in this object's holder logs an error.
     /// </summary>
     void SendMessage(CommandDemoExplorerCommsMessageId messageId)
     {
